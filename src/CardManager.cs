@@ -153,6 +153,7 @@ public partial class CardManager
         AFTER_UPGRADE,
         EMPEROR_SELECTION,
         EMPEROR_DECKVIEW,
+        NONE,
         Initial
     }
     public Mode mode = Mode.Initial;

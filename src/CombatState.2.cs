@@ -766,7 +766,7 @@ public partial class CombatState : GameState
 
     private void CreateHPBars()
     {
-        endZoneHP = (GameObject)Instantiate(Resources.Load("Prefabs/endZoneHP"), Vector3.zero, Quaternion.identity);
+        endZoneHP = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/endZoneHP"), Vector3.zero, Quaternion.identity);
         foreach (Transform child in endZoneHP.transform)
         {
             endZoneHPdots.Add(child.gameObject);
@@ -786,7 +786,7 @@ public partial class CombatState : GameState
             // UpdateHPBarMaterials parses.
             if (dotIndex != 0)
             {
-                GameObject added = (GameObject)Instantiate(endZoneHPdots[0].gameObject, Vector3.zero, Quaternion.Euler(270, 0, 0));
+                GameObject added = (GameObject)UnityEngine.Object.Instantiate(endZoneHPdots[0].gameObject, Vector3.zero, Quaternion.Euler(270, 0, 0));
                 endZoneHPdots.Add(added);
                 added.name = endZoneHPdots.Count.ToString();
                 added.transform.parent = endZoneHP.transform;
@@ -810,7 +810,7 @@ public partial class CombatState : GameState
                 }
                 else
                 {
-                    leftEndZoneHP = (GameObject)Instantiate(endZoneHP, Vector3.zero, Quaternion.identity);
+                    leftEndZoneHP = (GameObject)UnityEngine.Object.Instantiate(endZoneHP, Vector3.zero, Quaternion.identity);
                 }
             }
             if (endZoneHPdots.Count == rightHP)
@@ -821,7 +821,7 @@ public partial class CombatState : GameState
                 }
                 else
                 {
-                    rightEndZoneHP = (GameObject)Instantiate(endZoneHP, Vector3.zero, Quaternion.identity);
+                    rightEndZoneHP = (GameObject)UnityEngine.Object.Instantiate(endZoneHP, Vector3.zero, Quaternion.identity);
                 }
             }
             dotIndex++;

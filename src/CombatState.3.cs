@@ -415,7 +415,7 @@ public partial class CombatState : GameState
             strifeCardsNotYetVisible++;
             // The resource starts from the attacker's tile and is tracked in gatheredResources so
             // it can be animated toward the strife counter.
-            GatheredResource resource = new GatheredResource(GatheredResource.ResourceType.STRIFES, 1, unit.currentTile.gameObject, GatheredResource.StartPosition.MEDIUM);
+            GatheredResource resource = new GatheredResource(GatheredResource.ResourceType.STRIFES, 1, unit.currentTile.gameObject, GatheredResource.StartPosition.MEDIUM, Camera.main, null);
             resource.ShowAndMoveTo(strifeResourceTargetPosition);
 
             gatheredResources.Add(resource);

@@ -28,7 +28,7 @@ public partial class CombatState : GameState
         switch (cardType)
         {
             case Card.Type.Inspire:
-                returnMe = Inspire(playerCard);
+                returnMe = PlayerHealCard(playerCard);
                 break;
 
             case Card.Type.Bounty:

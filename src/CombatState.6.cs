@@ -1,10 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using UnityConstants;
-using FortressAI;
-using UnityArtHelper;
-using UnityHelp;
 using System;
 using System.Linq;
 
@@ -31,10 +27,10 @@ public partial class CombatState : GameState
                             (int)unit.currentTile.tileArrayCoordinates.y,
                             (int)direction.x,
                             (int)direction.y,
-                            playerMovingUnits: true,
+                            isThePusher: true,
                             canPushPlayerUnits: canPushPlayerUnits,
                             canPushNonPlayerUnits: canPushNonPlayerUnits,
-                            unitsToMove: unitsToMove
+                            pushedUnits: unitsToMove
                         );
                     }
                 }
@@ -227,7 +223,7 @@ public partial class CombatState : GameState
     /// component because ArmyWindow component is used in other windows too (for example
     /// in CombatRoundInfo window at debug mode).
     /// </summary>
-    IEnumerator PlayerSelectCardsFromHand(int amountToSelect, string selectButtonText, Predicate<Card> canCardBeSelected, Func<int,string> selectionMessage, Func<int,string> selectLessCardsText, bool selectedCardsAreRemoved)
+    IEnumerator PlayerSelectCardsFromHand(int amountToSelect, string selectButtonText, Predicate<Card> canCardBeSelected, Func<int,string> selectionMessage, Func<int,string> selectLessCardsText = null, bool selectedCardsAreRemoved = false)
     {
 		// Both calls return only the cards they changed, so the same cards can be restored when
 		// selection ends.
@@ -390,7 +386,7 @@ public partial class CombatState : GameState
 
                 yield return null;
 
-                if (Input.GetMouseButtonUp(Buttons.MOUSE_LEFT) && !UIHelp.IsHoveringOverClickableUIObject()) {
+                if (Input.GetMouseButtonUp(0) && !UIHelp.IsHoveringOverClickableUIObject()) {
                     float bestSqrDistance = -1f;
                     bool firstCandidateInRange = true;
 
@@ -645,7 +641,7 @@ public partial class CombatState : GameState
                 message.color = Color.Lerp(Color.clear, Color.white, 0.7f + Mathf.PingPong(Time.time, 0.3f));
                 yield return null;
 
-                if (Input.GetMouseButtonUp(Buttons.MOUSE_LEFT) && !UIHelp.IsHoveringOverClickableUIObject()) {
+                if (Input.GetMouseButtonUp(0) && !UIHelp.IsHoveringOverClickableUIObject()) {
                     float bestSqrDistance = -1f;
                     bool firstCandidateInRange = true;
                     

@@ -124,7 +124,7 @@ public partial class CombatState : GameState
 		int movedDirectionX = 0;
 		int movedDirectionY = 0;
 		
-		UIHelp.UIFadeButton only1MoveButton = UIHelp.CreateUIFadeButton(Master.UI_ATLAS1, "ArmyPanelBtn2.png", "ArmyPanelBtn2.png");
+		UIHelp.UIFadeButton only1MoveButton = UIHelp.CreateUIFadeButton(Master.UI_ATLAS1, "ArmyPanelBtn2.png", "ArmyPanelBtn2.png", 0, 0, 8);
 		only1MoveButton.addText(Master.FONT2, "Done\nmoving", 0.7f * Master.uiScale2, Color.white);
 		only1MoveButton.setSize(only1MoveButton.width * Master.uiScale2, only1MoveButton.height * Master.uiScale2);
 		only1MoveButton.positionFromTop(0.78f, -0.2f);

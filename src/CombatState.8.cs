@@ -39,7 +39,7 @@ public partial class CombatState : GameState
 
             // The meteor spawns off-screen above and to the left of the camera so it can fly in
             // diagonally.
-            var meteor = (GameObject)Instantiate( Resources.Load("Prefabs/Meteor"), Camera.main.transform.position + new Vector3(-300, 1000, -10), Quaternion.identity);
+            var meteor = (GameObject)UnityEngine.Object.Instantiate( Resources.Load("Prefabs/Meteor"), Camera.main.transform.position + new Vector3(-300, 1000, -10), Quaternion.identity);
             
             //Scale particle effect with screen resolution
             
@@ -65,7 +65,7 @@ public partial class CombatState : GameState
             }while (timer < 1);
 
             //Explode top dazzle sparks particles in all directions, scaled to screen resolution
-            var explosionFX = (GameObject)Instantiate(Resources.Load("Prefabs/Particles/Combatstate/FlashBangMeteor"), targetPostion, Quaternion.identity);
+            var explosionFX = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Particles/Combatstate/FlashBangMeteor"), targetPostion, Quaternion.identity);
             var pes = explosionFX.transform.GetComponentsInChildren<ParticleEmitter>();
             foreach (var pe in pes)
             {
@@ -110,7 +110,7 @@ public partial class CombatState : GameState
             }
 
             //Poof the meteor out
-            Destroy(meteor);
+            UnityEngine.Object.Destroy(meteor);
 
             //Wait for damage animation before ending this card
             yield return new WaitForSeconds(0.625f);
@@ -319,7 +319,7 @@ public partial class CombatState : GameState
                 resurrectedUnit.CreateHPBar();
                 resurrectedUnit.RefreshHPBarScale();
 
-                Instantiate(Resources.Load("Prefabs/CombatState/ResurrectParticle"), resurrectedUnit.transform.position - new Vector3(0, 0, 75), Quaternion.Euler(new Vector3(0, 0, 0)));
+                UnityEngine.Object.Instantiate(Resources.Load("Prefabs/CombatState/ResurrectParticle"), resurrectedUnit.transform.position - new Vector3(0, 0, 75), Quaternion.Euler(new Vector3(0, 0, 0)));
 
                 //Proceed to next phase
                 phase++;
@@ -360,7 +360,7 @@ public partial class CombatState : GameState
             //If units have the marker but shouldn't - remove it
             else if (u.doubleDamageIcon != null && playerDoubleDamage <= 0)
             {
-                Destroy(u.doubleDamageIcon);
+                UnityEngine.Object.Destroy(u.doubleDamageIcon);
             }
         }
     }
@@ -368,7 +368,7 @@ public partial class CombatState : GameState
     void AddDoubleDamageIcon(Unit u)
     {
         //Instantiate marker above unit, also child it so it will move with the unit
-        u.doubleDamageIcon = (GameObject)Instantiate(Resources.Load("Prefabs/CombatState/DoubleDamage"), new Vector3(u.transform.position.x, u.transform.position.y + (u.willNotMoveOneTurn ? 0 : 50), u.transform.position.z - 150), Quaternion.Euler(90, 180, 0));
+        u.doubleDamageIcon = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/CombatState/DoubleDamage"), new Vector3(u.transform.position.x, u.transform.position.y + (u.willNotMoveOneTurn ? 0 : 50), u.transform.position.z - 150), Quaternion.Euler(90, 180, 0));
         // Parenting makes the icon follow the unit and be destroyed with it.
         u.doubleDamageIcon.transform.parent = u.transform;
         u.doubleDamageIcon.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
@@ -426,6 +426,28 @@ public partial class CombatState : GameState
         }
     }
     #endregion Ressurect effect
+
+    /// <summary>
+    /// The guard towers near the battle open it with a volley from the player's base: 1 damage to
+    /// each of up to count different enemy units.
+    /// </summary>
+    IEnumerator FireArrowsToUnits(int count)
+    {
+        //Give the grid time to drop into place
+        yield return new WaitForSeconds(1f);
+
+        List<Unit> targets = new List<Unit>();
+        for (int i = 0; i < count; i++)
+        {
+            Unit target = SelectRandomUnit(enemyUnits, u => !targets.Contains(u));
+            if (target == null)
+                break;
+
+            targets.Add(target);
+            master.StartCoroutine(target.ShootArrow(0, target.transform.position, baseLeft.transform.position, 1.5f));
+            master.StartCoroutine(LowerHP(target, 1, 0, 0.7f));
+        }
+    }
 
     #region LowerHP (global wrapper)
     IEnumerator LowerHP( Unit unit, int damage, int extraDamage, float waitTime, bool predictedDamage = false )
@@ -499,16 +521,16 @@ public partial class CombatState : GameState
                 if (enemyUnits.Contains(unit) && FIGHTING_MONSTER)
                 {
                     //Use other particle
-                    bloodHit = (GameObject)Instantiate(Resources.Load("Prefabs/Particles/CombatState/Slash2"), unit.transform.position - new Vector3(0, 0, 70), Quaternion.identity);
+                    bloodHit = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Particles/CombatState/Slash2"), unit.transform.position - new Vector3(0, 0, 70), Quaternion.identity);
                     bloodHit.transform.eulerAngles = new Vector3(314, 180, 180);
                 }
                 else
                 {
                     //Use another one
-                    bloodHit = (GameObject)Instantiate(Resources.Load("Prefabs/Particles/CombatState/Slash1"), unit.transform.position - new Vector3(0, 0, 70), Quaternion.identity);
+                    bloodHit = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Particles/CombatState/Slash1"), unit.transform.position - new Vector3(0, 0, 70), Quaternion.identity);
                     bloodHit.transform.eulerAngles = new Vector3(314, 180, 180);
                     }
-                Destroy(bloodHit, 2.0f);
+                UnityEngine.Object.Destroy(bloodHit, 2.0f);
             }
             //Spawn Damage label
             master.StartCoroutine(AddDamageLabel(0, damageString.ToString(), unit.transform.position));
@@ -584,7 +606,7 @@ public partial class CombatState : GameState
             {
                if(Quality.LEVEL == Quality.QualityType.Medium || Quality.LEVEL == Quality.QualityType.High)
                {
-                  Instantiate(Resources.Load("Prefabs/Particles/CombatState/EnemySoul"), unit.transform.position - new Vector3(0, 0, 70), Quaternion.identity);    
+                  UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Particles/CombatState/EnemySoul"), unit.transform.position - new Vector3(0, 0, 70), Quaternion.identity);    
                }
                unit.Destroy();
             }
@@ -594,9 +616,9 @@ public partial class CombatState : GameState
         {
             if(Quality.LEVEL == Quality.QualityType.Medium || Quality.LEVEL == Quality.QualityType.High)
             {
-               GameObject go = (GameObject)Instantiate(Resources.Load("Prefabs/Particles/CombatState/EnemyDie"), unit.transform.position - new Vector3(0, 0, 70), Quaternion.identity);
+               GameObject go = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Particles/CombatState/EnemyDie"), unit.transform.position - new Vector3(0, 0, 70), Quaternion.identity);
                go.transform.eulerAngles = new Vector3(314, 180, 180);
-               Destroy(go, go.GetComponent<ParticleSystem>().duration);
+               UnityEngine.Object.Destroy(go, go.GetComponent<ParticleSystem>().duration);
             }
             yield return new WaitForSeconds(0.2f);
 

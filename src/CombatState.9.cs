@@ -36,7 +36,7 @@ public partial class CombatState : GameState
     /// </summary>
     void ShowPauseWindow(UIButton obj)
     {        
-        if (windowVisible || MessageManager.Instance().panelState != MessageManager.PanelState.HIDDEN) return;
+        if (windowVisible || MessageManager.Instance().panelState != MessageManager.PanelState.CLOSED) return;
 
         // Pause the tutorial
         if (Tutorial.messageOpened)

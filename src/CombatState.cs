@@ -578,16 +578,17 @@ public partial class CombatState : GameState
 
 		if (Input.GetMouseButtonUp(0) && windowVisible == false && helpPanel == null && optionPanel == null)
 		{
-            // Units can be inspected only between player actions and once the tutorial has reached
-            // STEP_37. Clicks during the player's own phases are left to the card system.
+            // Units can be inspected in the card phase and between player actions, once the
+            // tutorial has reached STEP_19c (inspect the archer).
             if(currentMode == Mode.battleDone
+                || currentMode == Mode.Player_Cards
                 || currentMode == Mode.Move_Enemy_Units
                 || currentMode == Mode.Enemy_Attack)
             {
                 if(CardManager.Instance().CardEnlarged == false
                     && cardEffectsBusy <= 0
                     && UIHelp.IsHoveringOverClickableUIObject() == false
-                    && Tutorial.state >= Tutorial.State.STEP_37 )
+                    && Tutorial.state >= Tutorial.State.STEP_19c )
                 {
 				    bool selectedSomething = false;
                     float shortestDistance = -1f;

@@ -283,7 +283,7 @@ public partial class LevelState : GameState
             {
                 t.UpdateStructureLabel();
 
-                if(CardManager.Instance().mode == CardManager.Mode.INVALID || CardManager.Instance().mode == CardManager.Mode.EMPEROR_SELECTION || CardManager.Instance().mode == CardManager.Mode.SELECT_SPOILS)
+                if(CardManager.Instance().mode == CardManager.Mode.NONE || CardManager.Instance().mode == CardManager.Mode.EMPEROR_SELECTION || CardManager.Instance().mode == CardManager.Mode.SELECT_SPOILS)
                 {
                     t.ToggleMineLabelVisible(false);
                 }
@@ -327,7 +327,7 @@ public partial class LevelState : GameState
                         {
                             if (selectedTile.selectable && Profile.material >= 4)
                             {
-                                if (actionBtnMode == ActionBtnMode.INVALID)
+                                if (actionBtnMode == ActionBtnMode.INITIAL)
                                 {
                                     DiscoverTerrain(selectedTile, 1, false, true);
                                 }
@@ -850,7 +850,7 @@ public partial class LevelState : GameState
             return;
 
         //Force show exploration preview for tutorial's explore steps
-        if (Tutorial.state == Tutorial.State.STEP_2e && actionBtnMode == ActionBtnMode.INVALID)
+        if (Tutorial.state == Tutorial.State.STEP_2e && actionBtnMode == ActionBtnMode.INITIAL)
         {
             // During this tutorial step the preview only appears on one tile, placed 2 columns
             // right of and 4 rows below the first player city.
@@ -957,6 +957,38 @@ public partial class LevelState : GameState
 
         return retVal;
     } // GetExplorationCost
+
+    /// <summary>
+    /// Founding a city costs no material; only the exploration it causes does.
+    /// </summary>
+    public static int GetSettleCityCost(Tile tile)
+    {
+        return 0;
+    }
+
+    /// <summary>
+    /// Returns 4 for every unexplored tile that founding reveals: the large cross around the tile,
+    /// skipping cells past the map edge.
+    /// </summary>
+    public static int GetSettleCityCostExplore(Tile tile)
+    {
+        int retVal = 0;
+        int[,] cross = City.GetLargeCrossPattern();
+
+        for (int x = -2; x <= 2; x++)
+        {
+            for (int y = -2; y <= 2; y++)
+            {
+                int _x = (int)tile.tileArrayCoordinates.x + x;
+                int _y = (int)tile.tileArrayCoordinates.y + y;
+
+                if (cross[x + 2, y + 2] > 0 && _x >= 0 && _x <= mapTiles.GetLength(0) - 1 && _y >= 0 && _y <= mapTiles.GetLength(1) - 1 && !mapTiles[_x, _y].explored)
+                    retVal += 4;
+            }
+        }
+
+        return retVal;
+    }
 
     private Vector2 SelectedTileScreenPosition()
     {

@@ -758,7 +758,7 @@ public partial class LevelState : GameState {
         {
             // Ignored while a window, message panel, camera move or tutorial is active, so the
             // camera and selection are not changed mid-flow.
-            if (windowVisible || MessageManager.Instance().panelState != MessageManager.PanelState.NONE || cameraTargetPosition != Vector3.zero || Tutorial.state != Tutorial.State.NONE)
+            if (windowVisible || MessageManager.Instance().panelState != MessageManager.PanelState.CLOSED || cameraTargetPosition != Vector3.zero || Tutorial.state != Tutorial.State.NONE)
             {
                 return;
             }
@@ -787,7 +787,7 @@ public partial class LevelState : GameState {
     private void OnViewNextMonsterNestButton(System.Func<MonsterNest> getMonsterNest)
     {
 
-        if (windowVisible || MessageManager.Instance().panelState != MessageManager.PanelState.NONE || cameraTargetPosition != Vector3.zero)
+        if (windowVisible || MessageManager.Instance().panelState != MessageManager.PanelState.CLOSED || cameraTargetPosition != Vector3.zero)
         {
             return;
         }
@@ -1011,7 +1011,7 @@ public partial class LevelState : GameState {
 
                 GatheredResource gatheredResource = new GatheredResource(selectedElement.resourceType, resourcesNow, tileObject, GatheredResource.StartPosition.MEDIUM, Camera.main, null);
 
-                if (selectedElement.moveType == GatheredResourceQueueElement.MoveType.MOVE_TO_DESTINATION)
+                if (selectedElement.moveType == GatheredResourceQueueElement.MoveType.SHOW_AND_MOVE)
                 {
                     gatheredResource.ShowAndMoveTo(GetEndGatheredResourcePosition(gatheredResource));
                 }

@@ -14,9 +14,9 @@ public partial class LevelState : GameState {
 			Army army = AttackManager.Instance().monsterArmies[i];
 			if(army.baseCity == monsterNest) {
 				AttackManager.Instance().RemoveAttacksWithArmy(army);
-				GameObject upgradeCreation = (GameObject) Instantiate(Resources.Load("Prefabs/Particles/WorldMap/ArmyVanishEffect"),
+				GameObject upgradeCreation = (GameObject) Object.Instantiate(Resources.Load("Prefabs/Particles/WorldMap/ArmyVanishEffect"),
 					new Vector3(AttackManager.Instance().monsterArmies[i].transform.position.x, AttackManager.Instance().monsterArmies[i].transform.position.y, -75), Quaternion.identity);
-				Destroy(upgradeCreation, 5);
+				Object.Destroy(upgradeCreation, 5);
 				army.Destroy();
 				// Removal must come after army.Destroy() and the vanish effect, which still read
 				// this army's transform through index i.
@@ -53,9 +53,9 @@ public partial class LevelState : GameState {
 		}
 
 		if((int) Quality.LEVEL != 0) {
-			GameObject nestdestroy = (GameObject) Instantiate(Resources.Load("Prefabs/Particles/WorldMap/nestDestroy"),
+			GameObject nestdestroy = (GameObject) Object.Instantiate(Resources.Load("Prefabs/Particles/WorldMap/nestDestroy"),
 				new Vector3(tile.transform.position.x, tile.transform.position.y, -112), Quaternion.Euler(new Vector3(270, 0, 0)));
-			Destroy(nestdestroy, 10);
+			Object.Destroy(nestdestroy, 10);
 		}
 
 		monsterNestBar.RemoveMonsterNest(monsterNest);
@@ -139,9 +139,9 @@ public partial class LevelState : GameState {
 		}
 
 		if((int) Quality.LEVEL != 0) {
-			GameObject upgradeCreation = (GameObject) Instantiate(Resources.Load("Prefabs/Particles/WorldMap/UpgradeCreation"),
+			GameObject upgradeCreation = (GameObject) Object.Instantiate(Resources.Load("Prefabs/Particles/WorldMap/UpgradeCreation"),
 				new Vector3(city.transform.position.x, city.transform.position.y, -20), Quaternion.Euler(new Vector3(rotation, 270, 180)));
-			Destroy(upgradeCreation, 5);
+			Object.Destroy(upgradeCreation, 5);
 		}
 
 		// Only Farm changes city state here; other upgrades only play the effect.
@@ -165,7 +165,7 @@ public partial class LevelState : GameState {
 		if(!this.endTurnBehaviourBusy) {
 			master.StartCoroutine(EndTurnBehaviour());
 		}
-		if(Tutorial.state == Tutorial.State.NONE) {
+		if(Tutorial.state == Tutorial.State.STEP_0) {
 			ChangeTutorialState(Tutorial.State.STEP_1);
 		}
 	}
@@ -577,7 +577,7 @@ public partial class LevelState : GameState {
 						if(ruin != null) {
 							ruins.Remove(ruin);
 							soonCityTile.ruinOnThisTile = null;
-							Destroy(ruin.gameObject);
+							Object.Destroy(ruin.gameObject);
 						}
 
 						if((soonCityTile.explored || IsInGuardTowerRange(soonCityTile)) && Profile.Turns > 1) {

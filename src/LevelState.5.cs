@@ -50,7 +50,7 @@ public partial class LevelState : GameState
                         // all.
                         if (Profile.playerUnits.Count == 0)
                         {
-                            confirmationType = (int)ConfirmationType.noMilitary;
+                            confirmationType = 4; // information-only, a single "Ok"
                             ShowConfirmationPopup("Your army was defeated!\n\nTrain more units soon, or you\nwill be unable to defend your cities!",
                                 0);
 
@@ -151,7 +151,7 @@ public partial class LevelState : GameState
                     {
                         // The popup is skipped at this tutorial step.
                         if(Tutorial.state != Tutorial.State.STEP_20c)
-                            yield return master.StartCoroutine(ShowDestroyedPopup(cityThatLost, cityThatWon, destroyMode: true));
+                            yield return master.StartCoroutine(ShowDestroyedPopup(cityThatLost, cityThatWon, battleHappened: true));
                     }
                     else
                     {
@@ -570,6 +570,27 @@ public partial class LevelState : GameState
     {
         // The card count is matched against the STRIFES resource type.
         return GetVisibleGatheredResources(CardManager.Instance().cards.Count, ref cardsNotYetVisible, GatheredResource.ResourceType.STRIFES);
+    }
+
+    /// <summary>
+    /// Refreshes the resource labels that CreateBaseUI fills only once, with the counts the player
+    /// should see and the same colours.
+    /// </summary>
+    private void UpdateUI()
+    {
+        Color darkMagenta = new Color(0.619f, 0f, 0.274f);
+        Color labelColor = (materialIncome > 0 || Profile.material < EmperorManager.Instance().MaxMaterials()) ? Color.black : darkMagenta;
+
+        materialLabel.text = GetVisibleMaterialCount().ToString();
+        materialLabel.color = labelColor;
+        gemLabel.text = GetVisibleGemCount().ToString();
+        gemLabel.color = labelColor;
+        settlersLabel.text = GetVisibleSettlerCount().ToString();
+        victoryPointsLabel.text = GetVisibleVictoryPointCount().ToString();
+        deckSizeLabel.text = GetVisibleCardCount().ToString();
+        armySizeLabel.text = Profile.playerUnits.Count + "/6";
+        desolationLabel.text = desolationPercentage + "%";
+        desolationLabel.color = (desolationPercentage > 20) ? darkMagenta : Color.black;
     }
 
     /// <summary>

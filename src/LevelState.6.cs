@@ -40,7 +40,7 @@ public partial class LevelState : GameState
 		if (launchAttackEnabled && selectedTile != null &&
 			Profile.playerUnits.Count > 0 && playerCities.Count > 0 && selectedTile.explored)
  		{
-			if ((selectedTile.cityOnThisTile != null && selectedTile.cityOnThisTile.playerType != CityPlayerType.PLAYER) ||
+			if ((selectedTile.cityOnThisTile != null && selectedTile.cityOnThisTile.playerType != City.PlayerType.Player) ||
 			    selectedTile.monsterNest != null || GetArmyOnTile(selectedTile) != null)
 			{
 				if (!AttackManager.Instance().IsTileGettingAttacked(selectedTile))
@@ -126,9 +126,9 @@ public partial class LevelState : GameState
             {
                 if (selectedTile.beingWorked && selectedTile.structure == null)
                 {
-                    // Mines become available from tutorial step STEP_6m onward. The comparison
-                    // relies on the declared order of Tutorial.State.
-                    if (Tutorial.state == Tutorial.State.NONE || Tutorial.state >= Tutorial.State.STEP_6m)
+                    // Mines become available from the tutorial's build-a-mine step, STEP_22, onward.
+                    // The comparison relies on the declared order of Tutorial.State.
+                    if (Tutorial.state == Tutorial.State.NONE || Tutorial.state >= Tutorial.State.STEP_22)
                     {
                         actionBtnMode = ActionBtnMode.BUILD_MINE;
 
@@ -374,7 +374,7 @@ public partial class LevelState : GameState
 				}
 			}
  			else if (selectedTile.cityTile && selectedTile.cityOnThisTile.gameObject.activeInHierarchy &&
-			    !Tutorial.messageOpened && selectedTile.cityOnThisTile.playerType == CityPlayerType.PLAYER && viewCityEnabled)
+			    !Tutorial.messageOpened && selectedTile.cityOnThisTile.playerType == City.PlayerType.Player && viewCityEnabled)
 			{
 				actionBtnMode = ActionBtnMode.VIEW_CITY;
  				
@@ -628,7 +628,7 @@ public partial class LevelState : GameState
 		// tile whenever the step and SETTLE mode apply.
 		bool hideRedOutButton = Tutorial.state == Tutorial.State.STEP_2e &&
 			                  (actionBtnMode == ActionBtnMode.SETTLE) &&
-							  (selectedTile.tileArrayCoordinates != new Vector2((int)playerCities[0].cityArrayCoordinates.x + 2, (int)playerCities[0].cityArrayCoordinates.y - 4));
+							  ((Vector2)selectedTile.tileArrayCoordinates != new Vector2((int)playerCities[0].cityArrayCoordinates.x + 2, (int)playerCities[0].cityArrayCoordinates.y - 4));
 		
 		if (hideRedOutButton)
 		{

@@ -15,7 +15,7 @@ public partial class LevelState : GameState
             // Ignores every press while the city window or a popup is open, while the message
             // panel is not in its default state, or while a tutorial message is showing, so map
             // actions never run underneath them.
-            if (windowVisible || MessageManager.Instance().panelState != MessageManager.PanelState.DEFAULT || Tutorial.messageOpened)
+            if (windowVisible || MessageManager.Instance().panelState != MessageManager.PanelState.CLOSED || Tutorial.messageOpened)
                 return;
 
             // These tutorial checks run before the mode logic below, so a press can move the
@@ -98,12 +98,12 @@ public partial class LevelState : GameState
                 // there are no settlers, the three-city cap is reached or the tile is unexplored.
                 // The else branch below handles settling. Note that the branches inside
                 // dereference selectedTile only under this null check.
-                if (selectedTile != null && (!CheckToFoundCity(selectedTile) || Profile.settlers <= 0 || playerCities.Count >= 3 || !selectedTile.explored))
+                if (selectedTile != null && (!CheckToFoundCity(selectedTile, false) || Profile.settlers <= 0 || playerCities.Count >= 3 || !selectedTile.explored))
                 {
 
                     // Only active human cities open the city window. For example, an AI city on
                     // the tile falls through to the other branches.
-                    if (selectedTile.cityTile && selectedTile.cityOnThisTile.gameObject.activeInHierarchy && selectedTile.cityOnThisTile.playerType == City.PlayerType.HUMAN)
+                    if (selectedTile.cityTile && selectedTile.cityOnThisTile.gameObject.activeInHierarchy && selectedTile.cityOnThisTile.playerType == City.PlayerType.Player)
                     {
                         if (obj.tag == "L")
                         {
@@ -133,7 +133,7 @@ public partial class LevelState : GameState
                             // Exploring ends the turn. The reveal runs as a coroutine on master,
                             // so the tile is uncovered over later frames while the lines below run
                             // at once.
-                            master.StartCoroutine(DiscoverTerrainAndDoEndTurnLogic(selectedTile, 1, false));
+                            master.StartCoroutine(DiscoverTerrainAndDoEndTurnLogic(selectedTile, 1, false, true));
                             Profile.exploredArea = true;
 
                             PreviewExploration(false);
@@ -527,7 +527,7 @@ public partial class LevelState : GameState
         /// confirmationType must be set before calling, because the button handlers are chosen from
         /// it here.
         /// </summary>
-        private void ShowConfirmationPopup(string message, int number)
+        private void ShowConfirmationPopup(string message, int number = 0)
         {
             windowVisible = true;
 

@@ -180,7 +180,7 @@ public partial class LevelState : GameState {
 	/// Destroys everything ShowTroopsWindow created and clears the selection lists. It also serves
 	/// as a button handler, so obj is ignored.
 	/// </summary>
-	void CloseTroopsWindow(UIButton obj) {
+	void CloseTroopsWindow(UIButton obj = null) {
 		LevelState.windowVisible = false;
 		troopsWindowOpen = false;
 		windowBG.destroy();
@@ -269,7 +269,7 @@ public partial class LevelState : GameState {
 		CardManager.Instance().OpenCardScroll();
 	}
 
-	void CloseDeckWindow(UIButton obj) {
+	void CloseDeckWindow(UIButton obj = null) {
 		LevelState.windowVisible = false;
 		deckWindowOpen = false;
 		cardType1Lbl.destroy();

@@ -2,8 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using Prime31;
-using Game;
 
 /// <summary>
 /// Represents the main 'level' part of the game.

@@ -287,7 +287,7 @@ public partial class LevelState : GameState
 
             // Discover the area around the start first, so the outward exploration and the
             // desolation reset below both see explored tiles.
-            DiscoverTerrain(scravlingStartTile, 2, true);
+            DiscoverTerrain(scravlingStartTile, 2, true, false);
 
             master.StartCoroutine(ExploreOutwards(scravlingStartTile.tileArrayCoordinates, 20));
 
@@ -326,7 +326,7 @@ public partial class LevelState : GameState
 
             // newCityName is still empty at this point. The city is created now, with the name
             // window already shown.
-            firstCity = CreateCityInstantly(mapTiles[x, y], newCityName);
+            firstCity = CreateCityInstantly(mapTiles[x, y], newCityName, false, string.Empty);
             Profile.material = Profile.material;
             // The selection is placed 3 tiles below the city.
             SetSelectedTile((Vector2)firstCity.cityArrayCoordinates + new Vector2(0, -3f));

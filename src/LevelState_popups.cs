@@ -8,7 +8,7 @@ public partial class LevelState : GameState {
   void ShowCurrentEmperor () {
     // Refuse to open while another window or a message panel is up, so two pop-ups never share the
     // window fields.
-    if (windowVisible || MessageManager.Instance().panelState != MessagePanelState.NONE) {
+    if (windowVisible || MessageManager.Instance().panelState != MessageManager.PanelState.CLOSED) {
       return;
     }
     // The tutorial dialogue and its arrow are paused and hidden here, and CloseCurrentEmperor
@@ -47,7 +47,7 @@ public partial class LevelState : GameState {
   void ShowPauseWindow (UIButton obj) {
     // Same guard as the emperor scroll. The pause window reuses windowBG and nameBanner, so
     // opening it over another window would overwrite those references.
-    if (windowVisible || MessageManager.Instance().panelState != MessagePanelState.NONE) {
+    if (windowVisible || MessageManager.Instance().panelState != MessageManager.PanelState.CLOSED) {
       return;
     }
     if (Tutorial.messageOpened) {
@@ -200,8 +200,8 @@ public partial class LevelState : GameState {
     // gets 0. With no target city, the previous values are left as they are.
     if (targetCity != null) {
       CombatState.GUARD_TOWER_PLAYER = false;
-      CombatState.EXTRA_COMMAND_LIMITS = (targetCity.playerType == City.PlayerType.Human) ? targetCity.TotalExtraCommandPoints() : 0;
-      CombatState.EXTRA_REDRAW_LIMITS = (targetCity.playerType == City.PlayerType.Human)  ? targetCity.TotalExtraRedrawPoints() : 0;
+      CombatState.EXTRA_COMMAND_LIMITS = (targetCity.playerType == City.PlayerType.Player) ? targetCity.TotalExtraCommandPoints() : 0;
+      CombatState.EXTRA_REDRAW_LIMITS = (targetCity.playerType == City.PlayerType.Player)  ? targetCity.TotalExtraRedrawPoints() : 0;
     }
     windowVisible = true;
     // focusWindowVisible is set together with windowVisible and cleared together with it in

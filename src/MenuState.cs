@@ -99,7 +99,7 @@ public class MenuState : GameState {
 	{
 		CleanMainMenuUI();
 		foreach(MonsterNest nest in monsterNests) {
-			Destroy(nest.transform.gameObject);
+			Object.Destroy(nest.transform.gameObject);
 		}
 		monsterNests.Clear();
 		foreach(City city in cities) {
@@ -113,7 +113,7 @@ public class MenuState : GameState {
 		for (int i = 0; i < length; i++) {
 			for (int j = 0; j < length2; j++) {
 				tile = mapTiles[i, j];
-				Destroy(tile.transform.gameObject);
+				Object.Destroy(tile.transform.gameObject);
 			}
 		}
 		Scene.DestroyGridOnWorld();
@@ -352,7 +352,7 @@ public class MenuState : GameState {
 		if(Camera.main.aspect == 1) {
 			posY += (Screen.height * .04f);
 		}
-		background = (GameObject) Instantiate(Resources.Load(path), new Vector3(Screen.width * 0.5f, posY, 15), Quaternion.Euler(90, 180, 0));
+		background = (GameObject) Object.Instantiate(Resources.Load(path), new Vector3(Screen.width * 0.5f, posY, 15), Quaternion.Euler(90, 180, 0));
 		background.transform.name = "background";
 		background.transform.localScale = new Vector3(Screen.width, 0, Screen.height * 0.3271f);
 
@@ -371,7 +371,7 @@ public class MenuState : GameState {
 		twitBtn.destroy();
 		fbBtn.destroy();
 		versionLbl.destroy();
-		Destroy(background);
+		Object.Destroy(background);
 	}
 	private void ShowConfirmationPopupBeforeNewGame() {
 		DisableBtns(true);

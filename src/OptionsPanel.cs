@@ -224,7 +224,7 @@ public class OptionsPanel
 		this.qualityLbl.positionFromCenter(0f, 0f);
 		// Quality can only be changed from the main menu; elsewhere the button is hidden and a
 		// hint is shown in a smaller font, shifted to the centre.
-		if (Master.activeGameState == Master.GameState.MainMenu)
+		if (Master.activeGameState == Master.State.MainMenuState)
 		{
 			this.qualityText.text = "Quality Setting:";
 			this.qualityBtn.hidden = false;
@@ -309,7 +309,7 @@ public class OptionsPanel
 					this.musicOff.hidden = false;
 				}
 				this.backBtn.text.text = "Back";
-				if (Master.activeGameState == Master.GameState.MainMenu)
+				if (Master.activeGameState == Master.State.MainMenuState)
 				{
 					this.qualityText.text = "Quality Setting:";
 					this.qualityBtn.hidden = false;

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 public static class SelectionHelp
 {
-	public static T SelectRandomElement<T>(IEnumerable<T> candidates, Predicate<T> filter, Func<T, float> weight)
+	public static T SelectRandomElement<T>(IEnumerable<T> candidates, Predicate<T> filter, Func<T, float> weight = null)
 	{
 		T result = default(T);
 		float num = 0f;
@@ -88,5 +88,14 @@ public static class SelectionHelp
 			}
 		}
 		return result;
+	}
+
+	/// <summary>
+	/// A random weight that grows with the given one, so heavier candidates usually but not always
+	/// win a highest-weight selection.
+	/// </summary>
+	public static float IsUnlucky(float weight)
+	{
+		return UnityEngine.Random.value * weight;
 	}
 }

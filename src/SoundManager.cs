@@ -325,7 +325,7 @@ public class SoundManager
         movingAudioSources.Add(audioSource);
     }
 
-    public void PlayDelayedSoundClip(string fileLocation, bool randomPitch, float waitForSeconds)
+    public void PlayDelayedSoundClip(string fileLocation, bool randomPitch = false, float waitForSeconds = 0f)
     {
         game.StartCoroutine(DelayedSoundClip(fileLocation, randomPitch, waitForSeconds));
     }

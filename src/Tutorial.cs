@@ -241,7 +241,7 @@ public class Tutorial
         btn.text.hidden = true;
     }
 
-	public static void ShowHint(string text, float additionalOffset)
+	public static void ShowHint(string text, float additionalOffset = 0f)
 	{
         float topFactor = 0.26f;
         if (text.Length > 30)

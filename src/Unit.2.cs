@@ -220,7 +220,7 @@ public class Unit : MonoBehaviour
 
     }
 
-    public bool TryStartMoving(Tile targetTile, bool fromCardEffect)
+    public bool TryStartMoving(Tile targetTile, bool fromCardEffect = false)
     {
         if (CanMove(fromCardEffect))
         {

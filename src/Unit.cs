@@ -105,3 +105,45 @@ public class Swordsman : Unit
         type = Type.Swordsman;
     }
 }
+
+public class Archer : Unit
+{
+    public Archer() : base() { }
+
+    public override void SetUnitParameters()
+    {
+        // Full damage two diagonal spaces away, secondary damage on the four neighbours.
+        attackArea = new int[,] {
+                                    { 1, 0, 0, 0, 1 },
+                                    { 0, 0, 2, 0, 0 },
+                                    { 0, 2, 0, 2, 0 },
+                                    { 0, 0, 2, 0, 0 },
+                                    { 1, 0, 0, 0, 1 }
+                                };
+        movePattern = new int[] { 1, 0 };
+        damage = 3;
+        secondaryDamage = 1;
+        hitPoints = 3;
+        type = Type.Archer;
+    }
+}
+
+public class Cavalry : Unit
+{
+    public Cavalry() : base() { }
+
+    public override void SetUnitParameters()
+    {
+        // Full damage on the four corners, secondary damage directly ahead and behind.
+        attackArea = new int[,] {
+                                    { 1, 0, 1 },
+                                    { 2, 0, 2 },
+                                    { 1, 0, 1 }
+                                };
+        movePattern = new int[] { 1, 0 };
+        damage = 2;
+        secondaryDamage = 1;
+        hitPoints = 6;
+        type = Type.Cavalry;
+    }
+}

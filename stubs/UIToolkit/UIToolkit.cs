@@ -1,0 +1,195 @@
+// Replacement for a third-party Unity UI library: the atlas/font component that makes sprites and dispatches taps, the screen scale, and a listing of what is on screen for the start and the tests.
+//
+// The atlases hold no art: every image is a blank placeholder of PlaceholderSize square pixels
+// until a caller sets its size. Taps: each frame the first UIToolkit component to update reads the
+// mouse (Input.mousePosition, bottom-left origin) and hands a press to the topmost (smallest
+// depth) visible, enabled button under it, across all toolkits; that button's onTouchUpInside
+// fires when the release also falls on it. The same update runs the animations.
+using System.Collections.Generic;
+using UnityEngine;
+
+public static class UI
+{
+    /// <summary>1, 2 or 4: which atlas size (384, 768 or 1536 pixels wide) suits the screen width.</summary>
+    public static int scaleFactor { get { return Screen.width > 1100 ? 4 : Screen.width > 550 ? 2 : 1; } }
+}
+
+public class UISpriteManager : MonoBehaviour
+{
+    /// <summary>This toolkit's buttons, alive ones only.</summary>
+    public List<UIButton> touchableSprites = new List<UIButton>();
+
+    public static float PlaceholderSize { get { return 24 * UI.scaleFactor; } }
+
+    public UITextureInfo textureInfoForFilename(string filename)
+    {
+        UITextureInfo info;
+        info.frame = new Rect(0, 0, PlaceholderSize, PlaceholderSize);
+        info.uvRect = new UIUVRect(filename);
+        return info;
+    }
+
+    public UISprite addSprite(string filename, int xPos = 0, int yPos = 0, int depth = 1)
+    {
+        UITextureInfo info = textureInfoForFilename(filename);
+        return new UISprite((UIToolkit)this, new Rect(xPos, yPos, info.frame.width, info.frame.height), depth, info.uvRect);
+    }
+}
+
+public class UIToolkit : UISpriteManager
+{
+    static int handledFrame = -1;
+    static UIButton pressed;
+
+    void Update()
+    {
+        if (Time.frameCount == handledFrame)
+            return;
+        handledFrame = Time.frameCount;
+        HandleInput();
+        UIObject.StepAnimations(Time.deltaTime);
+    }
+
+    static void HandleInput()
+    {
+        if (Input.GetMouseButtonDown(0))
+        {
+            pressed = ButtonAt(TouchPoint());
+            if (pressed != null && pressed.touchDownSound != null)
+            {
+                AudioSource source = ClickSource();
+                if (source != null)
+                    source.PlayOneShot(pressed.touchDownSound);
+            }
+        }
+        if (Input.GetMouseButtonUp(0))
+        {
+            UIButton button = pressed;
+            pressed = null;
+            if (button != null && ButtonAt(TouchPoint()) == button && button.onTouchUpInside != null)
+                button.onTouchUpInside(button);
+        }
+    }
+
+    // The mouse in screen pixels, top-left origin, y down.
+    static Vector2 TouchPoint()
+    {
+        return new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
+    }
+
+    // Topmost visible, enabled button under the point; on equal depth the newer one is on top.
+    static UIButton ButtonAt(Vector2 point)
+    {
+        UIButton best = null;
+        foreach (UIObject o in UIObject.live)
+        {
+            UIButton b = o as UIButton;
+            if (b == null || b.hidden || b.disabled || !b.hitTest(point))
+                continue;
+            if (best == null || b.position.z < best.position.z || (b.position.z == best.position.z && b.order > best.order))
+                best = b;
+        }
+        return best;
+    }
+
+    // The AudioSource on the scene's "UI" object plays the buttons' touch-down sound.
+    internal static AudioSource ClickSource()
+    {
+        GameObject ui = GameObject.Find("UI");
+        return ui != null ? ui.GetComponent<AudioSource>() : null;
+    }
+
+    /// <summary>One visible thing on screen.</summary>
+    public class ScreenItem
+    {
+        public string kind;      // "sprite", "button" or "text"
+        public Rect rect;        // screen pixels, top-left origin, y down
+        public string image;     // sprites and buttons
+        public string text;      // texts, and a button's label
+        public float depth;
+        public bool disabled;    // buttons
+        public UIObject source;
+
+        public override string ToString()
+        {
+            return string.Format("{0} ({1:0},{2:0} {3:0}x{4:0}) depth {5}{6}{7}{8}", kind, rect.x, rect.y, rect.width, rect.height, depth,
+                image != null ? " image " + image : "", text != null ? " text \"" + text.Replace("\n", "\\n") + "\"" : "",
+                disabled ? " disabled" : "");
+        }
+    }
+
+    /// <summary>Everything visible (alive, not hidden, alpha above 0, on the screen), top to bottom, left to right.</summary>
+    public static List<ScreenItem> DescribeScreen()
+    {
+        List<ScreenItem> items = new List<ScreenItem>();
+        foreach (UIObject o in UIObject.live)
+        {
+            Rect r = o.screenRect;
+            if (o.hidden || o.alpha <= 0 || r.x + r.width <= 0 || r.y + r.height <= 0 || r.x >= Screen.width || r.y >= Screen.height)
+                continue;
+            ScreenItem item = new ScreenItem { rect = r, depth = o.position.z, source = o };
+            UIButton button = o as UIButton;
+            UISprite sprite = o as UISprite;
+            if (sprite != null)
+            {
+                item.kind = button != null ? "button" : "sprite";
+                item.image = sprite.imageName;
+            }
+            else
+            {
+                item.kind = "text";
+                item.text = ((UITextInstance)o).text;
+            }
+            if (button != null)
+            {
+                item.disabled = button.disabled;
+                if (button.text != null && !button.text.destroyed)
+                    item.text = button.text.text;
+            }
+            items.Add(item);
+        }
+        items.Sort((a, b) => a.rect.y != b.rect.y ? a.rect.y.CompareTo(b.rect.y) : a.rect.x.CompareTo(b.rect.x));
+        return items;
+    }
+
+    /// <summary>The topmost visible button whose label (trimmed) or image name is the given string, else whose label contains it; null if none.</summary>
+    public static UIButton FindButton(string textOrImage)
+    {
+        UIButton exact = null, partial = null;
+        foreach (ScreenItem item in DescribeScreen())
+        {
+            if (item.kind != "button")
+                continue;
+            UIButton b = (UIButton)item.source;
+            string label = item.text != null ? item.text.Trim() : null;
+            if (label == textOrImage || item.image == textOrImage)
+                exact = Topmost(exact, b);
+            else if (label != null && label.Contains(textOrImage))
+                partial = Topmost(partial, b);
+        }
+        return exact ?? partial;
+    }
+
+    static UIButton Topmost(UIButton a, UIButton b)
+    {
+        return a == null || b.position.z < a.position.z ? b : a;
+    }
+
+    /// <summary>The centre of the object in Input.mousePosition coordinates (bottom-left origin), for tapping it.</summary>
+    public static Vector3 MousePositionOf(UIObject o)
+    {
+        Rect r = o.screenRect;
+        return new Vector3(r.x + r.width / 2, Screen.height - (r.y + r.height / 2), 0);
+    }
+
+    /// <summary>Forgets every sprite, button, text, animation and press, so another game can start in the same process.</summary>
+    public static void ResetAll()
+    {
+        foreach (UIObject o in UIObject.live)
+            if (o is UIButton && o.manager != null)
+                o.manager.touchableSprites.Remove((UIButton)o);
+        UIObject.Reset();
+        pressed = null;
+        handledFrame = -1;
+    }
+}
