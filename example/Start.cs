@@ -42,7 +42,7 @@ namespace Example
 		{
 			string[] words = line.Trim().Split(new[] { ' ' }, 2);
 			string rest = words.Length > 1 ? words[1] : "";
-			float[] n = words[0] == "type" ? null : rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+			float[] n = words[0] == "type" || words[0] == "key" ? null : rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
 			switch (words[0]) {
 				case "": break;
 				case "frames": Frames((int)n[0]); break;

@@ -31,7 +31,7 @@ public partial class CombatState : GameState
 
     /// <summary>
     /// Builds the pause window from scratch on each call, and ClosePauseWindow destroys every piece
-    /// again. Returns early when the window is already up or a message panel is not HIDDEN, so the
+    /// again. Returns early when the window is already up or a message panel is not CLOSED, so the
     /// elements are never created twice.
     /// </summary>
     void ShowPauseWindow(UIButton obj)
