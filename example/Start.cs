@@ -90,6 +90,15 @@ namespace Example
 		{
 			foreach (UIToolkit.ScreenItem item in UIToolkit.DescribeScreen())
 				output.WriteLine(item);
+			// The cards are 3D objects seen by the deck camera; listed with their rectangle like the UI items.
+			Camera deck = CardManager.deckCamera;
+			if (deck != null && deck.gameObject.activeInHierarchy)
+				foreach (GameObject go in EngineHost.AllObjects.Where(o => o.name.StartsWith("card_"))) {
+					Vector3 half = new Vector3(go.transform.localScale.x / 2, -go.transform.localScale.z / 2, 0);
+					Vector3 a = deck.WorldToScreenPoint(go.transform.position - half), b = deck.WorldToScreenPoint(go.transform.position + half);
+					if (b.x > 0 && a.x < Screen.width && a.y > 0 && b.y < Screen.height)
+						output.WriteLine(string.Format(CultureInfo.InvariantCulture, "card {0} ({1:0},{2:0} {3:0}x{4:0})", go.name.Substring(5), a.x, Screen.height - a.y, b.x - a.x, a.y - b.y));
+				}
 			Camera camera = Camera.main;
 			foreach (GameObject go in EngineHost.AllObjects) {
 				string what = WorldLabel(go);
@@ -109,9 +118,13 @@ namespace Example
 			if (nest != null) return "nest";
 			City city = go.GetComponent<City>();
 			if (city != null) return "city " + city.cityName;
-			if (go.GetComponent<Army>() != null) return "army";
+			if (go.GetComponent<Army>() != null) return "army" + (go.transform.GetChild(0).gameObject.activeSelf ? "" : " hidden");
 			Unit unit = go.GetComponent<Unit>();
 			if (unit != null) return "unit " + unit.GetType().Name + " hp " + unit.hitPoints + (unit.playerUnit ? " player" : " enemy");
+			// the battle's bases, and their bars of hit point dots (a lost point is a black dot)
+			if (go.name == "baseLeft" || go.name == "baseRight") return go.name == "baseLeft" ? "base player" : "base enemy";
+			if (go.name.StartsWith("endZoneHP"))
+				return "end zone hp " + go.transform.Cast<Transform>().Count(d => d.gameObject.activeSelf && d.renderer.sharedMaterial.name != "HP_Black_Material");
 			return null;
 		}
 	}

@@ -219,7 +219,18 @@ public class AttackManager
 	
 	public Army AddArmy(MonsterNest nest, List<UnitOutOfCombat> units, Tile start, Tile target, int waitTurns)
 	{
-		return this.AddArmy(nest, units, start, target, waitTurns, 0);
+		Army army = this.AddArmy(nest, units, start, target, waitTurns, 0);
+		// A map rebuilt in the middle of a week (after a battle) keeps the step its old army had planned.
+		foreach (KeyValuePair<Army, Tile> step in this.plannedSteps)
+		{
+			if (step.Key == null && step.Key.currentTile.tileArrayCoordinates == start.tileArrayCoordinates)
+			{
+				this.plannedSteps.Remove(step.Key);
+				this.plannedSteps[army] = LevelState.mapTiles[(int)step.Value.tileArrayCoordinates.x, (int)step.Value.tileArrayCoordinates.y];
+				break;
+			}
+		}
+		return army;
 	}
 	
 	private Army AddArmy(MonsterNest nest, List<UnitOutOfCombat> units, Tile start, Tile target, int waitTurns, int extraUnits)

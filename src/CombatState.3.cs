@@ -742,7 +742,7 @@ public partial class CombatState : GameState
             Debug.LogWarning("nextMode can't be " + currentMode + " again");
         }
 
-        if (currentMode == Mode.Move_Enemy_Units && nextMode == Mode.Player_Cards)
+        if (currentMode == Mode.Move_Enemy_Units && nextMode == Mode.Player_Cards && Tutorial.state != Tutorial.State.NONE)
         { // tutorial message reminding the player to play a card when the move card phase is over
             Tutorial.ShowMessage("Play the Mounted move card");
         }

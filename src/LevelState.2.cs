@@ -423,6 +423,7 @@ public partial class LevelState : GameState
     public override void Save()
     {
         Profile.SaveBasics();
+        CardManager.Instance().SaveCards();
 
         // While a special nest-destroy combat is in progress, only the combat result is saved and
         // the map save is left untouched. Otherwise any old combat result is deleted before the

@@ -574,7 +574,7 @@ public partial class LevelState : GameState
 
     /// <summary>
     /// Refreshes the resource labels that CreateBaseUI fills only once, with the counts the player
-    /// should see and the same colours.
+    /// should see and the same colours, and the selected tile's yields.
     /// </summary>
     private void UpdateUI()
     {
@@ -591,6 +591,11 @@ public partial class LevelState : GameState
         armySizeLabel.text = Profile.playerUnits.Count + "/6";
         desolationLabel.text = desolationPercentage + "%";
         desolationLabel.color = (desolationPercentage > 20) ? darkMagenta : Color.black;
+        if (selectedTile != null)
+        {
+            focusedTileFoodLabel.text = selectedTile.food + "/week";
+            focusedTileMaterialLabel.text = selectedTile.material + "/week";
+        }
     }
 
     /// <summary>

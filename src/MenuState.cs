@@ -56,7 +56,7 @@ public class MenuState : GameState {
 
 	public override void Update()
 	{
-		if(!windowVisible && optionPanel == null && helpPanel == null && Input.GetKeyUp(KeyCode.Escape)) {
+		if(!windowVisible && optionPanel == null && helpPanel == null && background != null && Input.GetKeyUp(KeyCode.Escape)) {
 			ShowQuitConfirmation();
 		}
 		if(optionPanel != null) optionPanel.Update();

@@ -88,7 +88,7 @@ public static class TuningParameters {
 		"Strikes diagonally; weaker\nstraight ahead or behind."
 	};
 
-	public static int BOUNTY_BONUS = 5;
+	public static int BOUNTY_BONUS = 25;
 	public static int INSPIRE_HEAL = 2;
 	public static int METEOR_DAMAGE = 2;
 	public static int ZAP_DAMAGE = 3;

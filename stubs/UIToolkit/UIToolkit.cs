@@ -24,7 +24,9 @@ public class UISpriteManager : MonoBehaviour
     public UITextureInfo textureInfoForFilename(string filename)
     {
         UITextureInfo info;
-        info.frame = new Rect(0, 0, PlaceholderSize, PlaceholderSize);
+        // Window backgrounds (panel1.png .. panel4.png) are 3.5 times larger, so a window's contents fit in it.
+        float size = filename.Length > 5 && filename.StartsWith("panel") && char.IsDigit(filename[5]) ? PlaceholderSize * 3.5f : PlaceholderSize;
+        info.frame = new Rect(0, 0, size, size);
         info.uvRect = new UIUVRect(filename);
         return info;
     }

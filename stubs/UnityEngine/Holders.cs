@@ -162,7 +162,8 @@ namespace UnityEngine
 		public static Object Load(string path) { return Load(path, null); }
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 		// The art is not in the repository: a load gives the host's template or a blank stand-in of the kind asked
-		// (without a kind, guessed from the folder: materials, textures/water, sound/audio, else a prefab).
+		// (without a kind, guessed from the folder: materials, textures/water, sound/audio, else a prefab:
+		// a blank prefab has only a Renderer, since nearly every prefab the scripts load is drawn).
 		public static Object Load(string path, Type type)
 		{
 			Object o;
@@ -186,7 +187,7 @@ namespace UnityEngine
 						: typeof(GameObject);
 				string last = path.Substring(path.LastIndexOf('/') + 1);
 				if (type == typeof(GameObject) || type == typeof(Object)) {
-					var go = new GameObject(last);
+					var go = new GameObject(last, typeof(Renderer));
 					go.self = false;
 					MakeAsset(go);
 					o = go;

@@ -85,6 +85,7 @@ namespace UnityEngine
 		internal class Invocation { public MonoBehaviour owner; public MethodInfo method; public float due, rate; }
 
 		internal static List<GameObject> objects = new List<GameObject>();
+		internal static List<MonoBehaviour> behaviours = new List<MonoBehaviour>(); // scripts on objects, in the order added
 		internal static List<Coroutine> coroutines = new List<Coroutine>();
 		internal static List<Invocation> invokes = new List<Invocation>();
 		internal static List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
@@ -160,31 +161,21 @@ namespace UnityEngine
 			foreach (Transform t in go.transform.children) Collect(t.gameObject, list);
 		}
 
-		static IEnumerable<MonoBehaviour> Running()
-		{
-			var list = new List<MonoBehaviour>();
-			foreach (GameObject go in objects.ToArray())
-				if (go.activeInHierarchy)
-					foreach (Component c in go.components.ToArray()) {
-						var b = c as MonoBehaviour;
-						if (b != null && b.enabled && !b.destroyed) list.Add(b);
-					}
-			return list;
-		}
-
 		internal static void Frame()
 		{
 			Time.frameCount++;
 			Time.deltaTime = Time.step * Time.timeScale;
 			Input.BeginFrame();
-			foreach (MonoBehaviour b in Running())
+			// scripts added during this frame start in the next one
+			var running = behaviours.Where(b => b.isActiveAndEnabled).ToList();
+			foreach (MonoBehaviour b in running)
 				if (!b.started && !b.destroyed && b.isActiveAndEnabled) {
 					b.started = true;
 					Awake(b);
 					var r = Call(b, "Start") as IEnumerator;
 					if (r != null) b.StartCoroutine(r);
 				}
-			foreach (MonoBehaviour b in Running()) if (b.started && !b.destroyed && b.isActiveAndEnabled) Call(b, "Update");
+			foreach (MonoBehaviour b in running) if (b.started && !b.destroyed && b.isActiveAndEnabled) Call(b, "Update");
 			foreach (Invocation i in invokes.ToArray())
 				if (i.due <= Time.time + 1e-4f && invokes.Contains(i)) {
 					if (i.rate < 0) invokes.Remove(i); else i.due += Math.Max(i.rate, 1e-4f);
@@ -194,7 +185,7 @@ namespace UnityEngine
 				}
 			foreach (Coroutine c in coroutines.ToArray()) if (!c.done && c.frame != Time.frameCount && Ready(c)) Step(c);
 			coroutines.RemoveAll(c => c.done);
-			foreach (MonoBehaviour b in Running()) if (b.started && !b.destroyed && b.isActiveAndEnabled) Call(b, "LateUpdate");
+			foreach (MonoBehaviour b in running) if (b.started && !b.destroyed && b.isActiveAndEnabled) Call(b, "LateUpdate");
 			var due = pendingDestroys.Where(d => d.Value <= Time.time + 1e-4f).ToList();
 			pendingDestroys.RemoveAll(d => d.Value <= Time.time + 1e-4f);
 			foreach (var d in due) DoDestroy(d.Key);
@@ -248,6 +239,7 @@ namespace UnityEngine
 			if (comp != null && comp.go != null) comp.go.components.Remove(comp);
 			var b = obj as MonoBehaviour;
 			if (b != null) {
+				behaviours.Remove(b);
 				foreach (Coroutine c in coroutines) if (c.owner == b) c.done = true;
 				invokes.RemoveAll(i => i.owner == b);
 				if (b.awoken) Call(b, "OnDestroy");
@@ -313,6 +305,7 @@ namespace UnityEngine
 				var n = (Component)Activator.CreateInstance(c.GetType(), true);
 				n.go = go;
 				go.components.Add(n);
+				if (n is MonoBehaviour) behaviours.Add((MonoBehaviour)n);
 				map[c] = n;
 			}
 			foreach (Transform t in src.transform.children) CopyTree(t.gameObject, map);
@@ -355,6 +348,7 @@ namespace UnityEngine
 				foreach (Component c in go.components) c.destroyed = true;
 			}
 			objects.Clear();
+			behaviours.Clear();
 			coroutines.Clear();
 			invokes.Clear();
 			pendingDestroys.Clear();

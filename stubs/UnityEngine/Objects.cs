@@ -87,6 +87,7 @@ namespace UnityEngine
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.go = this;
 			components.Add(c);
+			if (c is MonoBehaviour) Engine.behaviours.Add((MonoBehaviour)c);
 			if (activeInHierarchy) Engine.Awake(c as MonoBehaviour);
 			return c;
 		}
