@@ -1,5 +1,5 @@
-// The world map jobs, played through the start: the starting city, weeks, exploring and founding, building,
-// the city and its upgrades, the army, deck, emperor and pause windows, victory and defeat.
+// The world map jobs, played through the start: the starting city and HUD, weeks, exploring and founding,
+// building, the city and its upgrades, the army, deck, emperor and pause windows, victory and defeat.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,25 +9,34 @@ using Xunit;
 
 public class WorldMapTests
 {
+	static readonly (int, int)[] Worked = { (0, 1), (0, -1), (1, 0), (-1, 0), (1, 1), (1, -1), (-1, 1), (-1, -1), (0, 2), (0, -2), (2, 0), (-2, 0) };
+
 	[Fact]
-	public void StartingCityIsNamedAndTheHudShowsTheEmpire()
+	public void StartingCityHudCityBarAndNestBar()
 	{
 		using var g = NewGame();
-		Assert.True(g.Shows("Starting city") && g.Shows("Name your starting city:"));
+		See(g, "Starting city", "Name your starting city:");
 		string name = Regex.Match(string.Join("\n", g.Screen), "\"- (.+) -\"").Groups[1].Value;
-		Press(g, "\"Start\"");
-		Assert.True(g.Shows("world city " + name));
-		foreach (string label in new[] { "\"110\"", "\"2/6\"", "\"19\"", "panelBG.png", "EmperorIcon2.png", "CityBtn1.png", "CityBtn2.png", "Next Week" })
-			Assert.True(g.Shows(label), label);
-		var city = CityAt(g, name);
+		Press(g, Q("Start"));
+		See(g, "world city " + name, Q("110"), Q("2/6"), Q("19"), "panelBG.png", "EmperorIcon2.png", "CityBtn2.png", "Next Week");
+		var (cx, cy) = CityAt(g);
 		var forest = Tiles(g).First(t => t.Value == "Forest").Key;
 		g.Do($"tap {forest.x} {forest.y}", "frames 15");
-		Assert.True(g.Shows("\"5/week\"") && g.Shows("\"0/week\""));
-		g.Do($"tap {city.x} {city.y}", "frames 15");
-		Assert.True(g.Shows("\"2/week\"") && g.Shows("View City"));
-		Assert.Equal(0, g.Quit());
-		var save = Save(g.DataPath);
-		Assert.StartsWith(name + "+", save["Cities"]);
+		See(g, Q("5/week"), Q("0/week"));
+		g.Do("drag 640 500 440 400", "frames 15");
+		Assert.True(CityAt(g).x < cx - 150 && CityAt(g).y < cy - 50);
+		Press(g, "CityBtn1.png", 30);
+		Assert.Equal((640, 360), CityAt(g));
+		See(g, "View City", Q("2/week"));
+		Press(g, "CityBtn1.png", 30);
+		See(g, "City food income: ", "Empire waste level: none", "Upgrade in approx. 1 week", "City material income: ", @"Tier 1:\nNo upgrade");
+		Press(g, Q("Abandon"));
+		See(g, @"You cannot abandon this city;\nit is your only city.");
+		Press(g, Q("Ok"), 30);
+		Press(g, "CityBtn2.png", 30);
+		See(g, "world nest at (640,360)", "Launch Attack");
+		var save = Quit(g);
+		Assert.Matches("^" + name + @"\+[^|]*$", save["Cities"]);
 		Assert.Equal("1", save["Turns"]);
 	}
 
@@ -35,71 +44,58 @@ public class WorldMapTests
 	public void NextWeekGathersGrowsTheCityAndItsFirstBuildingTrainsAWarrior()
 	{
 		using var g = NewGame();
-		Press(g, "\"Start\"");
-		var city = CityAt(g);
-		g.Do($"tap {city.x} {city.y}", "frames 15");
-		Press(g, "View City");
+		Press(g, Q("Start"));
+		Press(g, "CityBtn1.png", 30);
+		Press(g, "CityBtn1.png", 30);
 		int income = int.Parse(Regex.Match(string.Join("\n", g.Screen), @"City material income: (\d+)").Groups[1].Value);
-		Press(g, "\"Cancel\"");
+		Press(g, Q("Cancel"));
 		Assert.False(g.Shows("text \"2\""));
 		Press(g, "Next Week", 90);
-		Assert.True(g.Shows("Expansions") && g.Shows("Free explore") && g.Shows("Settler") && g.Shows("Material influx"));
-		Assert.True(g.Shows($"\"{110 + income}\""));
+		See(g, "Expansions", "Free explore", "Settler", "Material influx", Q($"{110 + income}"));
 		Press(g, "Expansions");
-		Assert.True(g.Shows("Choose building") && g.Shows("Training Grounds") && g.Shows("Shaman's Hut"));
-		Assert.Contains(g.Screen, l => l.Contains("UpgradeBtn2.png disabled"));
-		Press(g, "\"Back\"");
+		See(g, "Choose building", "Training Grounds", "Shaman's Hut", "UpgradeBtn2.png disabled");
+		Press(g, Q("Back"));
 		Press(g, "Expansions");
 		Press(g, "UpgradeBtn2.png", 90);
-		Assert.True(g.Shows("\"3/6\"") && g.Shows($"\"{90 + income}\"") && g.Shows("text \"2\""));
-		Assert.Equal(0, g.Quit());
-		var save = Save(g.DataPath);
-		Assert.Equal("2", save["Turns"]);
-		Assert.Equal(3, save["PlayerUnits"].Length / 2);
+		See(g, Q("3/6"), Q($"{90 + income}"), "text \"2\"");
+		var save = Quit(g);
+		Assert.Equal(("2", 6), (save["Turns"], save["PlayerUnits"].Length));
 		Assert.Contains("+Grounds+", save["Cities"]);
+		Assert.All(save["Nests"].Split('|'), n => Assert.Equal("1", n.Split('+')[1]));
 	}
 
 	[Fact]
 	public void ExploringRevealsLandAndASettlerFoundsASecondCityThatCanBeAbandoned()
 	{
 		using var g = NewGame();
-		Press(g, "\"Start\"");
+		Press(g, Q("Start"));
 		var (cx, cy) = CityAt(g);
 		var tiles = Tiles(g);
-		var around = new[] { -100, 0, 100 }.SelectMany(dx => new[] { -100, 0, 100 }.Select(dy => (cx + 400 + dx, cy + dy))).ToList();
-		int cost = 4 * around.Count(t => tiles[t].EndsWith("unexplored"));
-		g.Do($"tap {cx + 400} {cy}", "frames 15");
-		Press(g, $"Explore\\n{cost}", 90);
+		var around = Square.Select(o => (cx + 400 + 100 * o.Item1, cy + 100 * o.Item2)).ToList();
+		Build(g, (cx + 400, cy), $@"Explore\n{4 * around.Count(t => tiles[t].EndsWith("unexplored"))} ", 90);
 		Press(g, "Settler", 90);
 		tiles = Tiles(g);
 		Assert.DoesNotContain(around, t => tiles[t].EndsWith("unexplored"));
 		var site = new[] { cy, cy - 100, cy + 100 }.Select(y => (x: cx + 500, y)).First(t => tiles[t] == "Plains" || tiles[t] == "Forest");
-		g.Do($"tap {site.x} {site.y}", "frames 15");
-		Press(g, "Found city");
-		Assert.True(g.Shows("Name your new city:") && g.Shows("A city here will yield:"));
-		Press(g, "\"Cancel\"");
+		Build(g, site, "Found city");
+		See(g, "Name your new city:", "A city here will yield:");
+		Press(g, Q("Cancel"));
 		Assert.False(g.Shows("Name your new city:"));
-		Press(g, "Found city");
+		Build(g, site, "Found city");
 		string name = Regex.Match(string.Join("\n", g.Screen), "\"- (.+) -\"").Groups[1].Value;
-		Press(g, "\"Found\"", 120);
-		Assert.True(g.Shows("world city " + name));
+		Press(g, Q("Found"), 120);
+		See(g, "world city " + name);
 		g.Do("pause");
 		var save = Save(g.DataPath);
-		Assert.Contains(name + "+", save["Cities"]);
-		Assert.Equal("0", save["settlers"]);
-		Assert.Equal("True", save["exploredArea"]);
-
-		var (nx, ny) = CityAt(g, name);
-		g.Do($"tap {nx} {ny}", "frames 15");
-		Press(g, "View City");
-		Assert.True(g.Shows("Empire waste level: 20% (2 cities)"));
-		Press(g, "\"Abandon\"");
-		Assert.True(g.Shows("Abandon your city?\\n\\nYou will get 1 strife card."));
-		Press(g, "\"Ok\"", 60);
+		Assert.Equal((2, "0", "True"), (save["Cities"].Split('|').Length, save["settlers"], save["exploredArea"]));
+		Build(g, CityAt(g, name), "View City");
+		See(g, "Empire waste level: 20% (2 cities)");
+		Press(g, Q("Abandon"));
+		See(g, @"Abandon your city?\n\nYou will get 1 strife card.");
+		Press(g, Q("Ok"), 60);
 		Assert.False(g.Shows("world city " + name));
-		Assert.True(g.Shows("\"20\""));
-		Assert.Equal(0, g.Quit());
-		save = Save(g.DataPath);
+		See(g, Q("20"));
+		save = Quit(g);
 		Assert.DoesNotContain(name, save["Cities"]);
 		Assert.Equal(20, save["Cards"].Split('|').Length);
 		Assert.NotEqual("", save["Ruins"]);
@@ -109,111 +105,291 @@ public class WorldMapTests
 	public void MinesTownsAndTowersAreBuiltOnWorkedLandAndCountDown()
 	{
 		using var g = NewGame();
-		Press(g, "\"Start\"");
-		var (cx, cy) = CityAt(g);
-		var tiles = Tiles(g);
-		var worked = new[] { (0, 1), (0, -1), (1, 0), (-1, 0), (1, 1), (1, -1), (-1, 1), (-1, -1), (0, 2), (0, -2), (2, 0), (-2, 0) }
-			.Select(o => (x: cx + 100 * o.Item1, y: cy + 100 * o.Item2)).ToList();
+		Press(g, Q("Start"));
+		var (tiles, worked) = WorkedTiles(g);
 		var mountain = worked.First(t => tiles[t] == "Mountains");
 		var gems = worked.First(t => tiles[t] == "Gems");
 		var land = worked.Where(t => tiles[t] == "Plains" || tiles[t] == "Forest").ToList();
+		var sites = new[] { land[0], land[1], mountain, gems };
 		Build(g, land[0], "Build town, 30");
 		Build(g, land[1], "Build tower, 30");
 		Build(g, mountain, "Build mine, 40");
-		Build(g, gems, "Can't build mine\\n(need 60");
-		Assert.True(g.Shows("\"10\""));
-		Assert.Equal(new[] { "2", "2", "3", null }, new[] { land[0], land[1], mountain, gems }.Select(t => LabelAt(g, t)));
+		Build(g, gems, @"Can't build mine\n(need 60");
+		See(g, Q("10"));
+		Assert.Equal(new[] { "2", "2", "3", null }, sites.Select(t => LabelAt(g, t)));
 		Press(g, "Next Week", 90);
 		Press(g, "Material influx", 60);
 		Build(g, gems, "Build mine, 60");
-		Assert.Equal(new[] { "1", "1", "2", "4" }, new[] { land[0], land[1], mountain, gems }.Select(t => LabelAt(g, t)));
+		Assert.Equal(new[] { "1", "1", "2", "4" }, sites.Select(t => LabelAt(g, t)));
 		Press(g, "Next Week", 90);
-		Assert.Equal(new[] { null, null, "1", "3" }, new[] { land[0], land[1], mountain, gems }.Select(t => LabelAt(g, t)));
+		Assert.Equal(new[] { null, null, "1", "3" }, sites.Select(t => LabelAt(g, t)));
 		g.Do("pause");
-		var built = Save(g.DataPath)["Tiles"].Split('|').Where(t => t.Length >= 10).Select(t => t.Substring(1, 3)).Where(t => t != "-10").OrderBy(t => t);
-		Assert.Equal(new[] { "003", "004", "011", "032" }, built);
+		var built = Save(g.DataPath)["Tiles"].Split('|').Where(t => t.Length >= 10 && t[1] != '-').Select(t => t.Substring(1, 3));
+		Assert.Equal(new[] { "003", "004", "011", "032" }, built.OrderBy(t => t));
 	}
 
 	[Fact]
-	public void CityBarOpensTheCityWindowWhichRefusesToAbandonTheOnlyCityAndTheNestBarFindsANest()
+	public void ArmyDeckEmperorAndPauseWindows()
 	{
 		using var g = NewGame();
-		Press(g, "\"Start\"");
-		Press(g, "CityBtn1.png", 30);
-		Assert.True(g.Shows("View City") && !g.Shows("City food income"));
-		Press(g, "CityBtn1.png", 30);
-		foreach (string text in new[] { "City food income: ", "Empire waste level: none", "Upgrade in approx. 1 week", "City material income: ", "Tier 1:\\nNo upgrade" })
-			Assert.True(g.Shows(text), text);
-		Press(g, "\"Abandon\"");
-		Assert.True(g.Shows("You cannot abandon this city;\\nit is your only city."));
-		Press(g, "\"Ok\"", 30);
-		Assert.False(g.Shows("You cannot abandon"));
-		Assert.True(g.Shows("world city") && g.Shows("Next Week"));
-		Press(g, "CityBtn2.png", 30);
-		Assert.True(g.Shows("world nest at (640,360)") && g.Shows("Launch Attack"));
-		Assert.Equal(0, g.Quit());
-		Assert.Single(Save(g.DataPath)["Cities"].Split('|'));
-	}
-
-	[Fact]
-	public void ArmyWindowDisbandsAMarkedUnitAndDeckWindowCountsTheCards()
-	{
-		using var g = NewGame();
-		Press(g, "\"Start\"");
+		Press(g, Q("Start"));
 		Press(g, "ArmyBtn.png");
-		Assert.True(g.Shows("Your Army") && !g.Shows("Disband"));
-		Assert.Equal(2, g.Screen.Count(l => l.Contains("image War.png")));
-		Assert.Equal(12, g.Screen.Count(l => l.Contains("image HP_Texture.png")));
+		See(g, "Your Army");
+		Assert.Equal((2, 12, false), (Count(g, "image War.png"), Count(g, "image HP_Texture.png"), g.Shows("Disband")));
 		Press(g, "War.png");
-		Press(g, "\"Disband\"");
-		Assert.True(g.Shows("Disband this unit?"));
-		Press(g, "\"Cancel\"");
-		Assert.Equal(2, g.Screen.Count(l => l.Contains("image War.png")));
+		Press(g, Q("Disband"));
+		See(g, "Disband this unit?");
+		Press(g, Q("Cancel"));
+		Assert.Equal(2, Count(g, "image War.png"));
 		Press(g, "War.png");
-		Press(g, "\"Disband\"");
-		Press(g, "\"Ok\"");
-		Assert.Single(g.Screen, l => l.Contains("image War.png"));
+		Press(g, Q("Disband"));
+		Press(g, Q("Ok"));
+		Assert.Equal(1, Count(g, "image War.png"));
 		Press(g, "DeckBtn.png");
 		Assert.False(g.Shows("Your Army"));
-		Assert.True(g.Shows("Your deck") && g.Shows("Strife card - cannot be played") && g.Shows("(x3)"));
-		Press(g, "\"Close\"");
+		See(g, "Your deck", "Strife card - cannot be played", "(x3)");
+		Press(g, Q("Close"));
 		Assert.False(g.Shows("Your deck"));
-		Assert.True(g.Shows("\"1/6\""));
+		See(g, Q("1/6"));
+		Press(g, "EmperorIcon2.png");
+		See(g, "the War Chief", "level 1 - goal: 80 points");
+		Press(g, Q("Back"));
+		g.Do("key Escape");
+		See(g, "Paused");
+		Press(g, Q("Resume"));
+		Assert.False(g.Shows("Paused"));
+		foreach (var (button, shown, close) in new[] { ("Options", "Sound ON", "Back"), ("Help", "1/30:", "Close") })
+		{
+			Press(g, "panelBG.png");
+			Press(g, Q(button));
+			See(g, shown);
+			Press(g, Q(close));
+			See(g, "Next Week");
+		}
+		Press(g, "panelBG.png");
+		Press(g, Q("Main Menu"), 30);
+		See(g, "ContinueBtn.png", "NewGameBtn.png");
+		Assert.Equal(("1", 2), (Save(g.DataPath)["Turns"], Save(g.DataPath)["PlayerUnits"].Length));
+		Press(g, "ContinueBtn.png", 30);
+		See(g, "Next Week", Q("1/6"));
 		Assert.Equal(0, g.Quit());
-		Assert.Equal(1, Save(g.DataPath)["PlayerUnits"].Length / 2);
 	}
 
 	[Fact]
-	public void EmperorViewAndPauseWindowWithItsOptionsHelpAndMainMenu()
+	public void ShamanHutLetsThePlayerPickASpellCard()
 	{
-		using var g = NewGame();
-		Press(g, "\"Start\"");
-		Press(g, "EmperorIcon2.png");
-		Assert.True(g.Shows("the War Chief") && g.Shows("level 1 - goal: 80 points") && !g.Shows("Next Week"));
-		Press(g, "\"Back\"");
-		Assert.True(g.Shows("Next Week") && !g.Shows("the War Chief"));
-		g.Do("key Escape");
-		Assert.True(g.Shows("Paused"));
-		Press(g, "\"Resume\"");
-		Assert.False(g.Shows("Paused"));
-		Press(g, "panelBG.png");
-		Press(g, "\"Options\"");
-		Assert.True(g.Shows("Sound ON"));
-		Press(g, "\"Back\"");
-		Press(g, "panelBG.png");
-		Press(g, "\"Help\"");
-		Assert.True(g.Shows("1/30:"));
-		Press(g, "\"Close\"");
-		Press(g, "panelBG.png");
-		Press(g, "\"Main Menu\"", 30);
-		Assert.True(g.Shows("ContinueBtn.png") && g.Shows("NewGameBtn.png"));
-		Assert.Equal("1", Save(g.DataPath)["Turns"]);
-		Press(g, "ContinueBtn.png", 30);
-		Assert.True(g.Shows("Next Week"));
-		Assert.Equal(0, g.Quit());
+		using var g = Grow("", 1, "Shaman's Hut");
+		See(g, "Choose one card", "Select card");
+		Func<string> centre = () => g.Screen.Where(l => l.StartsWith("card ")).OrderBy(l => -Box(l).w).First();
+		string first = centre();
+		g.Do("drag 900 300 300 300", "frames 30");
+		Assert.NotEqual(first, centre());
+		Assert.True(g.Shows("You have none of this card.") || g.Shows("You already have"));
+		Press(g, "Select card", 60);
+		See(g, Q("20"));
+		Assert.False(g.Shows("Choose one card"));
+		var save = Quit(g);
+		Assert.Equal((20, "0"), (save["Cards"].Split('|').Length, save["gems"]));
+		Assert.Contains("+Hut+", save["Cities"]);
+	}
+
+	[Fact]
+	public void LaterBuildingsWidenTheWorkAreaTrainAnArcherAndRemoveStrife()
+	{
+		using (var g = Grow("Grounds", 0, "\"Farms"))
+		{
+			var (cx, cy) = CityAt(g);
+			g.Do($"tap {cx + 200} {cy + 100}", "frames 10");
+			Assert.True(g.Shows("Build ") || g.Shows("Can't build"));
+			Assert.Contains("+Grounds/Farm+Player+farmsCross+", Quit(g)["Cities"]);
+		}
+		using (var g = Grow("Grounds", 1, Q("Tower")))
+		{
+			See(g, Q("3/6"));
+			Press(g, "ArmyBtn.png");
+			See(g, "image Arc.png");
+			Assert.Equal(0, g.Quit());
+		}
+		using (var g = Grow("Grounds/Tower", 2, Q("Keep")))
+		{
+			See(g, Q("17"));
+			var save = Quit(g);
+			Assert.Equal((17, "2"), (save["Cards"].Split('|').Length, save["cardsTrashed"]));
+		}
+	}
+
+	[Fact]
+	public void CityWithThreeBuildingsThrowsAFeastOrIsAbandonedForASettlerLeavingRuins()
+	{
+		using var g = Continue(s => { SetCity(s, 99, "Grounds/Farm/Longhouse"); s["material"] = "200"; });
+		Press(g, "Next Week", 90);
+		See(g, "Throw feast", "Can't abandon; this is your only city!", @"At maximum\nmaterials");
+		Press(g, "At maximum");
+		See(g, "Throw feast");
+		Press(g, "Throw feast", 60);
+		Assert.False(g.Shows("Throw feast"));
+		var save = Quit(g);
+		Assert.Equal(("2", "200"), (save["victoryPoints"], save["material"]));
+		Assert.EndsWith("+1", save["Cities"]);
+		using var g2 = Continue(s => { SetCity(s, 99, "Grounds/Farm/Longhouse"); s["Cities"] += "|Stonebridge+0+0+24+0+6+22,17,0++Player+largeCross+0+0"; });
+		Press(g2, "Next Week", 90);
+		var ruin = CityAt(g2, "Juniper Vale");
+		Press(g2, "Abandon city", 60);
+		Assert.False(g2.Shows("world city Juniper Vale"));
+		g2.Do($"tap {ruin.x} {ruin.y}", "frames 10");
+		See(g2, @"Cannot settle\n(ruins)");
+		save = Quit(g2);
+		Assert.Equal(("1", "22,17,0"), (save["settlers"], save["Cities"].Split('+')[6]));
+		Assert.StartsWith("17,17,0", save["Ruins"]);
+	}
+
+	[Fact]
+	public void ReachingTheGoalIsAVictoryThatLevelsTheEmperorUp()
+	{
+		using (var g = Continue(s => { SetCity(s, 99, ""); s["victoryPoints"] = "80"; }))
+		{
+			Press(g, "Next Week", 90);
+			See(g, "Expansions");
+			Assert.False(g.Shows("Victory"));
+			Press(g, "Free explore", 90);
+			See(g, "Victory", "During the course of 2 weeks", "80 Victory Points", "graduated to Level 2!");
+			Press(g, "Keep Going!");
+			Press(g, "Next Week", 90);
+			Assert.False(g.Shows("Victory"));
+			Assert.Equal("2", Quit(g)["_level"]);
+		}
+		using (var g = Continue(s => { SetCity(s, 0, ""); s["victoryPoints"] = "80"; }))
+		{
+			Press(g, "Next Week", 90);
+			Press(g, Q("Main Menu"), 30);
+			See(g, "ContinueBtn.png");
+			Assert.Equal("2", Quit(g)["_level"]);
+		}
+	}
+
+	[Fact]
+	public void LosingTheLastCityInABattleIsADefeat()
+	{
+		using (var g = NewGame())
+		{
+			Press(g, Q("Start"));
+			bool lost = false;
+			string[] steps = { "Free explore", "To Battle", "End Battle", "ArmyPanelBtn3.png", Q("Ok"), "Next Week" };
+			for (int i = 0; i < 100 && !g.Shows("You have been defeated!"); i++)
+			{
+				lost |= g.Shows("City lost");
+				string step = steps.FirstOrDefault(t => g.Shows(t));
+				if (step == null) g.Do("frames 30"); else Press(g, step, 60);
+			}
+			Assert.True(lost);
+			See(g, "Defeat", "You have been defeated!");
+			Press(g, Q("Main Menu"), 30);
+			See(g, "NewGameBtn.png");
+			Assert.False(g.Shows("ContinueBtn.png"));
+			Assert.False(Quit(g).ContainsKey("Cities"));
+		}
+		using (var g = Continue(s => s["Cities"] = ""))
+		{
+			See(g, "You have been defeated!");
+			Press(g, "Play Again", 30);
+			See(g, "Name your starting city:");
+			Press(g, Q("Start"));
+			See(g, "world city");
+			Assert.Single(Quit(g)["Cities"].Split('|'));
+		}
+	}
+
+	[Fact]
+	public void ExploringBuildingAndSettlingAreRefusedWithTheirReasons()
+	{
+		using var g = Continue(s => { SetCity(s, 99, ""); s["material"] = "20"; s["settlers"] = "1"; });
+		Press(g, "CityBtn1.png", 30);
+		var (tiles, worked) = WorkedTiles(g);
+		var (cx, cy) = CityAt(g);
+		Func<int, int, (int, int)[], int> cost = (x, y, cells) =>
+			4 * cells.Count(c => !tiles.TryGetValue((x + 100 * c.Item1, y + 100 * c.Item2), out string t) || t.EndsWith("unexplored"));
+		int explore = cost(cx + 400, cy, Square);
+		Build(g, (cx + 400, cy), $@"Cannot explore\n(need {explore} ");
+		Press(g, "Cannot explore");
+		See(g, Q("20"));
+		Assert.EndsWith("unexplored", Tiles(g)[(cx + 400, cy)]);
+		var mountain = worked.First(t => tiles[t] == "Mountains");
+		Build(g, mountain, @"Can't build mine\n(need 40 ");
+		Build(g, worked.First(t => tiles[t] == "Plains"), @"Can't build structure\n(need 30 ");
+		g.Do($"tap {cx - 300} {cy}", "frames 10");
+		See(g, @"Cannot settle\n(city nearby)");
+		Press(g, "Next Week", 90);
+		See(g, "Settler (1)");
+		Assert.Single(g.Screen, l => l.Contains("UpgradeBtn1.png disabled"));
+		Press(g, "Material influx", 60);
+		Build(g, (cx + 400, cy), $@"Explore\n{explore} ", 90);
+		tiles = Tiles(g);
+		var cross = Square.Concat(new[] { (2, 0), (-2, 0), (0, 2), (0, -2) }).ToArray();
+		var sites = new[] { cy - 100, cy, cy + 100 }.Select(y => (x: cx + 500, y)).ToList();
+		var land = worked.Where(t => tiles[t] == "Plains" || tiles[t] == "Forest").ToList();
+		Build(g, land[0], "Build town, 30");
+		Build(g, land[1], "Build tower, 30");
+		foreach (var site in sites)
+		{
+			g.Do($"tap {site.x} {site.y}", "frames 10");
+			string reason = tiles[site] == "Mountains" ? "(mountains)" : tiles[site] == "Gems" ? "(gems)" : $"(need {cost(site.x, site.y, cross)} ";
+			See(g, @"Cannot settle\n" + reason);
+		}
+	}
+
+	[Fact]
+	public void WeeksWearOutWorkedLandAddGritOrValorEveryTenthAndSendArmiesOnTheirDays()
+	{
+		using var g = Continue(s =>
+		{
+			SetCity(s, 0, "");
+			s["Turns"] = "8";
+			s["Armies"] = "";
+			string[] t = s["Tiles"].Split('|');
+			t[18 * 35 + 17] = "0-10" + "01" + t[18 * 35 + 17].Substring(6);
+			t[19 * 35 + 17] = "1-10" + "01" + t[19 * 35 + 17].Substring(6);
+			s["Tiles"] = string.Join("|", t);
+		});
+		Press(g, "CityBtn1.png", 30);
+		var (cx, cy) = CityAt(g);
+		Assert.Equal(("Plains", "Forest"), (Tiles(g)[(cx + 100, cy)], Tiles(g)[(cx + 200, cy)]));
+		Press(g, "Next Week", 90);
+		Assert.Equal("Plains", Tiles(g)[(cx + 200, cy)]);
+		g.Do($"tap {cx + 100} {cy}", "frames 15");
+		Assert.Equal(2, Count(g, "text \"0/week\""));
+		g.Do("pause");
+		var save = Save(g.DataPath);
+		Assert.Equal(("9", 19, ""), (save["Turns"], save["Cards"].Split('|').Length, save["Armies"]));
+		Press(g, "Next Week", 90);
+		See(g, Q("20"));
+		save = Quit(g);
+		string[] cards = save["Cards"].Split('|');
+		Assert.Equal(20, cards.Length);
+		Assert.Contains(cards[19].Substring(0, 4), new[] { "0016", "0017" });
+		Assert.NotEqual("", save["Armies"]);
 	}
 
 	// ---- helpers ----
+
+	static readonly (int, int)[] Square = new[] { -1, 0, 1 }.SelectMany(i => new[] { -1, 0, 1 }.Select(j => (i, j))).ToArray();
+
+	static string Q(string text) => "\"" + text + "\"";
+
+	static int Count(GameProcess g, string text) => g.Screen.Count(l => l.Contains(text));
+
+	static string Shown(GameProcess g) => string.Join("\n", g.Screen.Where(l => !l.StartsWith("world tile")));
+
+	static void See(GameProcess g, params string[] texts)
+	{
+		foreach (string text in texts)
+			Assert.True(g.Shows(text), "not on screen: " + text + "\n" + Shown(g));
+	}
+
+	static Dictionary<string, string> Quit(GameProcess g)
+	{
+		Assert.Equal(0, g.Quit());
+		return Save(g.DataPath);
+	}
 
 	// New game as the player starts it: New game, Yes (no tutorial), Choose Emperor; the starting city window is up.
 	static GameProcess NewGame()
@@ -222,63 +398,104 @@ public class WorldMapTests
 		g.Do("frames 30");
 		Press(g, "NewGameBtn.png");
 		if (g.Shows("Are you sure"))
-			Press(g, "\"Yes\"");
+			Press(g, Q("Yes"));
 		Press(g, "Choose Emperor", 60);
 		return g;
 	}
 
-	// Taps the button whose line holds the text (or under the text that holds it), at a point of it that no
-	// other enabled button at its depth or nearer covers.
-	static List<string> Press(GameProcess g, string text, int frames = 10)
+	// A started game (new game, Start, quit) that the tests copy and change.
+	static readonly Lazy<string> started = new Lazy<string>(() =>
 	{
-		var buttons = g.Screen.Where(l => l.StartsWith("button")).ToList();
-		string line = buttons.FirstOrDefault(l => l.Contains(text));
-		string label = g.Screen.FirstOrDefault(l => l.StartsWith("text") && l.Contains(text));
-		if (line == null && label != null)
+		using var g = NewGame();
+		Press(g, Q("Start"));
+		return Quit(g) != null ? g.DataPath : null;
+	});
+
+	// Continues a copy of the started game with its save changed, written in the save store's format.
+	static GameProcess Continue(Action<Dictionary<string, string>> change)
+	{
+		string dir = GameProcess.NewDataPath();
+		var save = Save(started.Value);
+		change(save);
+		using (var w = new BinaryWriter(File.Create(Path.Combine(dir, "AdvancedPlayerPrefs.dat"))))
 		{
-			var t = Box(label);
-			line = buttons.Where(l => Inside(Box(l), t.x + t.w / 2, t.y + t.h / 2)).OrderBy(Depth).FirstOrDefault();
+			w.Write(save.Count);
+			foreach (string text in save.SelectMany(p => new[] { p.Key, p.Value }))
+			{
+				w.Write(text.Length);
+				foreach (char c in text) w.Write((ushort)c);
+			}
 		}
-		Assert.True(line != null, "no button " + text + "\n" + string.Join("\n", g.Screen));
-		var r = Box(line);
-		var above = buttons.Where(l => l != line && !l.EndsWith("disabled") && Depth(l) <= Depth(line)).Select(Box).ToList();
-		for (int y = Math.Max(r.y, 0) + 3; y < r.y + r.h; y += 6)
-			for (int x = Math.Max(r.x, 0) + 3; x < r.x + r.w; x += 6)
-				if (!above.Any(o => Inside(o, x, y)))
-					return g.Do($"tap {x} {y}", "frames " + frames);
-		return g.Do($"tap {r.x + r.w / 2} {r.y + r.h / 2}", "frames " + frames);
+		var g = new GameProcess(dir);
+		g.Do("frames 30");
+		Press(g, "ContinueBtn.png", 30);
+		return g;
 	}
 
-	// Selects the tile (unless its own action button already covers it, as when it is selected) and presses the button.
-	static void Build(GameProcess g, (int x, int y) tile, string button)
+	// Sets the started game's city's stored food and buildings ("Grounds/Tower").
+	static void SetCity(Dictionary<string, string> save, int food, string upgrades)
+	{
+		string[] city = save["Cities"].Split('+');
+		(city[2], city[7]) = (food.ToString(), upgrades);
+		save["Cities"] = string.Join("+", city);
+	}
+
+	// Continues a game whose city grows next week, with the given buildings and gems, and picks a building.
+	static GameProcess Grow(string upgrades, int gems, string building)
+	{
+		var g = Continue(s => { SetCity(s, 99, upgrades); s["gems"] = gems.ToString(); });
+		Press(g, "Next Week", 90);
+		Press(g, "Expansions");
+		Press(g, building, 90);
+		return g;
+	}
+
+	// Taps the button whose line holds the text (or that lies under such a text), at a point of it that no other
+	// enabled button at its depth or nearer covers.
+	static void Press(GameProcess g, string text, int frames = 10)
+	{
+		var buttons = g.Screen.Where(l => l.StartsWith("button")).ToList();
+		var t = Box(g.Screen.FirstOrDefault(l => l.StartsWith("text") && l.Contains(text)) ?? "(0,0 0x0)");
+		string line = buttons.FirstOrDefault(l => l.Contains(text)) ?? buttons.Where(l => Inside(Box(l), t.x + t.w / 2, t.y + t.h / 2)).OrderBy(Depth).FirstOrDefault();
+		Assert.True(line != null, "no button " + text + "\n" + Shown(g));
+		var r = Box(line);
+		var above = buttons.Where(l => l != line && !l.EndsWith("disabled") && Depth(l) <= Depth(line)).Select(Box).ToList();
+		var points = Enumerable.Range(0, r.h / 6).SelectMany(j => Enumerable.Range(0, r.w / 6).Select(i => (x: Math.Max(r.x, 0) + 3 + 6 * i, y: Math.Max(r.y, 0) + 3 + 6 * j)));
+		var p = points.Where(q => !above.Any(o => Inside(o, q.x, q.y))).DefaultIfEmpty((x: r.x + r.w / 2, y: r.y + r.h / 2)).First();
+		g.Do($"tap {p.x} {p.y}", "frames " + frames);
+	}
+
+	// Selects the tile (unless a button, such as its own when it is selected, covers it) and presses the button.
+	static void Build(GameProcess g, (int x, int y) tile, string button, int frames = 10)
 	{
 		if (!g.Screen.Any(l => l.StartsWith("button") && !l.EndsWith("disabled") && Inside(Box(l), tile.x, tile.y)))
 			g.Do($"tap {tile.x} {tile.y}", "frames 10");
-		Press(g, button);
+		Press(g, button, frames);
 	}
 
 	// The text drawn over a point, e.g. a construction countdown over its tile.
-	static string LabelAt(GameProcess g, (int x, int y) p)
-	{
-		string line = g.Screen.FirstOrDefault(l => l.StartsWith("text") && Inside(Box(l), p.x, p.y));
-		return line == null ? null : Regex.Match(line, "text \"(.*)\"").Groups[1].Value;
-	}
-
-	static bool Inside((int x, int y, int w, int h) o, int x, int y) { return x >= o.x && x < o.x + o.w && y >= o.y && y < o.y + o.h; }
+	static string LabelAt(GameProcess g, (int x, int y) p) =>
+		g.Screen.Where(l => l.StartsWith("text") && Inside(Box(l), p.x, p.y)).Select(l => Regex.Match(l, "text \"(.*)\"").Groups[1].Value).FirstOrDefault();
 
 	static (int x, int y, int w, int h) Box(string line)
 	{
-		var m = Regex.Match(line, @"\((-?\d+),(-?\d+) (-?\d+)x(-?\d+)\)");
-		return (int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value), int.Parse(m.Groups[3].Value), int.Parse(m.Groups[4].Value));
+		var n = Regex.Match(line, @"\((-?\d+),(-?\d+) (-?\d+)x(-?\d+)\)").Groups.Values.Skip(1).Select(v => int.Parse(v.Value)).ToArray();
+		return (n[0], n[1], n[2], n[3]);
 	}
 
-	static float Depth(string line) { return float.Parse(Regex.Match(line, @"depth (-?[\d.]+)").Groups[1].Value); }
+	static bool Inside((int x, int y, int w, int h) o, int x, int y) => x >= o.x && x < o.x + o.w && y >= o.y && y < o.y + o.h;
+
+	static float Depth(string line) => float.Parse(Regex.Match(line, @"depth (-?[\d.]+)").Groups[1].Value);
 
 	// Screen position → terrain ("Plains", "Forest unexplored", ...) of the world tiles on screen.
-	static Dictionary<(int x, int y), string> Tiles(GameProcess g)
+	static Dictionary<(int x, int y), string> Tiles(GameProcess g) => g.Screen.Select(l => Regex.Match(l, @"^world tile (.+) at \((-?\d+),(-?\d+)\)"))
+		.Where(m => m.Success).ToDictionary(m => (int.Parse(m.Groups[2].Value), int.Parse(m.Groups[3].Value)), m => m.Groups[1].Value);
+
+	// The tiles on screen and the positions of the tiles the (first) city works.
+	static (Dictionary<(int x, int y), string>, List<(int x, int y)>) WorkedTiles(GameProcess g)
 	{
-		return g.Screen.Select(l => Regex.Match(l, @"^world tile (.+) at \((-?\d+),(-?\d+)\)")).Where(m => m.Success)
-			.ToDictionary(m => (int.Parse(m.Groups[2].Value), int.Parse(m.Groups[3].Value)), m => m.Groups[1].Value);
+		var (cx, cy) = CityAt(g);
+		return (Tiles(g), Worked.Select(o => (cx + 100 * o.Item1, cy + 100 * o.Item2)).ToList());
 	}
 
 	static (int x, int y) CityAt(GameProcess g, string name = "")
@@ -292,15 +509,9 @@ public class WorldMapTests
 	{
 		var save = new Dictionary<string, string>();
 		using var r = new BinaryReader(File.OpenRead(Path.Combine(dir, "AdvancedPlayerPrefs.dat")));
+		Func<string> read = () => new string(Enumerable.Range(0, r.ReadInt32()).Select(i => (char)r.ReadUInt16()).ToArray());
 		for (int n = r.ReadInt32(); n > 0; n--)
-			save[Read(r)] = Read(r);
+			save[read()] = read();
 		return save;
-	}
-
-	static string Read(BinaryReader r)
-	{
-		var c = new char[r.ReadInt32()];
-		for (int i = 0; i < c.Length; i++) c[i] = (char)r.ReadUInt16();
-		return new string(c);
 	}
 }

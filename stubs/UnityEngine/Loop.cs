@@ -316,7 +316,7 @@ namespace UnityEngine
 		{
 			for (Type t = src.GetType(); t != typeof(object); t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if ((f.Attributes & (FieldAttributes.NotSerialized | FieldAttributes.InitOnly)) == 0) f.SetValue(dst, Remap(f.GetValue(src), map));
+					if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false)) f.SetValue(dst, Remap(f.GetValue(src), map));
 		}
 
 		static object Remap(object v, Dictionary<object, object> map)
