@@ -1,0 +1,250 @@
+// The world map's attacks and monster armies, played through the start: orders against a nest and their
+// countdown to the battle, cancelling, refusals without units, a spawned army marching on the city.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+public class AttackTests
+{
+	[Fact]
+	public void AnOrderCountsDownWeekByWeekToTheBattlePromptAndToBattleStartsTheCombat()
+	{
+		using var g = NewGame();
+		string city = CityName(g);
+		int weeks = OrderAgainstNest(g);
+		Assert.True(weeks >= 2, "a nest next to the city");
+		Assert.True(g.Shows("Cancel attack"));
+		Assert.Equal(weeks.ToString(), Marker(g));
+		g.Do("pause");
+		Assert.Equal(new[] { "0", "0", weeks.ToString(), "0" }, Save(g.DataPath)["attacks"].Split('=').Where((f, i) => i % 2 == 0 || i == 5));
+		for (int left = weeks - 1; left > 0; left--) {
+			NextWeek(g);
+			Assert.Equal(left.ToString(), Marker(g));
+		}
+		NextWeek(g);
+		Assert.True(g.Shows("\"Battle\"") && g.Shows($"An attack from\\n{city}\\nhas reached\\nthe monster nest!"));
+		Assert.Null(Marker(g));
+		g.Tap("To Battle", 150);
+		Assert.True(g.Shows("Next turn") && g.Shows("world unit Swordsman hp 6 player") && g.Shows("enemy at"));
+		Assert.Equal(0, g.Quit());
+	}
+
+	[Fact]
+	public void AfterTheBattleTheOrderIsGoneAndTheWeeksGoOn()
+	{
+		using var g = NewGame();
+		NextWeek(g);
+		int weeks = OrderAgainstNest(g);
+		for (int i = 0; i < weeks; i++) NextWeek(g);
+		g.Tap("To Battle", 150);
+		for (int i = 0; i < 60 && !g.Shows("End Battle") && !g.Shows("Choose spoils"); i++)
+			if (g.Shows("Next turn")) g.Tap("ArmyPanelBtn3.png", 30); else g.Do("frames 30");
+		g.Tap(g.Shows("End Battle") ? "End Battle" : "Choose spoils", 150);
+		for (int i = 0; i < 4 && !g.Shows("\"Next Week\""); i++)
+			g.Tap(g.Shows("Select card") ? "Select card" : "\"Ok\"", 90);
+		Assert.True(g.Shows("\"Next Week\""));
+		Assert.Null(Marker(g));
+		g.Do("pause");
+		Assert.Equal("", Save(g.DataPath)["attacks"]);
+		// The army spawned in week 3 took its first step in the battle's week: it has left its nest.
+		string[] army = Save(g.DataPath)["Armies"].Split('|');
+		Assert.NotEqual(army[3], army[1]);
+		Assert.Equal(0, g.Quit());
+	}
+
+	[Fact]
+	public void ACancelledOrderNeverReachesItsTarget()
+	{
+		using var g = NewGame();
+		int weeks = OrderAgainstNest(g);
+		g.Tap("Cancel attack");
+		Assert.True(g.Shows($"Launch Attack\\n(arrives in {weeks} wks)"));
+		Assert.Null(Marker(g));
+		for (int i = 0; i < weeks; i++) NextWeek(g);
+		Assert.False(g.Shows("To Battle"));
+		g.Do("pause");
+		Assert.Equal("", Save(g.DataPath)["attacks"]);
+		Assert.Equal(0, g.Quit());
+	}
+
+	[Fact]
+	public void WithoutUnitsAnOrderIsCancelledAndNoNewOneCanBeGiven()
+	{
+		using var g = NewGame();
+		string city = CityName(g);
+		int weeks = OrderAgainstNest(g);
+		DisbandAll(g);
+		Assert.True(g.Shows("\"0/6\""));
+		for (int i = 0; i < weeks; i++) NextWeek(g);
+		Assert.True(g.Shows("Attack cancelled") && g.Shows($"The attack from\\n{city}\\nhas been cancelled due\\nto a lack of units."));
+		g.Tap("\"Ok\"", 30);
+		var nest = SeenNest(g);
+		g.Do($"tap {nest.x - 30} {nest.y - 30}", "frames 10");
+		Assert.Contains(g.Screen, l => l.Contains("Cannot attack\\n(no army)\" disabled"));
+		g.Tap("Cannot attack");
+		Assert.Null(Marker(g));
+		Assert.Equal(0, g.Quit());
+	}
+
+	[Fact]
+	public void ASpawnedArmyMarchesOnTheCityUnseenUntilExploredLandAndAttacksIt()
+	{
+		using var g = NewGame();
+		string city = CityName(g);
+		var seenWeeks = new List<string>();
+		int last = int.MaxValue, week = 1;
+		while (!g.Shows("To Battle")) {
+			Assert.True(++week < 14, "no attack from an army");
+			NextWeek(g);
+			var armies = Armies(g);
+			if (week < 3) continue;
+			var (cx, cy) = CityAt(g);
+			var army = armies.OrderBy(a => Distance(a, cx, cy)).First();
+			int d = Distance(army, cx, cy);
+			Assert.True(last == int.MaxValue || d <= last && d >= last - 1, $"week {week}: {d} tiles after {last}");
+			last = d;
+			Assert.True(TileAt(g, army.x, army.y).Contains("unexplored") == army.hidden, $"week {week}: seen off explored land");
+			if (!army.hidden && d > 0 && !g.Shows("To Battle")) {
+				g.Do($"tap {army.x - 30} {army.y - 30}", "frames 10");
+				seenWeeks.Add(Regex.Match(string.Join("\n", g.Screen), @"arrives in (\d+ \w+)\)").Groups[1].Value);
+			}
+		}
+		Assert.Equal(0, last);
+		Assert.Contains("3 wks", seenWeeks);
+		Assert.Equal(new[] { "2 wks", "1 week" }, seenWeeks.TakeLast(2));
+		Assert.True(g.Shows($"An attack from\\nthe monster army\\nhas reached\\n{city}!"));
+		g.Do("pause");
+		Assert.Equal(new[] { "1", "0", "0", "0" }, Save(g.DataPath)["attacks"].Split('=').Where((f, i) => i % 2 == 0 || i == 5));
+		g.Tap("To Battle", 150);
+		Assert.True(g.Shows("Next turn") && g.Shows("world unit Swordsman hp 6 player"));
+		Assert.Equal(0, g.Quit());
+	}
+
+	[Fact]
+	public void ALostCityTakesItsOrdersWithIt()
+	{
+		using var g = NewGame();
+		string city = CityName(g);
+		for (int week = 1; week < 7; week++) NextWeek(g);
+		Assert.Equal(3, OrderAgainstNest(g));
+		DisbandAll(g);
+		for (int i = 0; i < 4 && !g.Shows("City lost"); i++) NextWeek(g);
+		Assert.True(g.Shows($"{city}\\nwas destroyed by a monster\\nnest and your army was defeated!"));
+		g.Do("pause");
+		Assert.Equal("", Save(g.DataPath)["attacks"]);
+		g.Tap("\"Ok\"", 30);
+		Assert.True(g.Shows("You have been defeated!"));
+		Assert.Equal(0, g.Quit());
+	}
+
+	// ---- helpers ----
+
+	// New game as the player starts it (no tutorial, first emperor), the starting city named: the map is up.
+	static GameProcess NewGame()
+	{
+		var g = new GameProcess();
+		g.Do("frames 30");
+		g.Tap("NewGameBtn.png");
+		if (g.Shows("Are you sure"))
+			g.Tap("\"Yes\"");
+		g.Tap("Choose Emperor", 60);
+		g.Tap("\"Start\"", 90);
+		return g;
+	}
+
+	// Next Week; a city upgrade window that opens is answered with material, or a settler at the cap.
+	static void NextWeek(GameProcess g)
+	{
+		g.Tap("\"Next Week\"", 90);
+		if (g.Shows("Material influx\\nget"))
+			g.Tap("Material influx", 90);
+		else if (g.Shows("At maximum"))
+			g.Tap("text \"Settler\"", 90);
+	}
+
+	// Selects the nest on explored land and launches the attack; returns the weeks it said it takes.
+	static int OrderAgainstNest(GameProcess g)
+	{
+		var nest = SeenNest(g);
+		g.Do($"tap {nest.x - 30} {nest.y - 30}", "frames 10");
+		int weeks = int.Parse(Regex.Match(string.Join("\n", g.Screen), @"Launch Attack\\n\(arrives in (\d+) w").Groups[1].Value);
+		g.Tap("Launch Attack");
+		return weeks;
+	}
+
+	static void DisbandAll(GameProcess g)
+	{
+		g.Tap("ArmyBtn.png");
+		while (g.Shows("War.png")) {
+			g.Tap("War.png", 5);
+			g.Tap("Disband", 5);
+			g.Tap("\"Ok\"", 15);
+		}
+	}
+
+	// The weeks shown on the attack marker, or null when none is shown.
+	static string Marker(GameProcess g)
+	{
+		string frame = g.Screen.FirstOrDefault(l => l.Contains("AttackIndicator.png"));
+		if (frame == null) return null;
+		var f = Box(frame);
+		string label = g.Screen.FirstOrDefault(l => l.StartsWith("text") && Inside(f, Box(l).x + Box(l).w / 2, Box(l).y + Box(l).h / 2));
+		return Regex.Match(label, "text \"(.*)\"").Groups[1].Value;
+	}
+
+	static (int x, int y) SeenNest(GameProcess g)
+	{
+		return World(g, "nest").Select(p => (p.x, p.y)).First(p => !TileAt(g, p.x, p.y).Contains("unexplored"));
+	}
+
+	static List<(int x, int y, bool hidden)> Armies(GameProcess g) { return World(g, "army"); }
+
+	static List<(int x, int y, bool hidden)> World(GameProcess g, string what)
+	{
+		return g.Screen.Select(l => Regex.Match(l, "^world " + what + @"( hidden)? at \((-?\d+),(-?\d+)\)")).Where(m => m.Success)
+			.Select(m => (int.Parse(m.Groups[2].Value), int.Parse(m.Groups[3].Value), m.Groups[1].Success)).ToList();
+	}
+
+	static string TileAt(GameProcess g, int x, int y) { return g.Screen.First(l => l.StartsWith("world tile") && l.EndsWith($" at ({x},{y})")); }
+
+	static int Distance((int x, int y, bool hidden) a, int x, int y) { return Math.Max(Math.Abs(a.x - x), Math.Abs(a.y - y)) / 100; }
+
+	static (int x, int y) CityAt(GameProcess g)
+	{
+		var m = g.Screen.Select(l => Regex.Match(l, @"^world city .* at \((-?\d+),(-?\d+)\)")).First(m => m.Success);
+		return (int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value));
+	}
+
+	static string CityName(GameProcess g)
+	{
+		return g.Screen.Select(l => Regex.Match(l, @"^world city (.*) at \(")).First(m => m.Success).Groups[1].Value;
+	}
+
+	static bool Inside((int x, int y, int w, int h) o, int x, int y) { return x >= o.x && x < o.x + o.w && y >= o.y && y < o.y + o.h; }
+
+	static (int x, int y, int w, int h) Box(string line)
+	{
+		var m = Regex.Match(line, @"\((-?\d+),(-?\d+) (-?\d+)x(-?\d+)\)");
+		return (int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value), int.Parse(m.Groups[3].Value), int.Parse(m.Groups[4].Value));
+	}
+
+	// The save store's file: entry count, then each key and value as length and UTF-16 units.
+	static Dictionary<string, string> Save(string dir)
+	{
+		var save = new Dictionary<string, string>();
+		using var r = new BinaryReader(File.OpenRead(Path.Combine(dir, "AdvancedPlayerPrefs.dat")));
+		for (int n = r.ReadInt32(); n > 0; n--)
+			save[Read(r)] = Read(r);
+		return save;
+	}
+
+	static string Read(BinaryReader r)
+	{
+		var c = new char[r.ReadInt32()];
+		for (int i = 0; i < c.Length; i++) c[i] = (char)r.ReadUInt16();
+		return new string(c);
+	}
+}
