@@ -11,7 +11,7 @@ namespace Example
 {
 	public static class Start
 	{
-		public const int Width = 1280, Height = 720;
+		public const int Width = 720, Height = 1280;
 
 		public static void BuildScene(string dataPath)
 		{

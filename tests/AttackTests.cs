@@ -99,6 +99,9 @@ public class AttackTests
 		while (!g.Shows("To Battle")) {
 			Assert.True(++week < 14, "no attack from an army");
 			NextWeek(g);
+			// The army comes from the east, past a portrait screen's edge: while the city is centred, the map is scrolled.
+			if (CityAt(g).x > 250 && !g.Shows("To Battle"))
+				g.Do("drag 500 640 370 640", "frames 30");
 			var armies = Armies(g);
 			if (week < 3) continue;
 			var (cx, cy) = CityAt(g);

@@ -28,6 +28,7 @@ public class CombatTests
 		Assert.Equal("1/2 0/2 15 0 8 11", Hud(g));
 		Assert.Equal(4, g.Screen.Count(l => l.StartsWith("card ")));
 		Assert.Equal(2, g.Screen.Count(l => l.Contains("unit Swordsman hp 6 player")));
+		g.Tap("ZoomBtn.png", 60);  // zoomed out: the narrow screen shows the bases too
 		Assert.True(All(g, "base player", "base enemy", "Next turn", "ZoomBtn.png") && g.Screen.Count(l => l.Contains("tile battlefield")) > 99);
 	}
 
@@ -180,7 +181,9 @@ public class CombatTests
 		g.Tap("Next turn", 150);
 		Assert.True(All(g, "\"Victory!\"", "Casualties:", "War.png", "Victory Points: 10", "Card bonus: 1", "MediumGemIcon.png"));
 		g.Tap("Choose spoils");
-		Assert.True(g.Shows("Choose one card") && g.Screen.Count(l => l.StartsWith("card ")) == 4);
+		var offered = Cards(g);
+		g.Do("drag 600 600 240 600", "frames 60");
+		Assert.True(g.Shows("Choose one card") && offered.Union(Cards(g)).Count() == 4);
 		g.Tap("Select card", 150);
 		Assert.True(All(g, "Enemy destroyed", "\"1/6\""));
 		g.Tap("\"Ok\"");
@@ -298,6 +301,8 @@ public class CombatTests
 		g.Tap("\"Play\"");
 	}
 
+	static string[] Cards(GameProcess g) => g.Screen.Where(l => l.StartsWith("card ")).Select(l => l.Split(' ')[1]).ToArray();
+
 	static bool All(GameProcess g, params string[] texts) => texts.All(g.Shows);
 
 	static string Pos(GameProcess g, string unit) => Regex.Replace(g.Screen.First(l => l.Contains("unit " + unit)), @".* at \((-?\d+),(-?\d+)\)", "$1 $2");
@@ -322,7 +327,7 @@ public class CombatTests
 	{
 		string[] Find(string pattern) => g.Screen.Select(l => Regex.Match(l, pattern)).Where(m => m.Success)
 			.OrderBy(m => int.Parse(m.Groups[1].Value)).Select(m => m.Groups[2].Value).ToArray();
-		string[] piles = Find("^text \\((\\d+),[6-9]\\d\\d .* text \"(\\d+)\"$");
+		string[] piles = Find("^text \\((\\d+),1[12]\\d\\d .* text \"(\\d+)\"$");
 		return string.Join(" ", Find("^text \\((\\d+).* text \"(\\d/\\d)\"$").Concat(new[] { piles[0], piles[^1] }).Concat(Find(@"end zone hp (?=\d+ at \((\d+))(\d+)")));
 	}
 	static int EnemyHP(GameProcess g) => g.Screen.Select(l => Regex.Match(l, @"hp (\d+) enemy")).Where(m => m.Success).Sum(m => int.Parse(m.Groups[1].Value));

@@ -31,13 +31,13 @@ public class MainMenuTests
 		Press(game, "\"Yes\"");
 		Assert.True(game.Shows("\"the War Chief\""));
 		Assert.True(game.Shows("level 1 - goal: 80 points"));
-		game.Do("drag 900 206 500 206", "frames 60");
+		game.Do("drag 600 486 200 486", "frames 60");
 		Assert.True(game.Shows("\"the Wizard\""));
-		game.Do("tap 640 206", "frames 60");
+		game.Do("tap 360 486", "frames 60");
 		Assert.True(game.Shows("\"the Wizard\""));
-		game.Do("tap 278 206", "frames 60");
+		game.Do("tap 50 486", "frames 60");
 		Assert.True(game.Shows("\"the War Chief\""));
-		game.Do("tap 1002 206", "frames 60");
+		game.Do("tap 670 486", "frames 60");
 		Press(game, "Choose Emperor", 90);
 		Assert.True(game.Shows("Name your starting city:"));
 		Assert.True(game.Shows("text \"19\""));
@@ -265,8 +265,8 @@ public class MainMenuTests
 			.Select(l => (l, Regex.Match(l, @"\((-?\d+),(-?\d+) (\d+)x(\d+)\) depth ([\d.]+)").Groups.Cast<Group>().Skip(1).Select(g => (int)float.Parse(g.Value)).ToArray())).ToList();
 		var (line, b) = buttons.FirstOrDefault(o => o.l.Contains(text));
 		Assert.True(line != null, "no button " + text + "\n" + string.Join("\n", game.Screen));
-		for (int y = b[1] + 1; y < Math.Min(b[1] + b[3] - 1, 720); y++)
-			for (int x = b[0] + 1; x < Math.Min(b[0] + b[2] - 1, 1280); x++)
+		for (int y = b[1] + 1; y < Math.Min(b[1] + b[3] - 1, 1280); y++)
+			for (int x = b[0] + 1; x < Math.Min(b[0] + b[2] - 1, 720); x++)
 				if (!buttons.Any(o => o.l != line && o.Item2[4] <= b[4] && x > o.Item2[0] && x < o.Item2[0] + o.Item2[2] && y > o.Item2[1] && y < o.Item2[1] + o.Item2[3])) {
 					game.Do("tap " + x + " " + y, "frames " + frames);
 					return;

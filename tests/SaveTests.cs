@@ -27,12 +27,13 @@ public class SaveTests
 		string dir;
 		using (var g = NewGame())
 		{
-			NextWeek(g);
-			g.Do("tap 340 160", "frames 30");
+			// The far nest's army comes into the narrow view in the fifth week.
+			for (int i = 0; i < 3; i++) NextWeek(g);
+			g.Do("tap 60 440", "frames 30");
 			Press(g, "Launch Attack", 60);
 			NextWeek(g);
 			NextWeek(g);
-			left = g.Do("tap 640 360", "frames 30");
+			left = g.Do("tap 360 640", "frames 30");
 			Assert.True(g.Shows("AttackIndicator.png") && g.Shows("world army"));
 			g.Do("pause");
 			dir = g.DataPath;
@@ -49,13 +50,13 @@ public class SaveTests
 		using (var g = NewGame())
 		{
 			NextWeek(g);
-			g.Do("tap 540 460", "frames 30");
+			g.Do("tap 260 740", "frames 30");
 			Press(g, "Build mine");
-			g.Do("tap 840 360", "frames 30");
+			g.Do("tap 560 640", "frames 30");
 			Press(g, "Build town");
-			g.Do("tap 1040 360", "frames 30");
+			g.Do("tap 360 1040", "frames 30");
 			Press(g, "Explore", 120);
-			left = g.Do("tap 640 360", "frames 30");
+			left = g.Do("tap 360 640", "frames 30");
 			Assert.Equal(0, g.Quit());
 			dir = g.DataPath;
 		}
@@ -72,7 +73,7 @@ public class SaveTests
 		using (var g = NewGame())
 		{
 			NextWeek(g);
-			g.Do("tap 340 160", "frames 30");
+			g.Do("tap 60 440", "frames 30");
 			Press(g, "Launch Attack", 60);
 			for (int i = 0; i < 3; i++) NextWeek(g);
 			Press(g, "To Battle", 150);
@@ -158,7 +159,7 @@ public class SaveTests
 	{
 		using var g = NewGame();
 		NextWeek(g);
-		var left = g.Do("tap 640 360", "frames 30");
+		var left = g.Do("tap 360 640", "frames 30");
 		Press(g, "panelBG.png");
 		Press(g, "Main Menu", 60);
 		Assert.True(g.Shows("ContinueBtn.png"));
@@ -183,7 +184,7 @@ public class SaveTests
 		if (g.Shows("Material influx"))
 			Press(g, "Material influx", 60);
 		else if (g.Shows("At maximum"))
-			Press(g, "\"Settler\"", 60);
+			g.Tap("\"Settler\"", 60);
 	}
 
 	static GameProcess Continue(string dir)

@@ -73,7 +73,8 @@ public class TutorialTests
 		int[] cavalry = At(game, "world unit Cavalry");
 		TapAt(game, cavalry[0], cavalry[1], 60);
 		See(game, "Select an nearby");
-		TapAt(game, cavalry[0] - 98, cavalry[1] + 98, 45);
+		int[] enemy = At(game, "world unit Monster_Archer");
+		TapAt(game, (cavalry[0] + enemy[0]) / 2, enemy[1], 45);  // two columns on, in the enemy archer's row
 		See(game, "You have commanded, spent the");
 		Continue(game, 2);
 		game.Tap("Next turn", 150);
@@ -185,7 +186,7 @@ public class TutorialTests
 	// The screen position of the first world object whose line starts with the text, or of the one nearest the screen's centre.
 	static int[] At(GameProcess game, string what) { return All(game, what).First(); }
 
-	static int[] Nearest(GameProcess game, string what) { return All(game, what).OrderBy(p => Math.Abs(p[0] - 640) + Math.Abs(p[1] - 360)).First(); }
+	static int[] Nearest(GameProcess game, string what) { return All(game, what).OrderBy(p => Math.Abs(p[0] - 360) + Math.Abs(p[1] - 640)).First(); }
 
 	static IEnumerable<int[]> All(GameProcess game, string what)
 	{

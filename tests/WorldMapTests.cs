@@ -23,10 +23,10 @@ public class WorldMapTests
 		var forest = Tiles(g).First(t => t.Value == "Forest").Key;
 		g.Do($"tap {forest.x} {forest.y}", "frames 15");
 		See(g, Q("5/week"), Q("0/week"));
-		g.Do("drag 640 500 440 400", "frames 15");
+		g.Do("drag 360 700 160 600", "frames 15");
 		Assert.True(CityAt(g).x < cx - 150 && CityAt(g).y < cy - 50);
 		Press(g, "CityBtn1.png", 30);
-		Assert.Equal((640, 360), CityAt(g));
+		Assert.Equal((360, 640), CityAt(g));
 		See(g, "View City", Q("2/week"));
 		Press(g, "CityBtn1.png", 30);
 		See(g, "City food income: ", "Empire waste level: none", "Upgrade in approx. 1 week", "City material income: ", @"Tier 1:\nNo upgrade");
@@ -34,7 +34,7 @@ public class WorldMapTests
 		See(g, @"You cannot abandon this city;\nit is your only city.");
 		Press(g, Q("Ok"), 30);
 		Press(g, "CityBtn2.png", 30);
-		See(g, "world nest at (640,360)", "Launch Attack");
+		See(g, "world nest at (360,640)", "Launch Attack");
 		var save = Quit(g);
 		Assert.Matches("^" + name + @"\+[^|]*$", save["Cities"]);
 		Assert.Equal("1", save["Turns"]);
@@ -71,12 +71,12 @@ public class WorldMapTests
 		Press(g, Q("Start"));
 		var (cx, cy) = CityAt(g);
 		var tiles = Tiles(g);
-		var around = Square.Select(o => (cx + 400 + 100 * o.Item1, cy + 100 * o.Item2)).ToList();
-		Build(g, (cx + 400, cy), $@"Explore\n{4 * around.Count(t => tiles[t].EndsWith("unexplored"))} ", 90);
+		var around = Square.Select(o => (cx + 100 * o.Item1, cy + 400 + 100 * o.Item2)).ToList();
+		Build(g, (cx, cy + 400), $@"Explore\n{4 * around.Count(t => tiles[t].EndsWith("unexplored"))} ", 90);
 		Press(g, "Settler", 90);
 		tiles = Tiles(g);
 		Assert.DoesNotContain(around, t => tiles[t].EndsWith("unexplored"));
-		var site = new[] { cy, cy - 100, cy + 100 }.Select(y => (x: cx + 500, y)).First(t => tiles[t] == "Plains" || tiles[t] == "Forest");
+		var site = new[] { cx, cx - 100, cx + 100 }.Select(x => (x, y: cy + 500)).First(t => tiles[t] == "Plains" || tiles[t] == "Forest");
 		Build(g, site, "Found city");
 		See(g, "Name your new city:", "A city here will yield:");
 		Press(g, Q("Cancel"));
@@ -147,6 +147,7 @@ public class WorldMapTests
 		Assert.Equal(1, Count(g, "image War.png"));
 		Press(g, "DeckBtn.png");
 		Assert.False(g.Shows("Your Army"));
+		g.Do("drag 160 540 560 540", "frames 30");
 		See(g, "Your deck", "Strife card - cannot be played", "(x3)");
 		Press(g, Q("Close"));
 		Assert.False(g.Shows("Your deck"));
@@ -182,7 +183,7 @@ public class WorldMapTests
 		See(g, "Choose one card", "Select card");
 		Func<string> centre = () => g.Screen.Where(l => l.StartsWith("card ")).OrderBy(l => -Box(l).w).First();
 		string first = centre();
-		g.Do("drag 900 300 300 300", "frames 30");
+		g.Do("drag 620 590 120 590", "frames 30");
 		Assert.NotEqual(first, centre());
 		Assert.True(g.Shows("You have none of this card.") || g.Shows("You already have"));
 		Press(g, "Select card", 60);
@@ -308,11 +309,11 @@ public class WorldMapTests
 		var (cx, cy) = CityAt(g);
 		Func<int, int, (int, int)[], int> cost = (x, y, cells) =>
 			4 * cells.Count(c => !tiles.TryGetValue((x + 100 * c.Item1, y + 100 * c.Item2), out string t) || t.EndsWith("unexplored"));
-		int explore = cost(cx + 400, cy, Square);
-		Build(g, (cx + 400, cy), $@"Cannot explore\n(need {explore} ");
+		int explore = cost(cx, cy + 400, Square);
+		Build(g, (cx, cy + 400), $@"Cannot explore\n(need {explore} ");
 		Press(g, "Cannot explore");
 		See(g, Q("20"));
-		Assert.EndsWith("unexplored", Tiles(g)[(cx + 400, cy)]);
+		Assert.EndsWith("unexplored", Tiles(g)[(cx, cy + 400)]);
 		var mountain = worked.First(t => tiles[t] == "Mountains");
 		Build(g, mountain, @"Can't build mine\n(need 40 ");
 		Build(g, worked.First(t => tiles[t] == "Plains"), @"Can't build structure\n(need 30 ");
@@ -322,10 +323,10 @@ public class WorldMapTests
 		See(g, "Settler (1)");
 		Assert.Single(g.Screen, l => l.Contains("UpgradeBtn1.png disabled"));
 		Press(g, "Material influx", 60);
-		Build(g, (cx + 400, cy), $@"Explore\n{explore} ", 90);
+		Build(g, (cx, cy + 400), $@"Explore\n{explore} ", 90);
 		tiles = Tiles(g);
 		var cross = Square.Concat(new[] { (2, 0), (-2, 0), (0, 2), (0, -2) }).ToArray();
-		var sites = new[] { cy - 100, cy, cy + 100 }.Select(y => (x: cx + 500, y)).ToList();
+		var sites = new[] { cx - 100, cx, cx + 100 }.Select(x => (x, y: cy + 500)).ToList();
 		var land = worked.Where(t => tiles[t] == "Plains" || tiles[t] == "Forest").ToList();
 		Build(g, land[0], "Build town, 30");
 		Build(g, land[1], "Build tower, 30");
@@ -450,13 +451,13 @@ public class WorldMapTests
 		return g;
 	}
 
-	// Taps the button whose line holds the text (or that lies under such a text), at a point of it that no other
+	// Taps the button whose line holds the text (or that lies under such a text's start), at a point of it that no other
 	// enabled button at its depth or nearer covers.
 	static void Press(GameProcess g, string text, int frames = 10)
 	{
 		var buttons = g.Screen.Where(l => l.StartsWith("button")).ToList();
 		var t = Box(g.Screen.FirstOrDefault(l => l.StartsWith("text") && l.Contains(text)) ?? "(0,0 0x0)");
-		string line = buttons.FirstOrDefault(l => l.Contains(text)) ?? buttons.Where(l => Inside(Box(l), t.x + t.w / 2, t.y + t.h / 2)).OrderBy(Depth).FirstOrDefault();
+		string line = buttons.FirstOrDefault(l => l.Contains(text)) ?? buttons.Where(l => Inside(Box(l), t.x + Math.Min(t.w / 2, 20), t.y + t.h / 2)).OrderBy(Depth).FirstOrDefault();
 		Assert.True(line != null, "no button " + text + "\n" + Shown(g));
 		var r = Box(line);
 		var above = buttons.Where(l => l != line && !l.EndsWith("disabled") && Depth(l) <= Depth(line)).Select(Box).ToList();

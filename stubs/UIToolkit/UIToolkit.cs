@@ -24,9 +24,10 @@ public class UISpriteManager : MonoBehaviour
     public UITextureInfo textureInfoForFilename(string filename)
     {
         UITextureInfo info;
-        // Window backgrounds (panel1.png .. panel4.png) are 3.5 times larger, so a window's contents fit in it.
-        float size = filename.Length > 5 && filename.StartsWith("panel") && char.IsDigit(filename[5]) ? PlaceholderSize * 3.5f : PlaceholderSize;
-        info.frame = new Rect(0, 0, size, size);
+        // Window backgrounds (panel1.png .. panel4.png, and the tutorial's TutorialFrame.png) are 3.5 times larger, so a window's contents fit in it.
+        float size = filename.Length > 5 && filename.StartsWith("panel") && char.IsDigit(filename[5]) || filename == "TutorialFrame.png" ? PlaceholderSize * 3.5f : PlaceholderSize;
+        // The name banner is 2.5 times taller, so hung 4% above a portrait screen's top edge it still shows its title.
+        info.frame = new Rect(0, 0, size, filename == "NameFlagMid.png" ? size * 2.5f : size);
         info.uvRect = new UIUVRect(filename);
         return info;
     }
