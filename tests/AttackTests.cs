@@ -2,7 +2,6 @@
 // countdown to the battle, cancelling, refusals without units, a spawned army marching on the city.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -19,7 +18,7 @@ public class AttackTests
 		Assert.True(g.Shows("Cancel attack"));
 		Assert.Equal(weeks.ToString(), Marker(g));
 		g.Do("pause");
-		Assert.Equal(new[] { "0", "0", weeks.ToString(), "0" }, Save(g.DataPath)["attacks"].Split('=').Where((f, i) => i % 2 == 0 || i == 5));
+		Assert.Equal(new[] { "0", "0", weeks.ToString(), "0" }, GameProcess.ReadSave(g.DataPath)["attacks"].Split('=').Where((f, i) => i % 2 == 0 || i == 5));
 		for (int left = weeks - 1; left > 0; left--) {
 			NextWeek(g);
 			Assert.Equal(left.ToString(), Marker(g));
@@ -48,9 +47,9 @@ public class AttackTests
 		Assert.True(g.Shows("\"Next Week\""));
 		Assert.Null(Marker(g));
 		g.Do("pause");
-		Assert.Equal("", Save(g.DataPath)["attacks"]);
+		Assert.Equal("", GameProcess.ReadSave(g.DataPath)["attacks"]);
 		// The army spawned in week 3 took its first step in the battle's week: it has left its nest.
-		string[] army = Save(g.DataPath)["Armies"].Split('|');
+		string[] army = GameProcess.ReadSave(g.DataPath)["Armies"].Split('|');
 		Assert.NotEqual(army[3], army[1]);
 		Assert.Equal(0, g.Quit());
 	}
@@ -66,7 +65,7 @@ public class AttackTests
 		for (int i = 0; i < weeks; i++) NextWeek(g);
 		Assert.False(g.Shows("To Battle"));
 		g.Do("pause");
-		Assert.Equal("", Save(g.DataPath)["attacks"]);
+		Assert.Equal("", GameProcess.ReadSave(g.DataPath)["attacks"]);
 		Assert.Equal(0, g.Quit());
 	}
 
@@ -100,16 +99,16 @@ public class AttackTests
 			Assert.True(++week < 14, "no attack from an army");
 			NextWeek(g);
 			// The army comes from the east, past a portrait screen's edge: while the city is centred, the map is scrolled.
-			if (CityAt(g).x > 250 && !g.Shows("To Battle"))
+			if (g.At("world city").x > 250 && !g.Shows("To Battle"))
 				g.Do("drag 500 640 370 640", "frames 30");
 			var armies = Armies(g);
 			if (week < 3) continue;
-			var (cx, cy) = CityAt(g);
+			var (cx, cy) = g.At("world city");
 			var army = armies.OrderBy(a => Distance(a, cx, cy)).First();
 			int d = Distance(army, cx, cy);
 			Assert.True(last == int.MaxValue || d <= last && d >= last - 1, $"week {week}: {d} tiles after {last}");
 			last = d;
-			Assert.True(TileAt(g, army.x, army.y).Contains("unexplored") == army.hidden, $"week {week}: seen off explored land");
+			Assert.True(g.Tiles()[(army.x, army.y)].Contains("unexplored") == army.hidden, $"week {week}: seen off explored land");
 			if (!army.hidden && d > 0 && !g.Shows("To Battle")) {
 				g.Do($"tap {army.x - 30} {army.y - 30}", "frames 10");
 				seenWeeks.Add(Regex.Match(string.Join("\n", g.Screen), @"arrives in (\d+ \w+)\)").Groups[1].Value);
@@ -120,7 +119,7 @@ public class AttackTests
 		Assert.Equal(new[] { "2 wks", "1 week" }, seenWeeks.TakeLast(2));
 		Assert.True(g.Shows($"An attack from\\nthe monster army\\nhas reached\\n{city}!"));
 		g.Do("pause");
-		Assert.Equal(new[] { "1", "0", "0", "0" }, Save(g.DataPath)["attacks"].Split('=').Where((f, i) => i % 2 == 0 || i == 5));
+		Assert.Equal(new[] { "1", "0", "0", "0" }, GameProcess.ReadSave(g.DataPath)["attacks"].Split('=').Where((f, i) => i % 2 == 0 || i == 5));
 		g.Tap("To Battle", 150);
 		Assert.True(g.Shows("Next turn") && g.Shows("world unit Swordsman hp 6 player"));
 		Assert.Equal(0, g.Quit());
@@ -137,7 +136,7 @@ public class AttackTests
 		for (int i = 0; i < 4 && !g.Shows("City lost"); i++) NextWeek(g);
 		Assert.True(g.Shows($"{city}\\nwas destroyed by a monster\\nnest and your army was defeated!"));
 		g.Do("pause");
-		Assert.Equal("", Save(g.DataPath)["attacks"]);
+		Assert.Equal("", GameProcess.ReadSave(g.DataPath)["attacks"]);
 		g.Tap("\"Ok\"", 30);
 		Assert.True(g.Shows("You have been defeated!"));
 		Assert.Equal(0, g.Quit());
@@ -193,14 +192,14 @@ public class AttackTests
 	{
 		string frame = g.Screen.FirstOrDefault(l => l.Contains("AttackIndicator.png"));
 		if (frame == null) return null;
-		var f = Box(frame);
-		string label = g.Screen.FirstOrDefault(l => l.StartsWith("text") && Inside(f, Box(l).x + Box(l).w / 2, Box(l).y + Box(l).h / 2));
+		var f = GameProcess.Box(frame);
+		string label = g.Screen.FirstOrDefault(l => l.StartsWith("text") && GameProcess.Inside(f, GameProcess.Box(l).x + GameProcess.Box(l).w / 2, GameProcess.Box(l).y + GameProcess.Box(l).h / 2));
 		return Regex.Match(label, "text \"(.*)\"").Groups[1].Value;
 	}
 
 	static (int x, int y) SeenNest(GameProcess g)
 	{
-		return World(g, "nest").Select(p => (p.x, p.y)).First(p => !TileAt(g, p.x, p.y).Contains("unexplored"));
+		return World(g, "nest").Select(p => (p.x, p.y)).First(p => !g.Tiles()[(p.x, p.y)].Contains("unexplored"));
 	}
 
 	static List<(int x, int y, bool hidden)> Armies(GameProcess g) { return World(g, "army"); }
@@ -211,43 +210,10 @@ public class AttackTests
 			.Select(m => (int.Parse(m.Groups[2].Value), int.Parse(m.Groups[3].Value), m.Groups[1].Success)).ToList();
 	}
 
-	static string TileAt(GameProcess g, int x, int y) { return g.Screen.First(l => l.StartsWith("world tile") && l.EndsWith($" at ({x},{y})")); }
-
 	static int Distance((int x, int y, bool hidden) a, int x, int y) { return Math.Max(Math.Abs(a.x - x), Math.Abs(a.y - y)) / 100; }
-
-	static (int x, int y) CityAt(GameProcess g)
-	{
-		var m = g.Screen.Select(l => Regex.Match(l, @"^world city .* at \((-?\d+),(-?\d+)\)")).First(m => m.Success);
-		return (int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value));
-	}
 
 	static string CityName(GameProcess g)
 	{
 		return g.Screen.Select(l => Regex.Match(l, @"^world city (.*) at \(")).First(m => m.Success).Groups[1].Value;
-	}
-
-	static bool Inside((int x, int y, int w, int h) o, int x, int y) { return x >= o.x && x < o.x + o.w && y >= o.y && y < o.y + o.h; }
-
-	static (int x, int y, int w, int h) Box(string line)
-	{
-		var m = Regex.Match(line, @"\((-?\d+),(-?\d+) (-?\d+)x(-?\d+)\)");
-		return (int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value), int.Parse(m.Groups[3].Value), int.Parse(m.Groups[4].Value));
-	}
-
-	// The save store's file: entry count, then each key and value as length and UTF-16 units.
-	static Dictionary<string, string> Save(string dir)
-	{
-		var save = new Dictionary<string, string>();
-		using var r = new BinaryReader(File.OpenRead(Path.Combine(dir, "AdvancedPlayerPrefs.dat")));
-		for (int n = r.ReadInt32(); n > 0; n--)
-			save[Read(r)] = Read(r);
-		return save;
-	}
-
-	static string Read(BinaryReader r)
-	{
-		var c = new char[r.ReadInt32()];
-		for (int i = 0; i < c.Length; i++) c[i] = (char)r.ReadUInt16();
-		return new string(c);
 	}
 }

@@ -2,7 +2,6 @@
 // the rules they rest on. Most battles are saved by hand into a started game and resumed with Continue.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -101,7 +100,7 @@ public class CombatTests
 		g.Tap("Purge only 1 card", 60);
 		Assert.True(!g.Shows("card ") && Hud(g) == "0/3 2/2 8 2 8 11");  // Shift gave a redraw per archer
 		g.Quit();
-		Assert.Equal(10, Read(g.DataPath)["Cards"].Split('|').Length);
+		Assert.Equal(10, GameProcess.ReadSave(g.DataPath)["Cards"].Split('|').Length);
 	}
 
 	[Fact]
@@ -121,7 +120,7 @@ public class CombatTests
 		Assert.True(All(g, "unit Monster_Swordsman hp 1", "unit Monster_SuperSwordsman hp 3", "unit Archer hp 2", "unit Cavalry hp 4", "card Valor", "Next turn"));
 		Assert.Equal("2/2 0/2 6 1 6 9", Hud(g));  // Tactics keeps the hand; each base lost 2
 		g.Quit();
-		Assert.Equal("1", Read(g.DataPath)["combat"].Split('+')[6]);  // a strife card for the first hit on the city
+		Assert.Equal("1", GameProcess.ReadSave(g.DataPath)["combat"].Split('+')[6]);  // a strife card for the first hit on the city
 	}
 
 	[Fact]
@@ -170,7 +169,7 @@ public class CombatTests
 		g.Tap("ContinueBtn.png", 90);
 		Assert.True(All(g, "unit Archer hp 3 player", "card Strife") && Hud(g) == "1/2 0/2 8 0 8 11");
 		g.Quit();
-		Assert.Equal("True", Read(g.DataPath)["battleZoom"]);
+		Assert.Equal("True", GameProcess.ReadSave(g.DataPath)["battleZoom"]);
 	}
 
 	[Fact]
@@ -188,7 +187,7 @@ public class CombatTests
 		Assert.True(All(g, "Enemy destroyed", "\"1/6\""));
 		g.Tap("\"Ok\"");
 		g.Quit();
-		var save = Read(g.DataPath);
+		var save = GameProcess.ReadSave(g.DataPath);
 		Assert.Equal("10 1 ", save["victoryPoints"] + " " + save["gems"] + " " + save["combat"]);
 	}
 
@@ -201,7 +200,7 @@ public class CombatTests
 		g.Tap("End Battle", 150);
 		Assert.True(All(g, "Next Week", "\"1/6\""));
 		g.Quit();
-		Assert.Equal(9, Read(g.DataPath)["Cards"].Split('|').Count(c => c.Substring(2, 2) == "18"));
+		Assert.Equal(9, GameProcess.ReadSave(g.DataPath)["Cards"].Split('|').Count(c => c.Substring(2, 2) == "18"));
 	}
 
 	[Fact]
@@ -258,19 +257,10 @@ public class CombatTests
 		return g.DataPath;
 	});
 
-	// That game with its save changed (the save store's file: a count, then keys and values as length and UTF-16 units), continued.
+	// That game with its save changed, continued.
 	static GameProcess Continue(Action<Dictionary<string, string>> change)
 	{
-		var save = Read(Launched.Value);
-		change(save);
-		var g = new GameProcess(GameProcess.NewDataPath());
-		using (var w = new BinaryWriter(File.Create(Path.Combine(g.DataPath, SaveFile)))) {
-			w.Write(save.Count);
-			foreach (string s in save.SelectMany(p => new[] { p.Key, p.Value })) {
-				w.Write(s.Length);
-				foreach (char c in s) w.Write((ushort)c);
-			}
-		}
+		var g = new GameProcess(GameProcess.CopyData(Launched.Value, change));
 		g.Do("frames 90");
 		g.Tap("ContinueBtn.png", 90);
 		return g;
@@ -305,7 +295,7 @@ public class CombatTests
 
 	static bool All(GameProcess g, params string[] texts) => texts.All(g.Shows);
 
-	static string Pos(GameProcess g, string unit) => Regex.Replace(g.Screen.First(l => l.Contains("unit " + unit)), @".* at \((-?\d+),(-?\d+)\)", "$1 $2");
+	static string Pos(GameProcess g, string unit) { var p = g.At("world unit " + unit); return p.x + " " + p.y; }
 
 	static float[] Points(params string[] points) => string.Join(" ", points).Split(' ').Select(float.Parse).ToArray();
 
@@ -331,15 +321,4 @@ public class CombatTests
 		return string.Join(" ", Find("^text \\((\\d+).* text \"(\\d/\\d)\"$").Concat(new[] { piles[0], piles[^1] }).Concat(Find(@"end zone hp (?=\d+ at \((\d+))(\d+)")));
 	}
 	static int EnemyHP(GameProcess g) => g.Screen.Select(l => Regex.Match(l, @"hp (\d+) enemy")).Where(m => m.Success).Sum(m => int.Parse(m.Groups[1].Value));
-
-	const string SaveFile = "AdvancedPlayerPrefs.dat";
-
-	static Dictionary<string, string> Read(string dir)
-	{
-		using var r = new BinaryReader(File.OpenRead(Path.Combine(dir, SaveFile)));
-		string Next() => new string(Enumerable.Range(0, r.ReadInt32()).Select(_ => (char)r.ReadUInt16()).ToArray());
-		var save = new Dictionary<string, string>();
-		for (int n = r.ReadInt32(); n > 0; n--) save[Next()] = Next();
-		return save;
-	}
 }

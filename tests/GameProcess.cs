@@ -62,13 +62,103 @@ public sealed class GameProcess : IDisposable
 	{
 		string line = Screen.FirstOrDefault(l => l.Contains(text) && !l.StartsWith("world"));
 		Assert.True(line != null, "not on screen: " + text + "\n" + string.Join("\n", Screen));
-		Match m = Regex.Match(line, @"\((-?\d+),(-?\d+) (\d+)x(\d+)\)");
-		int x = int.Parse(m.Groups[1].Value), y = int.Parse(m.Groups[2].Value);
-		int w = int.Parse(m.Groups[3].Value), h = int.Parse(m.Groups[4].Value);
-		return (x + w / 2) + " " + (y + h / 2);
+		var b = Box(line);
+		return (b.x + b.w / 2) + " " + (b.y + b.h / 2);
 	}
 
 	public List<string> Tap(string text, int frames = 30) { return Do("tap " + Centre(text), "frames " + frames); }
+
+	// Taps the button whose line holds the text (or that lies under such a text's start), at a point of it that no other
+	// enabled button at its depth or nearer covers.
+	public List<string> Press(string text, int frames = 30)
+	{
+		var buttons = Screen.Where(l => l.StartsWith("button")).ToList();
+		var t = Box(Screen.FirstOrDefault(l => l.StartsWith("text") && l.Contains(text)) ?? "(0,0 0x0)");
+		string line = buttons.FirstOrDefault(l => l.Contains(text)) ?? buttons.Where(l => Inside(Box(l), t.x + Math.Min(t.w / 2, 20), t.y + t.h / 2)).OrderBy(Depth).FirstOrDefault();
+		Assert.True(line != null, "no button " + text + "\n" + Shown());
+		var r = Box(line);
+		var above = buttons.Where(l => l != line && !l.EndsWith("disabled") && Depth(l) <= Depth(line)).Select(Box).ToList();
+		var points = Enumerable.Range(0, r.h / 6).SelectMany(j => Enumerable.Range(0, r.w / 6).Select(i => (x: Math.Max(r.x, 0) + 3 + 6 * i, y: Math.Max(r.y, 0) + 3 + 6 * j)));
+		var p = points.Where(q => !above.Any(o => Inside(o, q.x, q.y))).DefaultIfEmpty((x: r.x + r.w / 2, y: r.y + r.h / 2)).First();
+		return Do($"tap {p.x} {p.y}", "frames " + frames);
+	}
+
+	public void See(params string[] texts)
+	{
+		foreach (string text in texts)
+			Assert.True(Shows(text), "not on screen: " + text + "\n" + Shown());
+	}
+
+	// The screen without the world's tiles, for messages.
+	string Shown() { return string.Join("\n", Screen.Where(l => !l.StartsWith("world tile"))); }
+
+	// The screen positions of the world objects whose line starts with the text, e.g. "world city" or "world unit Archer".
+	public List<(int x, int y)> Positions(string start)
+	{
+		return Screen.Where(l => l.StartsWith(start)).Select(l => Regex.Match(l, @"at \((-?\d+),(-?\d+)\)$"))
+			.Select(m => (int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value))).ToList();
+	}
+
+	public (int x, int y) At(string start) { return Positions(start).First(); }
+
+	// Screen position → terrain ("Plains", "Forest unexplored", ...) of the world tiles on screen.
+	public Dictionary<(int x, int y), string> Tiles()
+	{
+		return Screen.Select(l => Regex.Match(l, @"^world tile (.+) at \((-?\d+),(-?\d+)\)")).Where(m => m.Success)
+			.ToDictionary(m => (int.Parse(m.Groups[2].Value), int.Parse(m.Groups[3].Value)), m => m.Groups[1].Value);
+	}
+
+	// An item's rectangle on screen, from its line: "(x,y wxh)".
+	public static (int x, int y, int w, int h) Box(string line)
+	{
+		var m = Regex.Match(line, @"\((-?\d+),(-?\d+) (-?\d+)x(-?\d+)\)");
+		return (int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value), int.Parse(m.Groups[3].Value), int.Parse(m.Groups[4].Value));
+	}
+
+	public static bool Inside((int x, int y, int w, int h) o, int x, int y) { return x >= o.x && x < o.x + o.w && y >= o.y && y < o.y + o.h; }
+
+	static float Depth(string line) { return float.Parse(Regex.Match(line, @"depth (-?[\d.]+)").Groups[1].Value); }
+
+	public static string SavePath(string dir) { return Path.Combine(dir, "AdvancedPlayerPrefs.dat"); }
+
+	// The save store's file: the entry count, then each key and value as a length and UTF-16 units.
+	public static Dictionary<string, string> ReadSave(string dir)
+	{
+		using var r = new BinaryReader(File.OpenRead(SavePath(dir)));
+		Func<string> read = () => new string(Enumerable.Range(0, r.ReadInt32()).Select(i => (char)r.ReadUInt16()).ToArray());
+		var save = new Dictionary<string, string>();
+		for (int n = r.ReadInt32(); n > 0; n--)
+			save.Add(read(), read());
+		return save;
+	}
+
+	// Writes the save; with halfKey, one more entry follows, that key's value cut off halfway (as a program stopped while writing leaves it).
+	public static void WriteSave(string dir, Dictionary<string, string> save, string halfKey = null)
+	{
+		using var w = new BinaryWriter(File.Create(SavePath(dir)));
+		w.Write(save.Count + (halfKey == null ? 0 : 1));
+		var texts = save.SelectMany(p => new[] { p.Key, p.Value }).ToList();
+		if (halfKey != null) texts.AddRange(new[] { halfKey, save[halfKey] });
+		for (int i = 0; i < texts.Count; i++) {
+			bool half = halfKey != null && i == texts.Count - 1;
+			w.Write(texts[i].Length);
+			foreach (char c in half ? texts[i].Substring(0, texts[i].Length / 2) : texts[i]) w.Write((ushort)c);
+		}
+	}
+
+	// A copy of a data folder; with a change, its save is read, changed and written back.
+	public static string CopyData(string dir, Action<Dictionary<string, string>> change = null)
+	{
+		string copy = NewDataPath();
+		foreach (string file in Directory.GetFiles(dir))
+			File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
+		if (change != null) {
+			var save = ReadSave(copy);
+			change(save);
+			WriteSave(copy, save);
+		}
+		return copy;
+	}
 
 	public int Quit()
 	{
