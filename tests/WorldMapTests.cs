@@ -24,6 +24,8 @@ public class WorldMapTests
 		g.See(Q("5/week"), Q("0/week"));
 		g.Do("drag 360 700 160 600", "frames 15");
 		Assert.True(g.At("world city").x < cx - 150 && g.At("world city").y < cy - 50);
+		for (int i = 0; i < 4; i++) g.Do("drag 200 300 700 1200", "frames 30");
+		Assert.Contains(g.Tiles().Keys, t => Math.Abs(t.x - 360) <= 60 && Math.Abs(t.y - 640) <= 60);
 		g.Press("CityBtn1.png", 30);
 		Assert.Equal((360, 640), g.At("world city"));
 		g.See("View City", Q("2/week"));
@@ -50,6 +52,7 @@ public class WorldMapTests
 		g.Press(Q("Cancel"), 10);
 		Assert.False(g.Shows("text \"2\""));
 		g.Press("Next Week", 90);
+		Assert.False(g.Shows("TutorialFrame.png"));
 		g.See("Expansions", "Free explore", "Settler", "Material influx", Q($"{110 + income}"));
 		g.Press("Expansions", 10);
 		g.See("Choose building", "Training Grounds", "Shaman's Hut", "UpgradeBtn2.png disabled");
@@ -221,7 +224,7 @@ public class WorldMapTests
 	[Fact]
 	public void CityWithThreeBuildingsThrowsAFeastOrIsAbandonedForASettlerLeavingRuins()
 	{
-		using var g = Continue(s => { SetCity(s, 99, "Grounds/Farm/Longhouse"); s["material"] = "200"; });
+		using var g = Continue(s => { SetCity(s, 99, "Grounds/Farm/Longhouse"); s["material"] = "200"; s["victoryPoints"] = "23"; });
 		g.Press("Next Week", 90);
 		g.See("Throw feast", "Can't abandon; this is your only city!", @"At maximum\nmaterials");
 		g.Press("At maximum", 10);
@@ -229,7 +232,12 @@ public class WorldMapTests
 		g.Press("Throw feast", 60);
 		Assert.False(g.Shows("Throw feast"));
 		var save = Quit(g);
-		Assert.Equal(("2", "200"), (save["victoryPoints"], save["material"]));
+		Assert.Equal(("25", "200"), (save["victoryPoints"], save["material"]));
+		Assert.Contains("achievement_25_victory_points=True", save["achievements"]);
+		using (var again = new GameProcess(g.DataPath)) {
+			again.Do("frames 30");
+			Assert.Contains("achievement_25_victory_points=True", Quit(again)["achievements"]);
+		}
 		Assert.EndsWith("+1", save["Cities"]);
 		using var g2 = Continue(s => { SetCity(s, 99, "Grounds/Farm/Longhouse"); s["Cities"] += "|Stonebridge+0+0+24+0+6+22,17,0++Player+largeCross+0+0"; });
 		g2.Press("Next Week", 90);
