@@ -191,11 +191,6 @@ public static class Scene
         GameObject go = (GameObject)Object.Instantiate(Resources.Load("prefabs/tile"), new Vector3(i * 100f * pr, j * 100f * pr, 0f), Quaternion.Euler(90, 180, 0));
         go.transform.localScale = new Vector3(10f * pr, 1f, 10f * pr);
         Tile tile = go.GetComponent<Tile>();
-        tile.layer1 = go.transform.Find("layer1").gameObject;
-        tile.layer2 = go.transform.Find("layer2").gameObject;
-        tile.layer3 = go.transform.Find("layer3").gameObject;
-        tile.layer4 = go.transform.Find("layer4").gameObject;
-        tile.layer5 = go.transform.Find("layer5").gameObject;
         tile.tileArrayCoordinates = new Vector3(i, j, 0f);
         tile.currentType = TuningParameters.Type.Water;
         tile.explored = false;
