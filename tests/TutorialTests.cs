@@ -15,20 +15,23 @@ public class TutorialTests
 		game.Tap("\"Start\"", 30);
 		game.See("Ah, my lord, you are here!");
 		Continue(game, 4);
+		Hint(game, "Tap the Next Week button\\nto advance a week");
 		game.Tap("\"Next Week\"", 60);
 		game.See("Every week, your city gathers");
 		Continue(game, 3);
 		game.See("The stockpile has a limit");
 		game.See("Arrow1.png");
 		Continue(game, 2);
+		Hint(game, "Tap on the tile\\nand then tap Explore");
 		var city = game.At("world city");
 		TapAt(game, city.x + 200, city.y + 400);
-		game.Tap("Explore", 45);
+		game.Tap("\"Explore", 45);
 		game.See("You can only explore at the edge");
 		Continue(game, 1);
 		game.Tap("\"Next Week\"", 60);
 		game.See("The city is now ready for an upgrade!");
 		Continue(game, 2);
+		Hint(game, "Select Expansions.");
 		game.Tap("UpgradeBtn1.png");
 		game.See("Training Grounds");
 		game.Tap("UpgradeBtn2.png", 45);
@@ -61,9 +64,11 @@ public class TutorialTests
 		game.See("Ah, glorious combat!");
 		game.See("unit Monster_Archer hp 1 enemy");
 		Continue(game, 3);
-		game.Tap("Next turn", 120);
+		Hint(game, "\"Tap Next turn\"");
+		game.Tap("\"Next turn", 120);
 		game.See("Simply charging forward");
 		Continue(game, 2);
+		Hint(game, "Tap and then play the\\nCavalry Move card");
 		game.Tap("card Grit");
 		Assert.False(game.Shows("\"Play\""));
 		game.Tap("card Mounted_move");
@@ -76,7 +81,7 @@ public class TutorialTests
 		TapAt(game, (cavalry.x + enemy.x) / 2, enemy.y, 45);  // two columns on, in the enemy archer's row
 		game.See("You have commanded, spent the");
 		Continue(game, 2);
-		game.Tap("Next turn", 150);
+		game.Tap("\"Next turn", 150);
 		game.See("Spectacular! Glorious!");
 		Assert.False(game.Shows("Monster_Archer"));
 		Continue(game, 1);
@@ -89,7 +94,7 @@ public class TutorialTests
 		game.See("He will not move, sire");
 		game.See("CombatPanel.png");
 		Continue(game, 1);
-		game.Tap("Next turn", 150);
+		game.Tap("\"Next turn", 150);
 		game.See("Card bonus: 1       25");
 		game.Tap("Choose spoils", 30);
 		game.See("Your first victory!");
@@ -97,12 +102,14 @@ public class TutorialTests
 		game.Tap("Select card", 60);
 		game.See("We've won Victory points");
 		Continue(game, 2);
+		Hint(game, "Select the mountain near your\\ncity and build a mine");
 		var second = Nearest(game, "world city");
 		var mine = Near(game, "world tile Mountains", second, 100).OrderBy(p => p.y - 1000 * p.x).First();
 		TapAt(game, mine.x, mine.y);
 		game.Tap("Build mine", 30);
 		game.See("it will be ready.");
 		Continue(game, 1);
+		Hint(game, "Open the deck window");
 		game.Tap("DeckBtn.png", 30);
 		game.See("card Bounty");
 		game.Tap("\"Close\"", 30);
@@ -113,11 +120,13 @@ public class TutorialTests
 		city = Nearest(game, "world city");
 		string first = game.Screen.First(l => l.StartsWith("world city") && l.EndsWith("at (" + city.x + "," + city.y + ")"));
 		TapAt(game, city.x - 40, city.y + 25);
-		game.Tap("View City", 30);
+		game.Tap("\"View City", 30);
 		game.See("text \"Cancel\" disabled");
+		Hint(game, "Now abandon your city");
 		game.Tap("\"Abandon\"", 30);
 		game.Tap("\"Ok\"", 45);
 		Assert.DoesNotContain(first, game.Screen);
+		Hint(game, "Build a new city somewhere");
 		foreach (var tile in Near(game, "world tile Plains", city, 300).Where(p => Math.Abs(p.x - city.x) + Math.Abs(p.y - city.y) >= 300)) {
 			TapAt(game, tile.x, tile.y);
 			if (game.Shows("text \"Found city")) break;
@@ -158,7 +167,7 @@ public class TutorialTests
 		Continue(game, 5);
 		game.See("Arrow1.png");
 		TapAt(game, city.x + 200, city.y + 400);
-		game.See("Explore");
+		game.See("\"Explore");
 		Assert.False(game.Shows("\"Next Week\""));
 		game.Tap("panelBG.png");
 		game.Tap("Main Menu", 45);
@@ -173,6 +182,13 @@ public class TutorialTests
 	static void Continue(GameProcess game, int times)
 	{
 		for (int i = 0; i < times; i++) game.Tap("\"Continue\"", 8);
+	}
+
+	// The tutorial's hint shows whole, below the screen's top edge (its panel hangs from above it).
+	static void Hint(GameProcess game, string text)
+	{
+		string line = game.Screen.FirstOrDefault(l => l.StartsWith("text") && l.Contains(text));
+		Assert.True(line != null && GameProcess.Box(line).y >= 0, "hint not on screen whole: " + text + "\n" + line);
 	}
 
 	static void TapAt(GameProcess game, int x, int y, int frames = 30) { game.Do("tap " + x + " " + y, "frames " + frames); }

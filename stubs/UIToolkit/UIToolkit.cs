@@ -24,8 +24,10 @@ public class UISpriteManager : MonoBehaviour
     public UITextureInfo textureInfoForFilename(string filename)
     {
         UITextureInfo info;
-        // Window backgrounds (panel1.png .. panel4.png, and the tutorial's TutorialFrame.png) are 3.5 times larger, so a window's contents fit in it.
-        float size = filename.Length > 5 && filename.StartsWith("panel") && char.IsDigit(filename[5]) || filename == "TutorialFrame.png" ? PlaceholderSize * 3.5f : PlaceholderSize;
+        // Window backgrounds (panel1.png .. panel4.png) are 10.5 times larger: the tutorial's hint panel hangs from above a
+        // portrait screen's top edge and only its lower part, with the hint (up to 2 lines at a short hint's height), shows;
+        // the widest window (1.3 times) still fits 720 pixels. The tutorial's TutorialFrame.png is 3.5 times larger.
+        float size = filename.Length > 5 && filename.StartsWith("panel") && char.IsDigit(filename[5]) ? PlaceholderSize * 10.5f : filename == "TutorialFrame.png" ? PlaceholderSize * 3.5f : PlaceholderSize;
         // The name banner is 2.5 times taller, so hung 4% above a portrait screen's top edge it still shows its title.
         info.frame = new Rect(0, 0, size, filename == "NameFlagMid.png" ? size * 2.5f : size);
         info.uvRect = new UIUVRect(filename);
