@@ -11,7 +11,7 @@ public class AttackTests
 	[Fact]
 	public void AnOrderCountsDownWeekByWeekToTheBattlePromptAndToBattleStartsTheCombat()
 	{
-		using var g = NewGame();
+		using var g = GameProcess.NewGame(true);
 		string city = CityName(g);
 		int weeks = OrderAgainstNest(g);
 		Assert.True(weeks >= 2, "a nest next to the city");
@@ -20,10 +20,10 @@ public class AttackTests
 		g.Do("pause");
 		Assert.Equal(new[] { "0", "0", weeks.ToString(), "0" }, GameProcess.ReadSave(g.DataPath)["attacks"].Split('=').Where((f, i) => i % 2 == 0 || i == 5));
 		for (int left = weeks - 1; left > 0; left--) {
-			NextWeek(g);
+			g.NextWeek();
 			Assert.Equal(left.ToString(), Marker(g));
 		}
-		NextWeek(g);
+		g.NextWeek();
 		Assert.True(g.Shows("\"Battle\"") && g.Shows($"An attack from\\n{city}\\nhas reached\\nthe monster nest!"));
 		Assert.Null(Marker(g));
 		g.Tap("To Battle", 150);
@@ -34,10 +34,10 @@ public class AttackTests
 	[Fact]
 	public void AfterTheBattleTheOrderIsGoneAndTheWeeksGoOn()
 	{
-		using var g = NewGame();
-		NextWeek(g);
+		using var g = GameProcess.NewGame(true);
+		g.NextWeek();
 		int weeks = OrderAgainstNest(g);
-		for (int i = 0; i < weeks; i++) NextWeek(g);
+		for (int i = 0; i < weeks; i++) g.NextWeek();
 		g.Tap("To Battle", 150);
 		for (int i = 0; i < 60 && !g.Shows("End Battle") && !g.Shows("Choose spoils"); i++)
 			if (g.Shows("Next turn")) g.Tap("ArmyPanelBtn3.png", 30); else g.Do("frames 30");
@@ -57,12 +57,12 @@ public class AttackTests
 	[Fact]
 	public void ACancelledOrderNeverReachesItsTarget()
 	{
-		using var g = NewGame();
+		using var g = GameProcess.NewGame(true);
 		int weeks = OrderAgainstNest(g);
 		g.Tap("Cancel attack");
 		Assert.True(g.Shows($"Launch Attack\\n(arrives in {weeks} wks)"));
 		Assert.Null(Marker(g));
-		for (int i = 0; i < weeks; i++) NextWeek(g);
+		for (int i = 0; i < weeks; i++) g.NextWeek();
 		Assert.False(g.Shows("To Battle"));
 		g.Do("pause");
 		Assert.Equal("", GameProcess.ReadSave(g.DataPath)["attacks"]);
@@ -72,12 +72,12 @@ public class AttackTests
 	[Fact]
 	public void WithoutUnitsAnOrderIsCancelledAndNoNewOneCanBeGiven()
 	{
-		using var g = NewGame();
+		using var g = GameProcess.NewGame(true);
 		string city = CityName(g);
 		int weeks = OrderAgainstNest(g);
 		DisbandAll(g);
 		Assert.True(g.Shows("\"0/6\""));
-		for (int i = 0; i < weeks; i++) NextWeek(g);
+		for (int i = 0; i < weeks; i++) g.NextWeek();
 		Assert.True(g.Shows("Attack cancelled") && g.Shows($"The attack from\\n{city}\\nhas been cancelled due\\nto a lack of units."));
 		g.Tap("\"Ok\"", 30);
 		var nest = SeenNest(g);
@@ -91,13 +91,13 @@ public class AttackTests
 	[Fact]
 	public void ASpawnedArmyMarchesOnTheCityUnseenUntilExploredLandAndAttacksIt()
 	{
-		using var g = NewGame();
+		using var g = GameProcess.NewGame(true);
 		string city = CityName(g);
 		var seenWeeks = new List<string>();
 		int last = int.MaxValue, week = 1;
 		while (!g.Shows("To Battle")) {
 			Assert.True(++week < 14, "no attack from an army");
-			NextWeek(g);
+			g.NextWeek();
 			// The army comes from the east, past a portrait screen's edge: while the city is centred, the map is scrolled.
 			if (g.At("world city").x > 250 && !g.Shows("To Battle"))
 				g.Do("drag 500 640 370 640", "frames 30");
@@ -128,12 +128,12 @@ public class AttackTests
 	[Fact]
 	public void ALostCityTakesItsOrdersWithIt()
 	{
-		using var g = NewGame();
+		using var g = GameProcess.NewGame(true);
 		string city = CityName(g);
-		for (int week = 1; week < 7; week++) NextWeek(g);
+		for (int week = 1; week < 7; week++) g.NextWeek();
 		Assert.Equal(3, OrderAgainstNest(g));
 		DisbandAll(g);
-		for (int i = 0; i < 4 && !g.Shows("City lost"); i++) NextWeek(g);
+		for (int i = 0; i < 4 && !g.Shows("City lost"); i++) g.NextWeek();
 		Assert.True(g.Shows($"{city}\\nwas destroyed by a monster\\nnest and your army was defeated!"));
 		g.Do("pause");
 		Assert.Equal("", GameProcess.ReadSave(g.DataPath)["attacks"]);
@@ -144,28 +144,7 @@ public class AttackTests
 
 	// ---- helpers ----
 
-	// New game as the player starts it (no tutorial, first emperor), the starting city named: the map is up.
-	static GameProcess NewGame()
-	{
-		var g = new GameProcess();
-		g.Do("frames 30");
-		g.Tap("NewGameBtn.png");
-		if (g.Shows("Are you sure"))
-			g.Tap("\"Yes\"");
-		g.Tap("Choose Emperor", 60);
-		g.Tap("\"Start\"", 90);
-		return g;
-	}
 
-	// Next Week; a city upgrade window that opens is answered with material, or a settler at the cap.
-	static void NextWeek(GameProcess g)
-	{
-		g.Tap("\"Next Week\"", 90);
-		if (g.Shows("Material influx\\nget"))
-			g.Tap("Material influx", 90);
-		else if (g.Shows("At maximum"))
-			g.Tap("text \"Settler\"", 90);
-	}
 
 	// Selects the nest on explored land and launches the attack; returns the weeks it said it takes.
 	static int OrderAgainstNest(GameProcess g)

@@ -83,6 +83,31 @@ public sealed class GameProcess : IDisposable
 		return Do($"tap {p.x} {p.y}", "frames " + frames);
 	}
 
+	// A new game as the player starts it: New game, Yes where it asks about the tutorial, Choose Emperor; the starting city
+	// window is up, or with start its Start is pressed and the map is up.
+	public static GameProcess NewGame(bool start = false)
+	{
+		var g = new GameProcess();
+		g.Do("frames 30");
+		g.Press("NewGameBtn.png");
+		if (g.Shows("Are you sure"))
+			g.Press("\"Yes\"", 60);
+		g.Press("Choose Emperor", 90);
+		if (start)
+			g.Press("\"Start\"", 90);
+		return g;
+	}
+
+	// Next Week; a city upgrade window that opens is answered with material, or a settler at the cap.
+	public void NextWeek()
+	{
+		Press("Next Week", 150);
+		if (Shows("Material influx"))
+			Press("Material influx", 90);
+		else if (Shows("At maximum"))
+			Tap("\"Settler\"", 90);
+	}
+
 	public void See(params string[] texts)
 	{
 		foreach (string text in texts)

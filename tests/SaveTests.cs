@@ -21,14 +21,14 @@ public class SaveTests
 	{
 		List<string> left;
 		string dir;
-		using (var g = NewGame())
+		using (var g = GameProcess.NewGame(true))
 		{
 			// The far nest's army comes into the narrow view in the fifth week.
-			for (int i = 0; i < 3; i++) NextWeek(g);
+			for (int i = 0; i < 3; i++) g.NextWeek();
 			g.Do("tap 60 440", "frames 30");
 			g.Press("Launch Attack", 60);
-			NextWeek(g);
-			NextWeek(g);
+			g.NextWeek();
+			g.NextWeek();
 			left = g.Do("tap 360 640", "frames 30");
 			Assert.True(g.Shows("AttackIndicator.png") && g.Shows("world army"));
 			g.Do("pause");
@@ -43,9 +43,9 @@ public class SaveTests
 	{
 		List<string> left;
 		string dir;
-		using (var g = NewGame())
+		using (var g = GameProcess.NewGame(true))
 		{
-			NextWeek(g);
+			g.NextWeek();
 			g.Do("tap 260 740", "frames 30");
 			g.Press("Build mine");
 			g.Do("tap 560 640", "frames 30");
@@ -66,12 +66,12 @@ public class SaveTests
 	{
 		List<string> left;
 		string dir;
-		using (var g = NewGame())
+		using (var g = GameProcess.NewGame(true))
 		{
-			NextWeek(g);
+			g.NextWeek();
 			g.Do("tap 60 440", "frames 30");
 			g.Press("Launch Attack", 60);
-			for (int i = 0; i < 3; i++) NextWeek(g);
+			for (int i = 0; i < 3; i++) g.NextWeek();
 			g.Press("To Battle", 150);
 			g.Press("ArmyPanelBtn3.png", 300);
 			g.Press("ZoomBtn.png", 150);
@@ -145,8 +145,8 @@ public class SaveTests
 	// Main Menu; with the screen it showed.
 	static readonly Lazy<(string dir, List<string> left)> leftByMenu = new Lazy<(string, List<string>)>(() =>
 	{
-		using var g = NewGame();
-		NextWeek(g);
+		using var g = GameProcess.NewGame(true);
+		g.NextWeek();
 		var left = g.Do("tap 360 640", "frames 30");
 		g.Press("panelBG.png");
 		g.Press("Main Menu", 60);
@@ -154,26 +154,7 @@ public class SaveTests
 		return (g.DataPath, left);
 	});
 
-	static GameProcess NewGame()
-	{
-		var g = new GameProcess();
-		g.Do("frames 90");
-		g.Press("NewGameBtn.png");
-		g.Press("\"Yes\"", 60);
-		g.Press("Choose Emperor", 90);
-		g.Press("\"Start\"", 90);
-		return g;
-	}
 
-	// Next Week, taking the material (or at the cap a settler) when the city grows.
-	static void NextWeek(GameProcess g)
-	{
-		g.Press("Next Week", 150);
-		if (g.Shows("Material influx"))
-			g.Press("Material influx", 60);
-		else if (g.Shows("At maximum"))
-			g.Tap("\"Settler\"", 60);
-	}
 
 	static GameProcess Continue(string dir, int frames = 150)
 	{

@@ -13,7 +13,7 @@ public class WorldMapTests
 	[Fact]
 	public void StartingCityHudCityBarAndNestBar()
 	{
-		using var g = NewGame();
+		using var g = GameProcess.NewGame();
 		g.See("Starting city", "Name your starting city:");
 		string name = Regex.Match(string.Join("\n", g.Screen), "\"- (.+) -\"").Groups[1].Value;
 		g.Press(Q("Start"), 10);
@@ -44,7 +44,7 @@ public class WorldMapTests
 	[Fact]
 	public void NextWeekGathersGrowsTheCityAndItsFirstBuildingTrainsAWarrior()
 	{
-		using var g = NewGame();
+		using var g = GameProcess.NewGame();
 		g.Press(Q("Start"), 10);
 		g.Press("CityBtn1.png", 30);
 		g.Press("CityBtn1.png", 30);
@@ -69,7 +69,7 @@ public class WorldMapTests
 	[Fact]
 	public void ExploringRevealsLandAndASettlerFoundsASecondCityThatCanBeAbandoned()
 	{
-		using var g = NewGame();
+		using var g = GameProcess.NewGame();
 		g.Press(Q("Start"), 10);
 		var (cx, cy) = g.At("world city");
 		var tiles = g.Tiles();
@@ -106,7 +106,7 @@ public class WorldMapTests
 	[Fact]
 	public void MinesTownsAndTowersAreBuiltOnWorkedLandAndCountDown()
 	{
-		using var g = NewGame();
+		using var g = GameProcess.NewGame();
 		g.Press(Q("Start"), 10);
 		var (tiles, worked) = WorkedTiles(g);
 		var mountain = worked.First(t => tiles[t] == "Mountains");
@@ -133,7 +133,7 @@ public class WorldMapTests
 	[Fact]
 	public void ArmyDeckEmperorAndPauseWindows()
 	{
-		using var g = NewGame();
+		using var g = GameProcess.NewGame();
 		g.Press(Q("Start"), 10);
 		g.Press("ArmyBtn.png", 10);
 		g.See("Your Army");
@@ -278,7 +278,7 @@ public class WorldMapTests
 	[Fact]
 	public void LosingTheLastCityInABattleIsADefeat()
 	{
-		using (var g = NewGame())
+		using (var g = GameProcess.NewGame())
 		{
 			g.Press(Q("Start"), 10);
 			bool lost = false;
@@ -391,22 +391,11 @@ public class WorldMapTests
 		return GameProcess.ReadSave(g.DataPath);
 	}
 
-	// New game as the player starts it: New game, Yes (no tutorial), Choose Emperor; the starting city window is up.
-	static GameProcess NewGame()
-	{
-		var g = new GameProcess();
-		g.Do("frames 30");
-		g.Press("NewGameBtn.png", 10);
-		if (g.Shows("Are you sure"))
-			g.Press(Q("Yes"), 10);
-		g.Press("Choose Emperor", 60);
-		return g;
-	}
 
 	// A started game (new game, Start, quit) that the tests copy and change.
 	static readonly Lazy<string> started = new Lazy<string>(() =>
 	{
-		using var g = NewGame();
+		using var g = GameProcess.NewGame();
 		g.Press(Q("Start"), 10);
 		return Quit(g) != null ? g.DataPath : null;
 	});
