@@ -17,11 +17,14 @@ public class AttackManager
 	// The tile each army steps to this week, planned by UpdateArmies and walked by MoveArmies.
 	private Dictionary<Army, Tile> plannedSteps = new Dictionary<Army, Tile>();
 	
+	// Set when this week's steps start to be walked, so they are walked once.
+	private bool stepsWalked;
+	
 	// Weeks a new army waits on its nest before it starts to march.
-	private const int SpawnWaitTurns = 1;
+	private const int SPAWN_WAIT_TURNS = 1;
 	
 	// Seconds an army takes for one step.
-	private const float StepSeconds = 1f;
+	private const float STEP_SECONDS = 1f;
 	
 	public static AttackManager Instance()
 	{
@@ -209,7 +212,7 @@ public class AttackManager
 	/// </summary>
 	public Army AddArmy(MonsterNest nest, int size, bool newSpawn)
 	{
-		Army army = this.AddArmy(nest, null, TileOf(nest), null, SpawnWaitTurns, size);
+		Army army = this.AddArmy(nest, null, TileOf(nest), null, SPAWN_WAIT_TURNS, size);
 		if (newSpawn)
 		{
 			Profile.armySpawnCounter++;
@@ -219,18 +222,7 @@ public class AttackManager
 	
 	public Army AddArmy(MonsterNest nest, List<UnitOutOfCombat> units, Tile start, Tile target, int waitTurns)
 	{
-		Army army = this.AddArmy(nest, units, start, target, waitTurns, 0);
-		// A map rebuilt in the middle of a week (after a battle) keeps the step its old army had planned.
-		foreach (KeyValuePair<Army, Tile> step in this.plannedSteps)
-		{
-			if (step.Key == null && step.Key.currentTile.tileArrayCoordinates == start.tileArrayCoordinates)
-			{
-				this.plannedSteps.Remove(step.Key);
-				this.plannedSteps[army] = LevelState.mapTiles[(int)step.Value.tileArrayCoordinates.x, (int)step.Value.tileArrayCoordinates.y];
-				break;
-			}
-		}
-		return army;
+		return this.AddArmy(nest, units, start, target, waitTurns, 0);
 	}
 	
 	private Army AddArmy(MonsterNest nest, List<UnitOutOfCombat> units, Tile start, Tile target, int waitTurns, int extraUnits)
@@ -259,6 +251,7 @@ public class AttackManager
 	public void UpdateArmies(List<City> playerCities)
 	{
 		this.plannedSteps.Clear();
+		this.stepsWalked = false;
 		foreach (Army army in this.monsterArmies)
 		{
 			if (army.WaitTurnsBeforeMove > 0)
@@ -279,8 +272,22 @@ public class AttackManager
 		}
 	}
 	
+	/// <summary>
+	/// Called before the armies move. A map rebuilt before this week's steps are walked (after a
+	/// battle, or in a game continued at the battle prompt) has new armies without the steps
+	/// planned for them: each marching army plans its step towards its saved target again.
+	/// </summary>
 	public bool AnArmyWillReachDestination()
 	{
+		foreach (Army army in this.monsterArmies)
+		{
+			if (!this.stepsWalked && army.WaitTurnsBeforeMove == 0 && army.targetTile != null && army.targetTile != army.currentTile
+				&& !this.plannedSteps.ContainsKey(army) && !this.attackList.Exists(a => a.sourceArmy == army))
+			{
+				this.plannedSteps[army] = NextTile(army.currentTile, army.targetTile);
+			}
+		}
+		this.stepsWalked = true;
 		foreach (Army army in this.monsterArmies)
 		{
 			Tile next;
@@ -307,7 +314,7 @@ public class AttackManager
 				continue;
 			}
 			moving = true;
-			army.moveProgress += Time.deltaTime / StepSeconds;
+			army.moveProgress += Time.deltaTime / STEP_SECONDS;
 			if (army.moveProgress < 1f)
 			{
 				army.transform.position = Vector3.Lerp(TilePosition(army.currentTile), TilePosition(next), army.moveProgress);

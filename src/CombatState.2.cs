@@ -135,9 +135,10 @@ public partial class CombatState : GameState
 		if (data.Length > i) int.TryParse(data[i++], out playerBountyCardsPlayed);
 		if (data.Length > i) int.TryParse(data[i++], out playerDoubleDamage);
 		
-		 // Icons are refreshed after the whole load so they reflect the loaded double-damage value
-		 // even if that section was absent.
+		 // Icons and hit point bars are refreshed after the whole load so they reflect the loaded
+		 // values even if a section was absent.
 		 UpdateDoubleDamageIcons();
+		 UpdateHPBarMaterials();
 	}
 	
 	public Unit LoadUnitFromString(String s)

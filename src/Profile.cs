@@ -574,7 +574,9 @@ public static class Profile {
 
   public static void ClearSaveData() {
     // Reset runs before DeleteAll, so the in-memory state is reset as well. The settings are then
-    // written again, so audio and quality choices survive the wipe.
+    // written again, so audio and quality choices survive the wipe; the saved achievements, which
+    // are written with them, are read before it.
+    AchievementManager.Instance();
     Reset();
     AdvancedPlayerPrefs.DeleteAll();
     SaveSettings();

@@ -34,10 +34,15 @@ public class AttackTests
 	[Fact]
 	public void AfterTheBattleTheOrderIsGoneAndTheWeeksGoOn()
 	{
-		using var g = GameProcess.NewGame(true);
-		g.NextWeek();
-		int weeks = OrderAgainstNest(g);
-		for (int i = 0; i < weeks; i++) g.NextWeek();
+		using var first = GameProcess.NewGame(true);
+		first.NextWeek();
+		int weeks = OrderAgainstNest(first);
+		for (int i = 0; i < weeks; i++) first.NextWeek();
+		// Left at the battle prompt and continued: the prompt is back and the week goes on as in one sitting.
+		Assert.Equal(0, first.Quit());
+		using var g = new GameProcess(first.DataPath);
+		g.Do("frames 90");
+		g.Press("ContinueBtn.png", 150);
 		g.Tap("To Battle", 150);
 		for (int i = 0; i < 60 && !g.Shows("End Battle") && !g.Shows("Choose spoils"); i++)
 			if (g.Shows("Next turn")) g.Tap("ArmyPanelBtn3.png", 30); else g.Do("frames 30");

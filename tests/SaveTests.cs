@@ -78,10 +78,11 @@ public class SaveTests
 			left = Battle(g.Screen);
 			g.Press("panelBG.png");
 			g.Press("Main Menu", 60);
-			dir = g.DataPath;
+			// The player's base was hit before it was left: its bar shows the saved hit points.
+			dir = GameProcess.CopyData(g.DataPath, s => s["combat"] = s["combat"].Replace("+8+11+", "+5+11+"));
 		}
 		using var h = Continue(dir);
-		Assert.Equal(left, Battle(h.Screen));
+		Assert.Equal(left.Select(l => l.Replace("end zone hp 8 ", "end zone hp 5 ")), Battle(h.Screen));
 		Assert.Equal("False", GameProcess.ReadSave(dir)["battleZoom"]);
 	}
 
@@ -99,19 +100,21 @@ public class SaveTests
 			g.Press("\"Back\"", 60);
 			Assert.Equal(0, g.Quit());
 		}
-		using var h = new GameProcess(dir);
-		h.Do("frames 90");
-		h.Press("OptionsBtn.png", 60);
-		Assert.True(h.Shows("Sound OFF") && h.Shows("Music OFF") && h.Shows("\"Low\""));
-		h.Press("\"Back\"", 60);
-		h.Press("NewGameBtn.png");
-		Assert.True(h.Shows("delete your previous save"));
-		h.Press("\"Yes\"", 60);
-		Assert.True(h.Shows("Choose Emperor"));
+		using (var h = new GameProcess(dir))
+		{
+			h.Do("frames 90");
+			h.Press("NewGameBtn.png");
+			Assert.True(h.Shows("delete your previous save"));
+			h.Press("\"Yes\"", 60);
+			Assert.True(h.Shows("Choose Emperor"));
+		}
 		var save = GameProcess.ReadSave(dir);
 		Assert.False(save.ContainsKey("Tiles") || save.ContainsKey("Cities"));
-		Assert.Equal(("False", "False", "0"), (save["SoundOn"], save["MusicOn"], save["Quality"]));
 		Assert.Contains("achievement_tactician=True", save["achievements"]);
+		using var k = new GameProcess(dir);
+		k.Do("frames 90");
+		k.Press("OptionsBtn.png", 60);
+		Assert.True(k.Shows("Sound OFF") && k.Shows("Music OFF") && k.Shows("\"Low\""));
 	}
 
 	[Fact]
