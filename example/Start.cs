@@ -42,14 +42,13 @@ namespace Example
 		{
 			string[] words = line.Trim().Split(new[] { ' ' }, 2);
 			string rest = words.Length > 1 ? words[1] : "";
-			float[] n = words[0] == "type" || words[0] == "key" ? null : rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+			float[] n = words[0] == "key" ? null : rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
 			switch (words[0]) {
 				case "": break;
 				case "frames": Frames((int)n[0]); break;
 				case "tap": Tap(n[0], n[1]); break;
 				case "drag": Drag(n[0], n[1], n[2], n[3]); break;
 				case "key": EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); Frames(2); break;
-				case "type": EngineHost.TypeText(rest); Frames(1); break;
 				case "screen": Describe(output); break;
 				case "pause": EngineHost.Pause(true); Frames(1); EngineHost.Pause(false); Frames(1); break;
 				case "quit": EngineHost.Quit(); return false;

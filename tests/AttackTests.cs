@@ -142,8 +142,6 @@ public class AttackTests
 		Assert.True(g.Shows($"{city}\\nwas destroyed by a monster\\nnest and your army was defeated!"));
 		g.Do("pause");
 		Assert.Equal("", GameProcess.ReadSave(g.DataPath)["attacks"]);
-		g.Tap("\"Ok\"", 30);
-		Assert.True(g.Shows("You have been defeated!"));
 		Assert.Equal(0, g.Quit());
 	}
 

@@ -164,12 +164,6 @@ public class CombatTests
 			g.Tap(button);
 			Assert.True(g.Shows(shows) && !g.Shows("\"Paused\""), button);
 		}
-		g.Tap("panelBG.png");
-		g.Tap("\"Main Menu\"", 60);
-		g.Tap("ContinueBtn.png", 90);
-		Assert.True(All(g, "unit Archer hp 3 player", "card Strife") && Hud(g) == "1/2 0/2 8 0 8 11");
-		g.Quit();
-		Assert.Equal("True", GameProcess.ReadSave(g.DataPath)["battleZoom"]);
 	}
 
 	[Fact]

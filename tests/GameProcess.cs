@@ -157,17 +157,13 @@ public sealed class GameProcess : IDisposable
 		return save;
 	}
 
-	// Writes the save; with halfKey, one more entry follows, that key's value cut off halfway (as a program stopped while writing leaves it).
-	public static void WriteSave(string dir, Dictionary<string, string> save, string halfKey = null)
+	public static void WriteSave(string dir, Dictionary<string, string> save)
 	{
 		using var w = new BinaryWriter(File.Create(SavePath(dir)));
-		w.Write(save.Count + (halfKey == null ? 0 : 1));
-		var texts = save.SelectMany(p => new[] { p.Key, p.Value }).ToList();
-		if (halfKey != null) texts.AddRange(new[] { halfKey, save[halfKey] });
-		for (int i = 0; i < texts.Count; i++) {
-			bool half = halfKey != null && i == texts.Count - 1;
-			w.Write(texts[i].Length);
-			foreach (char c in half ? texts[i].Substring(0, texts[i].Length / 2) : texts[i]) w.Write((ushort)c);
+		w.Write(save.Count);
+		foreach (string text in save.SelectMany(p => new[] { p.Key, p.Value })) {
+			w.Write(text.Length);
+			foreach (char c in text) w.Write((ushort)c);
 		}
 	}
 
@@ -183,6 +179,14 @@ public sealed class GameProcess : IDisposable
 			WriteSave(copy, save);
 		}
 		return copy;
+	}
+
+	// Sends the commands, the input left open, and waits for the game to end by itself: its exit code, or null.
+	public int? Ended(params string[] commands)
+	{
+		foreach (string command in commands) process.StandardInput.WriteLine(command);
+		process.StandardInput.Flush();
+		return process.WaitForExit(30000) ? process.ExitCode : null;
 	}
 
 	public int Quit()

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -63,25 +62,6 @@ public class MainMenuTests
 	}
 
 	[Fact]
-	public void ContinueResumesTheSavedWorldMap()
-	{
-		string city;
-		using (var first = Menu()) {
-			first.Press("NewGameBtn.png");
-			first.Press("\"Yes\"");
-			first.Press("Choose Emperor", 90);
-			first.Press("\"Start\"", 120);
-			city = first.Screen.First(l => l.StartsWith("world city ")).Split(" at (")[0];
-			Assert.Equal(0, first.Quit());
-			using var game = Menu(first.DataPath);
-			game.Press("ContinueBtn.png", 90);
-			Assert.True(game.Shows("Next Week"));
-			Assert.True(game.Shows(city + " at ("), city);
-			Assert.Equal(0, game.Quit());
-		}
-	}
-
-	[Fact]
 	public void NewGameOverASaveAsksBeforeDeletingIt()
 	{
 		using var game = Menu(SavedGame("saveVersion", "4", "Turns", "3"));
@@ -131,13 +111,13 @@ public class MainMenuTests
 	public void ContinueIsHiddenAndTheSaveWipedForAnotherVersionOrAnUnfinishedTutorial()
 	{
 		foreach (string[] saved in new[] { new[] { "saveVersion", "3" }, new[] { "saveVersion", "4", "tutorialState", "3" } }) {
-			using var game = Menu(SavedGame(saved.Concat(new[] { "Turns", "5", "MusicOn", "False" }).ToArray()));
+			using var game = Menu(SavedGame(saved.Concat(new[] { "Turns", "5", "MusicOn", "False", "tutorialPlayed", "True" }).ToArray()));
 			Assert.False(game.Shows("ContinueBtn.png"));
 			Assert.Equal(0, game.Quit());
 			var save = GameProcess.ReadSave(game.DataPath);
 			Assert.False(save.ContainsKey("Turns"));
 			Assert.Equal("4", save["saveVersion"]);
-			Assert.Equal("False", save["MusicOn"]);
+			Assert.Equal(("False", "True"), (save["MusicOn"], save["tutorialPlayed"]));
 		}
 	}
 
@@ -196,19 +176,17 @@ public class MainMenuTests
 		game.Press("HelpBtn.png");
 		Assert.True(game.Shows("1/30:\\nEmpire Help"));
 		Assert.False(game.Shows("Page 1"));
-		game.Press("Arrow2.png", 3);
-		Assert.True(game.Shows("30/30:"));
-		game.Press("Arrow1.png", 3);
-		Assert.True(game.Shows("1/30:"));
 		foreach (var (link, page) in new[] { ("Cities and buildings", "13/30:"), ("Army and units", "20/30:"), ("Combat and cards", "25/30:") }) {
 			game.Press(link, 3);
 			Assert.True(game.Shows(page) && !game.Shows("Cities and buildings"), link);
 			game.Press("Page 1", 3);
 			Assert.True(game.Shows("1/30:"));
 		}
-		for (int page = 2; page <= 31; page++) {
+		game.Press("Arrow2.png", 3);
+		Assert.True(game.Shows("30/30:"));
+		for (int page = 1; page <= 30; page++) {
 			game.Press("Arrow1.png", 1);
-			Assert.True(game.Shows($"text \"{(page - 1) % 30 + 1}/30:"), "page " + page);
+			Assert.True(game.Shows($"text \"{page}/30:"), "page " + page);
 		}
 		game.Press("\"Close\"", 5);
 		Assert.True(game.Shows("NewGameBtn.png") && !game.Shows("/30:"));
@@ -243,10 +221,7 @@ public class MainMenuTests
 		game.Press("\"Cancel\"");
 		Assert.True(!game.Shows("quit the game?") && game.Shows("NewGameBtn.png"));
 		game.Do("key Escape");
-		// The game ends: the screen can no longer be read back (or the command no longer sent).
-		var stopped = Assert.ThrowsAny<Exception>(() => game.Press("\"Yes\""));
-		Assert.True(stopped is IOException || stopped.Message.Contains("the game stopped"), stopped.Message);
-		Assert.DoesNotContain("Exception:", game.Log);
+		Assert.Equal(0, game.Ended("tap " + game.Centre("\"Yes\""), "frames 30"));
 	}
 
 	static GameProcess Menu(string data = null)

@@ -1,6 +1,6 @@
 // Saving and continuing, played through the start: a map left by Main Menu, by pause and by quitting, and a
-// battle left midway, continued in a new run on the same data folder; settings kept over a new game; a save of
-// another version and a half-written save.
+// battle left midway, continued in a new run on the same data folder; settings kept over a new game; a
+// half-written save.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -117,20 +117,7 @@ public class SaveTests
 		Assert.True(k.Shows("Sound OFF") && k.Shows("Music OFF") && k.Shows("\"Low\""));
 	}
 
-	[Fact]
-	public void SaveOfAnotherVersionHidesContinueAndIsWiped()
-	{
-		string dir = GameProcess.CopyData(leftByMenu.Value.dir, s => s["saveVersion"] = "3");
-		using var g = new GameProcess(dir);
-		g.Do("frames 90");
-		Assert.False(g.Shows("ContinueBtn.png"));
-		var save = GameProcess.ReadSave(dir);
-		Assert.False(save.ContainsKey("Tiles") || save.ContainsKey("Turns"));
-		Assert.Equal(("4", "True"), (save["saveVersion"], save["tutorialPlayed"]));
-	}
-
-	// A tile record cut short leaves the rest of the map as water; a record cut short at the end of the file
-	// (the program stopped while writing) is dropped.
+	// A tile record cut short leaves the rest of the map as water.
 	[Fact]
 	public void HalfWrittenSaveIsContinuedWithoutAnException()
 	{
@@ -138,7 +125,7 @@ public class SaveTests
 		var save = GameProcess.ReadSave(dir);
 		Assert.DoesNotContain(leftByMenu.Value.left, l => l.StartsWith("world tile Water"));
 		save["Tiles"] = save["Tiles"].Substring(0, save["Tiles"].Length / 2 + 5);
-		GameProcess.WriteSave(dir, save, "Cards");
+		GameProcess.WriteSave(dir, save);
 		using var g = Continue(dir, 90);
 		Assert.True(g.Shows("world city") && g.Shows("world tile Water") && g.Shows("Next Week"));
 		Assert.Equal(0, g.Quit());

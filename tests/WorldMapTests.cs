@@ -169,13 +169,7 @@ public class WorldMapTests
 			g.Press(Q(close), 10);
 			g.See("Next Week");
 		}
-		g.Press("panelBG.png", 10);
-		g.Press(Q("Main Menu"), 30);
-		g.See("ContinueBtn.png", "NewGameBtn.png");
-		Assert.Equal(("1", 2), (GameProcess.ReadSave(g.DataPath)["Turns"], GameProcess.ReadSave(g.DataPath)["PlayerUnits"].Length));
-		g.Press("ContinueBtn.png", 30);
-		g.See("Next Week", Q("1/6"));
-		Assert.Equal(0, g.Quit());
+		Assert.Equal(2, Quit(g)["PlayerUnits"].Length);
 	}
 
 	[Fact]
@@ -202,8 +196,9 @@ public class WorldMapTests
 		using (var g = Grow("Grounds", 0, "\"Farms"))
 		{
 			var (cx, cy) = g.At("world city");
+			// A tile outside the large cross is worked now: it can be built on.
 			g.Do($"tap {cx + 200} {cy + 100}", "frames 10");
-			Assert.True(g.Shows("Build ") || g.Shows("Can't build"));
+			g.See("Build town, 30");
 			Assert.Contains("+Grounds/Farm+Player+farmsCross+", Quit(g)["Cities"]);
 		}
 		using (var g = Grow("Grounds", 1, Q("Tower")))

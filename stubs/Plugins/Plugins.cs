@@ -1,4 +1,5 @@
-// Stand-in for the phone-store plugins (rating/web view, Google sign-in and scores, Amazon GameCircle, analytics, crash reports): each call is only logged.
+// Stand-in for the phone-store plugins (rating/web view, Google sign-in and scores, Amazon GameCircle, analytics, crash reports): calls are logged;
+// the sign-in service is signed out until authenticate() is called (then isSignedIn() is true), and GameCircle is never ready.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -10,7 +10,6 @@ namespace PreviewLabs {
 		private static Dictionary<string, string> values;
 
 		// Values as read on first use; the file is: entry count, then per entry the key and the value, each as length and UTF-16 units.
-		// A file cut short (the program stopped during Flush) gives the entries that are whole; the cut one is dropped.
 		private static Dictionary<string, string> Values {
 			get {
 				if (values == null) {
@@ -18,24 +17,16 @@ namespace PreviewLabs {
 					string path = Path.Combine(Application.persistentDataPath, FileName);
 					if (File.Exists(path)) {
 						using (var reader = new BinaryReader(File.OpenRead(path))) {
-							try {
-								int count = reader.ReadInt32();
-								for (int i = 0; i < count; i++) {
-									string key = Read(reader);
-									values[key] = Read(reader);
-								}
-							} catch (EndOfStreamException) {
+							int count = reader.ReadInt32();
+							for (int i = 0; i < count; i++) {
+								string key = Read(reader);
+								values[key] = Read(reader);
 							}
 						}
 					}
 				}
 				return values;
 			}
-		}
-
-		// Drops the in-memory values, so the next use reads the file again (e.g. after persistentDataPath changed).
-		public static void Reload() {
-			values = null;
 		}
 
 		public static bool HasKey(string key) {

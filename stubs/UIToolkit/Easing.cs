@@ -13,7 +13,6 @@ namespace Easing
     public static class Sinusoidal
     {
         public static float easeIn(float t) { return 1f - (float)Math.Cos(t * Math.PI / 2); }
-        public static float easeOut(float t) { return (float)Math.Sin(t * Math.PI / 2); }
         public static float easeInOut(float t) { return 0.5f * (1f - (float)Math.Cos(t * Math.PI)); }
     }
 }

@@ -157,36 +157,6 @@ public class UIToolkit : UISpriteManager
         return items;
     }
 
-    /// <summary>The topmost visible button whose label (trimmed) or image name is the given string, else whose label contains it; null if none.</summary>
-    public static UIButton FindButton(string textOrImage)
-    {
-        UIButton exact = null, partial = null;
-        foreach (ScreenItem item in DescribeScreen())
-        {
-            if (item.kind != "button")
-                continue;
-            UIButton b = (UIButton)item.source;
-            string label = item.text != null ? item.text.Trim() : null;
-            if (label == textOrImage || item.image == textOrImage)
-                exact = Topmost(exact, b);
-            else if (label != null && label.Contains(textOrImage))
-                partial = Topmost(partial, b);
-        }
-        return exact ?? partial;
-    }
-
-    static UIButton Topmost(UIButton a, UIButton b)
-    {
-        return a == null || b.position.z < a.position.z ? b : a;
-    }
-
-    /// <summary>The centre of the object in Input.mousePosition coordinates (bottom-left origin), for tapping it.</summary>
-    public static Vector3 MousePositionOf(UIObject o)
-    {
-        Rect r = o.screenRect;
-        return new Vector3(r.x + r.width / 2, Screen.height - (r.y + r.height / 2), 0);
-    }
-
     /// <summary>Forgets every sprite, button, text, animation and press, so another game can start in the same process.</summary>
     public static void ResetAll()
     {

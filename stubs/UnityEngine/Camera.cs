@@ -28,8 +28,6 @@ namespace UnityEngine
 		}
 
 		public float aspect { get { return fixedAspect > 0 ? fixedAspect : (float)Screen.width / Screen.height; } set { fixedAspect = value; } }
-		public int pixelWidth { get { return Screen.width; } }
-		public int pixelHeight { get { return Screen.height; } }
 
 		public Vector3 WorldToScreenPoint(Vector3 p)
 		{
@@ -57,25 +55,15 @@ namespace UnityEngine
 
 	public class Collider : Component
 	{
-		public bool enabled = true;
-		// the box the collider spans, in the object's own units
-		internal virtual Vector3 Center { get { return Vector3.zero; } }
-		internal virtual Vector3 Size { get { return Vector3.one; } }
 	}
 
 	public class BoxCollider : Collider
 	{
-		public Vector3 center, size = Vector3.one;
-		internal override Vector3 Center { get { return center; } }
-		internal override Vector3 Size { get { return size; } }
 	}
 
 
 	public struct RaycastHit
 	{
-		public Vector3 point { get; set; }
-		public Vector3 normal { get; set; }
-		public float distance { get; set; }
 		public Collider collider { get; set; }
 		public Transform transform { get { return collider == null ? null : collider.transform; } }
 	}
@@ -86,39 +74,11 @@ namespace UnityEngine
 
 		public static bool Raycast(Ray ray, out RaycastHit hit) { return Raycast(ray, out hit, Mathf.Infinity, DefaultRaycastLayers); }
 		public static bool Raycast(Ray ray, out RaycastHit hit, float distance) { return Raycast(ray, out hit, distance, DefaultRaycastLayers); }
-		// Nearest box hit among active objects with an enabled collider; the test runs in each box's own space.
+		// Reports no hit: src casts rays only for right-click debug output, which a phone never sends and the host never reports.
 		public static bool Raycast(Ray ray, out RaycastHit hit, float distance, int layerMask)
 		{
 			hit = new RaycastHit();
-			float best = distance;
-			bool found = false;
-			foreach (GameObject go in Engine.objects.ToArray()) {
-				if (!go.activeInHierarchy || (layerMask & (1 << go.layer)) == 0) continue;
-				foreach (Component comp in go.components) {
-					var col = comp as Collider;
-					if (col == null || !col.enabled || col.destroyed) continue;
-					Transform t = go.transform;
-					Vector3 o = t.InverseTransformPoint(ray.origin) - col.Center;
-					Vector3 d = t.InverseTransformVector(ray.direction);
-					Vector3 half = col.Size * 0.5f;
-					float near = float.NegativeInfinity, far = float.PositiveInfinity;
-					bool miss = false;
-					for (int i = 0; i < 3 && !miss; i++) {
-						if (Mathf.Abs(d[i]) < 1e-9f) { miss = o[i] < -half[i] || o[i] > half[i]; continue; }
-						float a = (-half[i] - o[i]) / d[i], b = (half[i] - o[i]) / d[i];
-						if (a > b) { float s = a; a = b; b = s; }
-						near = Mathf.Max(near, a); far = Mathf.Min(far, b);
-						miss = near > far;
-					}
-					if (miss || far < 0) continue;
-					float dist = Mathf.Max(near, 0);
-					if (dist <= best) {
-						best = dist; found = true;
-						hit = new RaycastHit { point = ray.GetPoint(dist), distance = dist, collider = col };
-					}
-				}
-			}
-			return found;
+			return false;
 		}
 	}
 

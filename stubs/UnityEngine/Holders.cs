@@ -49,18 +49,13 @@ namespace UnityEngine
 		T Get<T>(string key, T fallback) { object v; return props.TryGetValue(key, out v) && v is T ? (T)v : fallback; }
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-		public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
 		public void SetColor(string name, Color c) { props[name] = c; }
 		public Color GetColor(string name) { return Get(name, new Color(0, 0, 0, 0)); }
 		public void SetTexture(string name, Texture t) { props[name] = t; }
 		public Texture GetTexture(string name) { return Get<Texture>(name, null); }
 		public void SetFloat(string name, float f) { props[name] = f; }
-		public float GetFloat(string name) { return Get(name, 0f); }
 		public void SetTextureOffset(string name, Vector2 v) { props[name + "_ST.offset"] = v; }
-		public Vector2 GetTextureOffset(string name) { return Get(name + "_ST.offset", Vector2.zero); }
 		public void SetTextureScale(string name, Vector2 v) { props[name + "_ST.scale"] = v; }
-		public Vector2 GetTextureScale(string name) { return Get(name + "_ST.scale", Vector2.one); }
 	}
 
 	public class Texture : Object
@@ -120,7 +115,7 @@ namespace UnityEngine
 
 	public class ParticleEmitter : Component
 	{
-		public bool enabled = true, emit = true;
+		public bool enabled = true;
 		public float minSize = 0.1f, maxSize = 0.1f, angularVelocity, rndAngularVelocity;
 		public Vector3 worldVelocity, localVelocity, rndVelocity;
 	}
@@ -129,7 +124,6 @@ namespace UnityEngine
 	{
 		internal int hash;
 		public int nameHash { get { return hash; } }
-		public bool IsName(string name) { return Animator.StringToHash(name) == hash || Animator.StringToHash("Base." + name) == hash; }
 	}
 
 	// Keeps parameters only; there is no state machine, so the current state is always the base idle state.
@@ -148,10 +142,7 @@ namespace UnityEngine
 		}
 		T Get<T>(int id) { object v; return values.TryGetValue(id, out v) && v is T ? (T)v : default(T); }
 		public void SetBool(string name, bool v) { values[StringToHash(name)] = v; }
-		public bool GetBool(string name) { return Get<bool>(StringToHash(name)); }
 		public void SetFloat(string name, float v) { values[StringToHash(name)] = v; }
-		public float GetFloat(string name) { return Get<float>(StringToHash(name)); }
-		public void SetTrigger(string name) { values[StringToHash(name)] = true; }
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { hash = StringToHash("Base.Idle") }; }
 	}
 
@@ -160,7 +151,6 @@ namespace UnityEngine
 		internal static Dictionary<string, Object> loaded = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
 
 		public static Object Load(string path) { return Load(path, null); }
-		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 		// The art is not in the repository: a load gives the host's template or a blank stand-in of the kind asked
 		// (without a kind, guessed from the folder: materials, textures/water, sound/audio, else a prefab:
 		// a blank prefab has only a Renderer, since nearly every prefab the scripts load is drawn).

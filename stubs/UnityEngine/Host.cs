@@ -12,7 +12,6 @@ namespace UnityEngine
 		public static string PersistentDataPath = ".";
 		public static bool QuitRequested;
 		public static int ExceptionCount;
-		public static Exception LastException;
 
 		public static void Reset()
 		{
@@ -20,10 +19,8 @@ namespace UnityEngine
 			Input.Reset();
 			Prefabs.Clear();
 			Resources.loaded.Clear();
-			TouchScreenKeyboard.open = null;
 			QuitRequested = false;
 			ExceptionCount = 0;
-			LastException = null;
 			Seed(0);
 			SetScreen(1280, 720);
 		}
@@ -36,15 +33,6 @@ namespace UnityEngine
 		public static void SetPointer(Vector2 position, bool down) { Input.pendingPos = position; Input.pendingDown = down; }
 		// Down in the next frame, up in the one after.
 		public static void PressKey(KeyCode key) { Input.pendingKeys.Add(key); }
-		public static void TypeText(string text)
-		{
-			var k = TouchScreenKeyboard.open;
-			if (k == null) return;
-			k.text = text;
-			k.done = true;
-			k.active = false;
-		}
-		public static TouchScreenKeyboard Keyboard { get { return TouchScreenKeyboard.open; } }
 
 		public static void Pause(bool paused) { Broadcast("OnApplicationPause", paused); }
 		public static void Quit() { Broadcast("OnApplicationQuit", null); }

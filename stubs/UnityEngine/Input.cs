@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Input (mouse, one touch, keys), Screen and TouchScreenKeyboard, all fed by EngineHost.
+// Stand-in for the Unity engine: Input (mouse, one touch, keys) and Screen, fed by EngineHost, and TouchScreenKeyboard.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -15,11 +15,10 @@ namespace UnityEngine
 
 	public enum KeyCode
 	{
-		None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-		Delete = 127, Keypad0 = 256, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9, UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-		Menu = 319, Mouse0 = 323, Mouse1, Mouse2
+		Escape = 27,
+		Alpha0 = 48, Alpha1, Alpha5 = 53, Alpha8 = 56, Alpha9,
+		A = 97, B, C, D, E, G = 103, H, K = 107, L, M, N, P = 112, S = 115, T, V = 118, W, X,
+		Keypad0 = 256
 	}
 
 	public static class Input
@@ -61,7 +60,6 @@ namespace UnityEngine
 		public static int touchCount { get { return current.Length; } }
 		public static Touch[] touches { get { return (Touch[])current.Clone(); } }
 		public static Touch GetTouch(int index) { return current[index]; }
-		public static bool GetKey(KeyCode key) { return keysDown.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return keysUp.Contains(key); }
 	}
@@ -76,15 +74,8 @@ namespace UnityEngine
 
 	public class TouchScreenKeyboard
 	{
-		internal static TouchScreenKeyboard open;
 		public string text { get; set; }
 		public bool active { get; set; }
 		public bool done { get; internal set; }
-
-		public static TouchScreenKeyboard Open(string text)
-		{
-			open = new TouchScreenKeyboard { text = text ?? "", active = true };
-			return open;
-		}
 	}
 }

@@ -256,7 +256,6 @@ namespace UnityEngine
 		internal static void Report(Exception e)
 		{
 			EngineHost.ExceptionCount++;
-			EngineHost.LastException = e;
 			Console.Error.WriteLine("Exception: " + e);
 			Callback(e.GetType().Name + ": " + e.Message, e.StackTrace ?? "", LogType.Exception);
 		}
