@@ -279,15 +279,18 @@ public class AttackManager
 	/// </summary>
 	public bool AnArmyWillReachDestination()
 	{
-		foreach (Army army in this.monsterArmies)
+		if (!this.stepsWalked)
 		{
-			if (!this.stepsWalked && army.WaitTurnsBeforeMove == 0 && army.targetTile != null && army.targetTile != army.currentTile
-				&& !this.plannedSteps.ContainsKey(army) && !this.attackList.Exists(a => a.sourceArmy == army))
+			foreach (Army army in this.monsterArmies)
 			{
-				this.plannedSteps[army] = NextTile(army.currentTile, army.targetTile);
+				if (army.WaitTurnsBeforeMove == 0 && army.targetTile != null && army.targetTile != army.currentTile
+					&& !this.plannedSteps.ContainsKey(army) && !this.attackList.Exists(a => a.sourceArmy == army))
+				{
+					this.plannedSteps[army] = NextTile(army.currentTile, army.targetTile);
+				}
 			}
+			this.stepsWalked = true;
 		}
-		this.stepsWalked = true;
 		foreach (Army army in this.monsterArmies)
 		{
 			Tile next;
