@@ -74,6 +74,12 @@ public class AttackManager
 		attack.targetArmy = targetArmy;
 		attack.turns = turns;
 		attack.BeingFought = beingFought;
+		// An army attacks only when its step brings it to its target, so its attack (a loaded one too)
+		// means this week's steps were walked.
+		if (sourceArmy != null)
+		{
+			this.stepsWalked = true;
+		}
 		
 		GameObject arrowObject = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/AttackArrow"), attack.SourcePosition(), Quaternion.identity);
 		attack.arrow = new AttackArrow(arrowObject, attack.SourcePosition(), attack.TargetPosition());
@@ -274,8 +280,9 @@ public class AttackManager
 	
 	/// <summary>
 	/// Called before the armies move. A map rebuilt before this week's steps are walked (after a
-	/// battle, or in a game continued at the battle prompt) has new armies without the steps
-	/// planned for them: each marching army plans its step towards its saved target again.
+	/// battle, or in a game continued at the prompt of the player's own attack) has new armies
+	/// without the steps planned for them: each marching army plans its step towards its saved
+	/// target again. An army's attack marks the steps as walked (AddAttack).
 	/// </summary>
 	public bool AnArmyWillReachDestination()
 	{

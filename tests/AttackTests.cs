@@ -44,11 +44,7 @@ public class AttackTests
 		g.Do("frames 90");
 		g.Press("ContinueBtn.png", 150);
 		g.Tap("To Battle", 150);
-		for (int i = 0; i < 60 && !g.Shows("End Battle") && !g.Shows("Choose spoils"); i++)
-			if (g.Shows("Next turn")) g.Tap("ArmyPanelBtn3.png", 30); else g.Do("frames 30");
-		g.Tap(g.Shows("End Battle") ? "End Battle" : "Choose spoils", 150);
-		for (int i = 0; i < 4 && !g.Shows("\"Next Week\""); i++)
-			g.Tap(g.Shows("Select card") ? "Select card" : "\"Ok\"", 90);
+		FightToTheEnd(g);
 		Assert.True(g.Shows("\"Next Week\""));
 		Assert.Null(Marker(g));
 		g.Do("pause");
@@ -125,9 +121,21 @@ public class AttackTests
 		Assert.True(g.Shows($"An attack from\\nthe monster army\\nhas reached\\n{city}!"));
 		g.Do("pause");
 		Assert.Equal(new[] { "1", "0", "0", "0" }, GameProcess.ReadSave(g.DataPath)["attacks"].Split('=').Where((f, i) => i % 2 == 0 || i == 5));
-		g.Tap("To Battle", 150);
-		Assert.True(g.Shows("Next turn") && g.Shows("world unit Swordsman hp 6 player"));
+		string[] marching = Marching(g.DataPath);
+		Assert.NotEmpty(marching);
+		// Left at the prompt and continued: after the battle the other armies stand where they stood, their week's step walked once.
 		Assert.Equal(0, g.Quit());
+		using var next = new GameProcess(g.DataPath);
+		next.Do("frames 90");
+		next.Press("ContinueBtn.png", 150);
+		next.Tap("To Battle", 150);
+		Assert.True(next.Shows("Next turn") && next.Shows("world unit Swordsman hp 6 player"));
+		// The defence lost, its city falls with the game, and the week still goes on behind the defeat window.
+		FightToTheEnd(next);
+		Assert.True(next.Shows("\"Next Week\"") || next.Shows("\"Defeat\""));
+		next.Do("pause");
+		Assert.Equal(marching, Marching(next.DataPath));
+		Assert.Equal(0, next.Quit());
 	}
 
 	[Fact]
@@ -147,7 +155,21 @@ public class AttackTests
 
 	// ---- helpers ----
 
+	// Plays the battle to its end, the player's units always resting, and closes the windows until the map or the defeat window is up.
+	static void FightToTheEnd(GameProcess g)
+	{
+		for (int i = 0; i < 60 && !g.Shows("End Battle") && !g.Shows("Choose spoils"); i++)
+			if (g.Shows("Next turn")) g.Tap("ArmyPanelBtn3.png", 30); else g.Do("frames 30");
+		g.Tap(g.Shows("End Battle") ? "End Battle" : "Choose spoils", 150);
+		for (int i = 0; i < 4 && !g.Shows("\"Next Week\"") && !g.Shows("\"Defeat\""); i++)
+			g.Tap(g.Shows("Select card") ? "Select card" : "\"Ok\"", 90);
+	}
 
+	// The saved armies that have not reached their target: each one's tile and target.
+	static string[] Marching(string dataPath)
+	{
+		return GameProcess.ReadSave(dataPath)["Armies"].Split('+').Select(a => a.Split('|')).Where(a => a[1] != a[2]).Select(a => a[1] + a[2]).ToArray();
+	}
 
 	// Selects the nest on explored land and launches the attack; returns the weeks it said it takes.
 	static int OrderAgainstNest(GameProcess g)
