@@ -40,9 +40,7 @@ public class AttackTests
 		for (int i = 0; i < weeks; i++) first.NextWeek();
 		// Left at the battle prompt and continued: the prompt is back and the week goes on as in one sitting.
 		Assert.Equal(0, first.Quit());
-		using var g = new GameProcess(first.DataPath);
-		g.Do("frames 90");
-		g.Press("ContinueBtn.png", 150);
+		using var g = GameProcess.Continue(first.DataPath);
 		g.Tap("To Battle", 150);
 		FightToTheEnd(g);
 		Assert.True(g.Shows("\"Next Week\""));
@@ -125,9 +123,7 @@ public class AttackTests
 		Assert.NotEmpty(marching);
 		// Left at the prompt and continued: after the battle the other armies stand where they stood, their week's step walked once.
 		Assert.Equal(0, g.Quit());
-		using var next = new GameProcess(g.DataPath);
-		next.Do("frames 90");
-		next.Press("ContinueBtn.png", 150);
+		using var next = GameProcess.Continue(g.DataPath);
 		next.Tap("To Battle", 150);
 		Assert.True(next.Shows("Next turn") && next.Shows("world unit Swordsman hp 6 player"));
 		// The defence lost, its city falls with the game, and the week still goes on behind the defeat window.

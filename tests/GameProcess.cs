@@ -98,6 +98,15 @@ public sealed class GameProcess : IDisposable
 		return g;
 	}
 
+	// A game in the data folder as the player goes back to it: Continue on the main menu.
+	public static GameProcess Continue(string dir, int frames = 150)
+	{
+		var g = new GameProcess(dir);
+		g.Do("frames 90");
+		g.Press("ContinueBtn.png", frames);
+		return g;
+	}
+
 	// Next Week; a city upgrade window that opens is answered with material, or a settler at the cap.
 	public void NextWeek()
 	{

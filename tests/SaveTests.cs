@@ -12,7 +12,7 @@ public class SaveTests
 	public void MapLeftByMainMenuIsContinuedAsItWasLeft()
 	{
 		var (dir, left) = leftByMenu.Value;
-		using var g = Continue(GameProcess.CopyData(dir), 90);
+		using var g = GameProcess.Continue(GameProcess.CopyData(dir), 90);
 		Assert.Equal(left, g.Screen);
 	}
 
@@ -34,7 +34,7 @@ public class SaveTests
 			g.Do("pause");
 			dir = g.DataPath;
 		}
-		using var h = Continue(dir);
+		using var h = GameProcess.Continue(dir);
 		Assert.Equal(left, h.Screen);
 	}
 
@@ -56,7 +56,7 @@ public class SaveTests
 			Assert.Equal(0, g.Quit());
 			dir = g.DataPath;
 		}
-		using var h = Continue(dir);
+		using var h = GameProcess.Continue(dir);
 		Assert.Equal(left, h.Screen);
 		Assert.Equal(0, h.Quit());
 	}
@@ -81,7 +81,7 @@ public class SaveTests
 			// The player's base was hit before it was left: its bar shows the saved hit points.
 			dir = GameProcess.CopyData(g.DataPath, s => s["combat"] = s["combat"].Replace("+8+11+", "+5+11+"));
 		}
-		using var h = Continue(dir);
+		using var h = GameProcess.Continue(dir);
 		Assert.Equal(left.Select(l => l.Replace("end zone hp 8 ", "end zone hp 5 ")), Battle(h.Screen));
 		Assert.Equal("False", GameProcess.ReadSave(dir)["battleZoom"]);
 	}
@@ -126,7 +126,7 @@ public class SaveTests
 		Assert.DoesNotContain(leftByMenu.Value.left, l => l.StartsWith("world tile Water"));
 		save["Tiles"] = save["Tiles"].Substring(0, save["Tiles"].Length / 2 + 5);
 		GameProcess.WriteSave(dir, save);
-		using var g = Continue(dir, 90);
+		using var g = GameProcess.Continue(dir, 90);
 		Assert.True(g.Shows("world city") && g.Shows("world tile Water") && g.Shows("Next Week"));
 		Assert.Equal(0, g.Quit());
 	}
@@ -143,16 +143,6 @@ public class SaveTests
 		Assert.True(g.Shows("ContinueBtn.png"));
 		return (g.DataPath, left);
 	});
-
-
-
-	static GameProcess Continue(string dir, int frames = 150)
-	{
-		var g = new GameProcess(dir);
-		g.Do("frames 90");
-		g.Press("ContinueBtn.png", frames);
-		return g;
-	}
 
 	// The battle's units, end zones and hand cards as placed on screen, and the labels' texts.
 	static List<string> Battle(List<string> screen)
