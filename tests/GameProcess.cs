@@ -39,6 +39,14 @@ public sealed class GameProcess : IDisposable
 
 	public string Log { get { lock (log) return log.ToString(); } }
 
+	// Whether the log holds the text, waiting up to five seconds for it: the log is read on its own thread, so a line
+	// written before the screen can come in after it.
+	public bool Logged(string text)
+	{
+		for (int i = 0; i < 50 && !Log.Contains(text); i++) System.Threading.Thread.Sleep(100);
+		return Log.Contains(text);
+	}
+
 	// Sends the commands, then reads the screen back.
 	public List<string> Do(params string[] commands)
 	{

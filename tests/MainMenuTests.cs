@@ -199,16 +199,16 @@ public class MainMenuTests
 		using var game = Menu(SavedGame("saveVersion", "4", "timesAppStarted", "1"));
 		Assert.DoesNotContain("authenticate", game.Log);
 		game.Press("AchiBtn2.png");
-		Assert.Contains("PlayGameServices.authenticate()", game.Log);
+		Assert.True(game.Logged("PlayGameServices.authenticate()"));
 		Assert.DoesNotContain("showAchievements", game.Log);
 		game.Press("AchiBtn2.png");
-		Assert.Contains("PlayGameServices.showAchievements()", game.Log);
+		Assert.True(game.Logged("PlayGameServices.showAchievements()"));
 		game.Press("LeaderBBtn.png");
-		Assert.Contains("PlayGameServices.showLeaderboard(", game.Log);
+		Assert.True(game.Logged("PlayGameServices.showLeaderboard("));
 		game.Press("FBBtn.png");
-		Assert.Contains("EtceteraAndroid.showWebView(\"https://www.facebook.com/", game.Log);
+		Assert.True(game.Logged("EtceteraAndroid.showWebView(\"https://www.facebook.com/"));
 		game.Press("TwitBtn.png");
-		Assert.Contains("EtceteraAndroid.showWebView(\"https://twitter.com/", game.Log);
+		Assert.True(game.Logged("EtceteraAndroid.showWebView(\"https://twitter.com/"));
 		Assert.Equal(0, game.Quit());
 	}
 
