@@ -115,6 +115,10 @@ public abstract class CityBarBase
 				this.mainBtn.positionTo(0.2f, new Vector3(this.xPosition, this.GetHiddenPositionY(this.shownIndex), 7f), new Func<float, float>(Easing.Linear.easeIn));
 				// The slot waits for the 0.2 s slide-out to finish before it is hidden.
 				yield return new WaitForSeconds(0.5f);
+				if (this.showing)
+				{
+					yield break;
+				}
 			}
 			this.ShowInstantly(enabled && this.externalShowFlag);
 			if (enabled)
