@@ -61,7 +61,7 @@ public class ColorHSV {
 		// Any grey, including the h = -1 case, skips the sector maths, which needs a real hue.
 		if(s == 0)
 			return new Color(v, v, v, this.a);
-		float hh = h/60;
+		float hh = (h % 360)/60;
 		int i = (int) Mathf.Floor(hh);
 		float ff = hh - i;
 		float vv = this.v;
@@ -69,7 +69,7 @@ public class ColorHSV {
 		float q = vv*(1-s*ff);
 		float t = vv*(1-s*(1-ff));
 		Color color = new Color(0, 0, 0, this.a);
-		// h = 360 gives i = 6 and lands in the default branch, the same as sector 5 at ff = 0.
+		// h = 360 wraps to 0 and lands in sector 0, the same as pure red.
 		switch(i) {
 		case 0: {
 			color.r = vv;
