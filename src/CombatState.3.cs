@@ -429,9 +429,10 @@ public partial class CombatState : GameState
         {
             for (int x = 0; x < unit.attackArea.GetLength(1); x++)
             {
-                // This check does not mirror the pattern for enemy units, unlike the attack loop,
-                // and it ignores whether the target can be attacked.
-                int combatTilesX = (int)unit.currentTile.tileArrayCoordinates.x + x - unit.attackArea.GetLength(1) / 2;
+                // This check mirrors the pattern for enemy units like the attack loop, but it
+                // ignores whether the target can be attacked.
+                int actualX = unit.playerUnit ? x : unit.attackArea.GetLength(1) - x - 1;
+                int combatTilesX = (int)unit.currentTile.tileArrayCoordinates.x + actualX - unit.attackArea.GetLength(1) / 2;
                 int combatTilesY = (int)unit.currentTile.tileArrayCoordinates.y + y - unit.attackArea.GetLength(0) / 2;
 
                 if (combatTilesX >= 0 && combatTilesX < combatTiles.GetLength(0) &&
