@@ -764,10 +764,10 @@ public partial class CombatState : GameState
                                 // where that unit arrives, is also attacked.
                                 if (WillUnitMove(otherUnit))
                                 {                                
-                                    if (unit.attackArea.GetLength(1) > x + 1)
+                                    if (x - 1 >= 0)
                                     {
-                                        if (unit.attackArea[y, x + 1] == 1 
-                                        || unit.attackArea[y, x + 1] == 2)
+                                        if (unit.attackArea[y, x - 1] == 1 
+                                        || unit.attackArea[y, x - 1] == 2)
                                         {
                                             attackTriggered = true;
                                         }                           
@@ -825,8 +825,8 @@ public partial class CombatState : GameState
             return false;
         }
         
-        Unit unitNextToMe = combatTiles[(int)unit.currentTile.tileArrayCoordinates.x + 1, (int)unit.currentTile.tileArrayCoordinates.y].unitOnThisTile;
-        Unit unitNextToMeLeftSide = combatTiles[(int)unit.currentTile.tileArrayCoordinates.x - 1, (int)unit.currentTile.tileArrayCoordinates.y].unitOnThisTile;
+        Unit unitNextToMe = (int)unit.currentTile.tileArrayCoordinates.x + 1 < combatTiles.GetLength(0) ? combatTiles[(int)unit.currentTile.tileArrayCoordinates.x + 1, (int)unit.currentTile.tileArrayCoordinates.y].unitOnThisTile : null;
+        Unit unitNextToMeLeftSide = (int)unit.currentTile.tileArrayCoordinates.x - 1 >= 0 ? combatTiles[(int)unit.currentTile.tileArrayCoordinates.x - 1, (int)unit.currentTile.tileArrayCoordinates.y].unitOnThisTile : null;
         
         // Only the tile in front matters: right for player units and left for enemies.
         Unit tempRef = unit.playerUnit ? unitNextToMe : unitNextToMeLeftSide;
