@@ -155,7 +155,7 @@ public partial class CombatState : GameState
 			Profile.material += materialsGained;
 			
 			gemsGained = playerBountyCardsPlayed;
-			Profile.gems += 1;
+			Profile.gems += gemsGained;
 						
 			bool capped = (EmperorManager.Instance().MaxMaterials() - Profile.material) < (playerBountyCardsPlayed * TuningParameters.BOUNTY_BONUS);
 			
