@@ -838,9 +838,9 @@ public partial class CombatState : GameState
                 isDone = true;
             }
         }
-        // True only when the loop ended from phase 4 or from the AI guard above a phase of 1 or
-        // more. Falling back to phase 0 reports failure.
-        cardEffectSuccess = phase > 0;
+        // True only when the loop ended from phase 4, after the units were swapped. Ending in any
+        // earlier phase, including through the AI guard, reports failure.
+        cardEffectSuccess = phase > 3;
     }
 
     #endregion
