@@ -448,11 +448,13 @@ public partial class CombatState : GameState
 
 					yield return master.StartCoroutine(PlayerSelectUnitType(typeFilter, "Shift"));
 					shiftType = lastPlayerSelectedUnitType;
+				} else {
+					Unit randomUnit = SelectRandomUnit(enemyUnits, CanUnitBeShift);
+					shiftType = randomUnit != null ? randomUnit.type : Unit.Type.Initial;
 				}
 
-				// This reads lastPlayerSelectedUnitType on the AI path as well, since shiftType is
-				// only set when the player picks.
-				if (lastPlayerSelectedUnitType != Unit.Type.Initial) {
+				// The AI takes its type from a random enemy unit that can be shifted.
+				if (shiftType != Unit.Type.Initial) {
 					phase++;
 				} else {
 					phase--;
