@@ -272,7 +272,7 @@ public partial class CombatState : GameState
                 if (alreadyOccupant != null)
                 {
                     // The occupant is first pushed toward its own side's rear, then the opposite
-                    // way, then up, then down. If every push fails it is left on the tile.
+                    // way, then up, then down. If every push fails it is killed.
                     int directionX = alreadyOccupant.playerUnit ? -1 : 1;     //Player units to be pushed back and enemy units pushed forwards. We mess with X
 
                     var pushedUnits = new List<Unit>();
@@ -292,6 +292,7 @@ public partial class CombatState : GameState
                                 {
                                     pushedUnits.Clear();
                                     //No luck we'll just have to go kill it
+                                    master.StartCoroutine(LowerHP(alreadyOccupant, alreadyOccupant.hitPoints, CardDefenseBonus(), 0));
                                 }
                             }
                         }
