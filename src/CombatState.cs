@@ -393,9 +393,12 @@ public partial class CombatState : GameState
         {
 			//add additional discard action
 			baseLeft.transform.GetChild(0).renderer.enabled = true;
-			// The guard tower gives one extra discard action on top of whatever the counters hold
-			// at this point.
-			remainingPlayerDiscardActions++;
+			// The guard tower gives one extra discard action to a new battle. A restored battle's
+			// saved counter already holds it.
+			if (!combatSaveExists)
+			{
+				remainingPlayerDiscardActions++;
+			}
         }
 
 		string enemyBaseType = "Prefabs/Combat_Side";
