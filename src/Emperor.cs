@@ -157,7 +157,10 @@ public class EmperorManager {
 	}
 	
 	public void ClearPortraits(){
-		emperorProfiles.Clear();
+		foreach(Emperor profile in emperorProfiles){
+			profile.DestroyPortrait();
+		}
+		tutorial.DestroyPortrait();
 	}
 	
 	public static EmperorManager Instance(){
@@ -247,9 +250,8 @@ public class EmperorManager {
 		return 6+current.addedForestLifeVariation;
 	}
 	public int KeepStrifeCardsRemoved(){
-		// Returns the global tuning value only; the leader's addedKeepStrifeRemoved is not added
-		// here.
-		return TuningParameters.KEEP_STRIFES_REMOVED;
+		// Returns the global tuning value plus the leader's addedKeepStrifeRemoved.
+		return TuningParameters.KEEP_STRIFES_REMOVED + current.addedKeepStrifeRemoved;
 	}
 	public int FeastVP(){
 		return 2+current.addedVPforFeasts;
