@@ -173,7 +173,9 @@ public class GatheredResource {
 			// Plain showing lasts two seconds; UpdateAlpha fades in and out across t 0..1.
 			showingT += Time.deltaTime * 0.5f;
 			if(showingT < 1) {
-				UpdateFixedPosition();
+				if(parentTransform != null) {
+					UpdateFixedPosition();
+				}
 				UpdateAlpha(showingT);
 			}
 			else {
@@ -185,7 +187,9 @@ public class GatheredResource {
 			// moving.
 			showingT += Time.deltaTime / 0.8f;
 			if(showingT < 0.5f) {
-				UpdateFixedPosition();
+				if(parentTransform != null) {
+					UpdateFixedPosition();
+				}
 				UpdateAlpha(showingT);
 			}
 			else {
