@@ -321,11 +321,11 @@ public partial class LevelState : GameState
                         Vector2 touchCenter = new Vector2((Screen.width / 2), (Screen.height / 2));
                         float dist = Vector2.Distance(Input.mousePosition, touchCenter);
                         // A release within 50 pixels of the screen center counts as tapping the
-                        // selected tile. The cost is a flat 4 checked against material here, while
-                        // DiscoverTerrain charges 4 for each tile it reveals.
+                        // selected tile. The full 3x3 cost is checked against material here, matching
+                        // the 4 that DiscoverTerrain charges for each tile it reveals.
                         if (dist < 50 && !selectedTile.explored)
                         {
-                            if (selectedTile.selectable && Profile.material >= 4)
+                            if (selectedTile.selectable && Profile.material >= GetExplorationCost(selectedTile))
                             {
                                 if (actionBtnMode == ActionBtnMode.INITIAL)
                                 {
