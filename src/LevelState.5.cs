@@ -123,10 +123,10 @@ public partial class LevelState : GameState
                     // Reset this army in case it gets removed or we move to another level
                     bool enemyIsMonster = (enemyCity == null || enemyCity.playerType == City.PlayerType.Monster);
 
-                    // enemyCity is dereferenced here even when it is null, although enemyIsMonster
+                    // enemyCity is dereferenced here only when it is set, since enemyIsMonster
                     // on the line above allows a null value.
-                    Tile enemyTile = mapTiles[(int)enemyCity.cityArrayCoordinates.x, (int)enemyCity.cityArrayCoordinates.y];
-                    MonsterNest monsterNest = (enemyTile.monsterNest);
+                    Tile enemyTile = (enemyCity != null) ? mapTiles[(int)enemyCity.cityArrayCoordinates.x, (int)enemyCity.cityArrayCoordinates.y] : null;
+                    MonsterNest monsterNest = (enemyTile != null) ? enemyTile.monsterNest : null;
 
                     // Writes the surviving monster roster from combat back into the army or nest,
                     // so they keep their post-battle state.
