@@ -586,6 +586,7 @@ public partial class LevelState : GameState
 			}
 			actionIconMaterial2.hidden = true;
 
+			actionIconGem.hidden = true;
 			mainMenuBtn.hidden = true;
 			emperorIconBtn.hidden = true;
 		}
