@@ -444,7 +444,7 @@ public partial class LevelState : GameState
             string ruinParameters = Profile.LoadRuins();
             if (ruinParameters.Length > 3)
             {//last ruin is "X|" thus length 2
-                string[] ruinData = ruinParameters.Trim().Split(new char[] { '|' });
+                string[] ruinData = ruinParameters.Trim().Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
                 for (int i = 0; i < ruinData.Length; i++)
                 {
                     Vector3 arrayCoords;
