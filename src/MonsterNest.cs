@@ -150,8 +150,8 @@ public class MonsterNest : City
 			nestArrayCoordinates = SaveAndLoad.ConvertStringToVector3(split[variableCounter++]);
 		
 		monsters = new List<UnitOutOfCombat>();
-		// When exactly three fields are present, this index is out of range.
-		string unitString = split[variableCounter++];
+		// When exactly three fields are present, there is no unit field and the list stays empty.
+		string unitString = variableCounter < split.Length ? split[variableCounter++] : "";
 		if(unitString.Length > 0)
 		{
 			string[] unitSplit = unitString.Split(new char[]{'/'});
