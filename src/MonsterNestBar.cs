@@ -20,6 +20,7 @@ public class MonsterNestBar : CityBarBase {
 
 	public void AddMonsterNests (List<MonsterNest> monsterNests) {
 		this.monsterNests.AddRange (monsterNests);
+		CreateUI ();
 		OnChangedMonsterNestCount ();
 	}
 
@@ -28,8 +29,8 @@ public class MonsterNestBar : CityBarBase {
 		// GetNextMonsterNest.
 		monsterNests.Insert (0, monsterNest);
 
-		// The UI is built lazily on the first single add; AddMonsterNests does not build it, so
-		// countLabel must already exist before that call changes the count.
+		// The UI is built lazily on the first add, whether single or through AddMonsterNests, so
+		// countLabel exists before the count changes.
 		CreateUI ();
 		OnChangedMonsterNestCount ();
 	}
