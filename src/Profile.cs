@@ -333,8 +333,9 @@ public static class Profile {
   }
 
   public static void SaveRuins(List<Ruin> ruins) {
-    // An empty list returns early, so the ruins string saved before is kept as it was.
+    // An empty list stores an empty ruins string and returns early.
     if (ruins.Count == 0) {
+      AdvancedPlayerPrefs.SetString("Ruins", string.Empty);
       return;
     }
 
@@ -388,8 +389,9 @@ public static class Profile {
 
 
   public static void SaveEnemyCities(List<City> cities) {
-    // As with ruins, an empty list leaves the previous "EnemyCities" value in place.
+    // As with ruins, an empty list stores an empty "EnemyCities" value.
     if (cities.Count == 0) {
+      AdvancedPlayerPrefs.SetString("EnemyCities", string.Empty);
       return;
     }
 
