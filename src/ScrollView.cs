@@ -235,6 +235,7 @@ public class ScrollView<T>
 		Vector3 endingMouseWorldPosition = Input.mousePosition;
 		MouseHistoryTracker.MouseHistory history = MouseHistoryTracker.GetMousePosition(0.25f);
 		Vector3 recentDelta = history.mousePosition - endingMouseWorldPosition;
+		targetCenter = default(T);
 		// Recent velocity in pixels per second is turned into a number of elements. Example: 600
 		// px over 0.25 s at spacing 1 gives 600/0.25/1/3 = 800 elements.
 		int scrollAmount = Mathf.RoundToInt(recentDelta.x / history.GetTimeAgo() / distanceBetweenElements / 3f);
