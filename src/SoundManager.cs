@@ -210,9 +210,9 @@ public class SoundManager
 
     public void StopBackgroundMusic()
     {
-        // This sets the MusicChannel field, not the AudioSource volume, so the music level itself
-        // does not change.
+        // This silences the AudioSource as well as zeroing the MusicChannel field.
         backgroundMusicChannel.volume = 0;
+        backgroundMusicChannel.audioSource.volume = 0;
         backgroundMusicFadingState = FadingState.FadedOut;
     }
 
