@@ -1113,7 +1113,10 @@ public class Tile : MonoBehaviour {
         }
         structure.go.renderer.material = (Material) UnityEngine.Resources.Load(structure.SpriteMaterialPath); 
         if(structure.label != null)
+        {
             structure.label.destroy();
+            structure.label = null;
+        }
     }
 
     public void UpdateStructureLabel()
