@@ -89,8 +89,8 @@ public partial class CombatState : GameState
 		}
 		
 		// Phase ends at 4 on completion and at 0 on cancel. A forced AI stop leaves it at 1 to 3
-		// and still counts as success.
-		cardEffectSuccess = phase > 0;
+		// and counts as failure.
+		cardEffectSuccess = phase > 3;
 	}
 
 	private IEnumerator Improvisation(Card card, bool playerCard) 
@@ -418,7 +418,7 @@ public partial class CombatState : GameState
 			}
 		}
 		
-		cardEffectSuccess = phase > 0;
+		cardEffectSuccess = phase > 3;
 	}
 	
 	
@@ -674,7 +674,7 @@ public partial class CombatState : GameState
 			}
 		}
 		
-		cardEffectSuccess = phase > 0;
+		cardEffectSuccess = phase > 3;
 	}
 	
 	
