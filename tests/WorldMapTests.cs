@@ -214,6 +214,12 @@ public class WorldMapTests
 			var save = Quit(g);
 			Assert.Equal((17, "2"), (save["Cards"].Split('|').Length, save["cardsTrashed"]));
 		}
+		using (var g = Grow("Grounds/Tower", 2, Q("Keep"), "Markus"))
+		{
+			// The Senator's keeps destroy a third Strife card.
+			var save = Quit(g);
+			Assert.Equal((16, "3"), (save["Cards"].Split('|').Length, save["cardsTrashed"]));
+		}
 	}
 
 	[Fact]
@@ -412,10 +418,10 @@ public class WorldMapTests
 		save["Cities"] = string.Join("+", city);
 	}
 
-	// Continues a game whose city grows next week, with the given buildings and gems, and picks a building.
-	static GameProcess Grow(string upgrades, int gems, string building)
+	// Continues a game whose city grows next week, with the given buildings and gems (and emperor), and picks a building.
+	static GameProcess Grow(string upgrades, int gems, string building, string emperor = null)
 	{
-		var g = Continue(s => { SetCity(s, 99, upgrades); s["gems"] = gems.ToString(); });
+		var g = Continue(s => { SetCity(s, 99, upgrades); s["gems"] = gems.ToString(); if (emperor != null) s["emperor"] = emperor; });
 		g.Press("Next Week", 90);
 		g.Press("Expansions", 10);
 		g.Press(building, 90);
