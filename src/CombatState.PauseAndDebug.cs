@@ -274,7 +274,7 @@ public partial class CombatState : GameState
         Debug.Log("Pressed debug key to kill all enemies");
 
         // Iterates backwards because killing a unit may remove it from enemyUnits while the loop
-        // is still running. 10 damage is enough to kill any unit defined in Unit.cs.
+        // is still running. 10 damage is enough to kill any unit defined in UnitTypes.cs.
         for (int i = enemyUnits.Count - 1; i >= 0; i--)
         {
             Unit u = enemyUnits[i];
