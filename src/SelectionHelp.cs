@@ -8,19 +8,19 @@ public static class SelectionHelp
 	public static T SelectRandomElement<T>(IEnumerable<T> candidates, Predicate<T> filter, Func<T, float> weight = null)
 	{
 		T result = default(T);
-		float num = 0f;
+		float totalWeight = 0f;
 		foreach (T candidate in candidates)
 		{
 			if (filter == null || filter(candidate))
 			{
-				float num2 = ((weight == null) ? 1f : weight(candidate));
-				if (num2 > 0f)
+				float candidateWeight = ((weight == null) ? 1f : weight(candidate));
+				if (candidateWeight > 0f)
 				{
-					num += num2;
+					totalWeight += candidateWeight;
 					// Weighted reservoir sampling: each accepted item replaces the current pick
 					// with probability weight/total so far. Returns default when nothing has
 					// positive weight.
-					if (UnityEngine.Random.Range(0f, num) <= num2)
+					if (UnityEngine.Random.Range(0f, totalWeight) <= candidateWeight)
 					{
 						result = candidate;
 					}
@@ -58,9 +58,9 @@ public static class SelectionHelp
 	public static T SelectRandomElementWithHighestWeight<T>(IEnumerable<T> candidates, Predicate<T> filter, Func<T, float> weight)
 	{
 		T result = default(T);
-		int num = 0;
-		float num2 = 0f;
-		bool flag = true;
+		int tiedCount = 0;
+		float highestWeight = 0f;
+		bool first = true;
 		foreach (T candidate in candidates)
 		{
 			if (filter != null && !filter(candidate))
@@ -69,19 +69,19 @@ public static class SelectionHelp
 			}
 			// Here weight must not be null. Ties at the top weight are broken uniformly by
 			// reservoir counting.
-			float num3 = weight(candidate);
-			if (flag || num3 > num2)
+			float candidateWeight = weight(candidate);
+			if (first || candidateWeight > highestWeight)
 			{
-				flag = false;
+				first = false;
 				result = candidate;
-				num2 = num3;
-				num = 1;
+				highestWeight = candidateWeight;
+				tiedCount = 1;
 			}
-			else if (num3 == num2)
+			else if (candidateWeight == highestWeight)
 			{
-				num++;
-				// The int Range excludes its maximum, so this is true with probability 1/num.
-				if (UnityEngine.Random.Range(0, num) == 0)
+				tiedCount++;
+				// The int Range excludes its maximum, so this is true with probability 1/tiedCount.
+				if (UnityEngine.Random.Range(0, tiedCount) == 0)
 				{
 					result = candidate;
 				}
