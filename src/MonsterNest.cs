@@ -134,16 +134,16 @@ public class MonsterNest : City
 		
 		if(variableCounter < split.Length)
 		{
-			int num;
-			if(int.TryParse(split[variableCounter++], out num))
-				nestUpgrades = num;
+			int parsed;
+			if(int.TryParse(split[variableCounter++], out parsed))
+				nestUpgrades = parsed;
 		}
 		
 		if(variableCounter < split.Length)
 		{
-			int num;
-			if(int.TryParse(split[variableCounter++], out num))
-				TurnsActive = num;
+			int parsed;
+			if(int.TryParse(split[variableCounter++], out parsed))
+				TurnsActive = parsed;
 		}
 		
 		if(variableCounter < split.Length)
