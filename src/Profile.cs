@@ -333,6 +333,12 @@ public static class Profile {
   }
 
   public static void SaveRuins(List<Ruin> ruins) {
+    // An empty list stores an empty ruins string and returns early.
+    if (ruins.Count == 0) {
+      AdvancedPlayerPrefs.SetString("Ruins", string.Empty);
+      return;
+    }
+
     string savedRuinStrings = string.Empty;
     foreach(var ruin in ruins) {
       savedRuinStrings += ruin.TurnClassToStringOfProperties();
@@ -383,6 +389,12 @@ public static class Profile {
 
 
   public static void SaveEnemyCities(List<City> cities) {
+    // As with ruins, an empty list stores an empty "EnemyCities" value.
+    if (cities.Count == 0) {
+      AdvancedPlayerPrefs.SetString("EnemyCities", string.Empty);
+      return;
+    }
+
     string saveCityString = string.Empty;
     foreach(var city in cities) {
       saveCityString += city.TurnClassToStringOfProperties();
