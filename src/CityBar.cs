@@ -74,7 +74,7 @@ public class CityBar : CityBarBase
 			{
 				// Turns until growth: remaining food divided by effective income, rounded up and
 				// clamped to 0..99. For example (100 - 40) / 25 gives 3.
-				this.foodLabel.text = string.Empty + Mathf.Clamp(Mathf.CeilToInt((100 - this.city.food) / (float)this.city.GetEffectiveFoodIncome(playerCities)), 0, 99);
+				this.foodLabel.text = string.Empty + Mathf.Clamp(Mathf.CeilToInt((float)(100 - this.city.food) / (float)this.city.GetEffectiveFoodIncome(playerCities)), 0, 99);
 			}
 			else
 			{
@@ -85,7 +85,7 @@ public class CityBar : CityBarBase
 
 	public Vector3 GetFoodIconPosition()
 	{
-		return new Vector3(this.xPosition, -0.105f * Screen.height, 0f);
+		return new Vector3(this.xPosition, -0.105f * (float)Screen.height, 0f);
 	}
 
 	public bool IsLinkedToCity()
@@ -156,7 +156,7 @@ public class CityBar : CityBarBase
 				this.mainBtn.onTouchUpInside += this.onTouchUpInside;
 			}
 			this.foodBar = Master.UI_ATLAS4.addSprite("FoodProgressBar.png", 0, 0, 6);
-			this.foodBar.setSize(this.foodBar.width * Master.uiScale, Screen.height * 0.01f * Master.uiScale);
+			this.foodBar.setSize(this.foodBar.width * Master.uiScale, (float)Screen.height * 0.01f * Master.uiScale);
 			this.foodBar.parentUIObject = this.mainBtn;
 			this.foodBar.hidden = true;
 			this.foodBar.positionFromBottom(0.265f, -0.36f);

@@ -91,17 +91,17 @@ public abstract class CityBarBase
 	/// </summary>
 	private float GetPositionX(int index)
 	{
-		return (-0.006f + 0.131f * index) * Screen.width;
+		return (-0.006f + 0.131f * (float)index) * (float)Screen.width;
 	}
 
 	private float GetVisiblePositionY(int index)
 	{
-		return (0.005f + 0.008f * index) * Screen.height;
+		return (0.005f + 0.008f * (float)index) * (float)Screen.height;
 	}
 
 	private float GetHiddenPositionY(int index)
 	{
-		return (0.205f + 0.008f * index) * Screen.height;
+		return (0.205f + 0.008f * (float)index) * (float)Screen.height;
 	}
 
 	private System.Collections.IEnumerator ShowEnumerator(bool enabled)

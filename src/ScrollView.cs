@@ -60,10 +60,10 @@ public class ScrollView<T>
 		this.elementCamera = elementCamera;
 		this.updateElement = updateElement;
 		centerX = elementCamera.transform.position.x;
-		float visibleWidth = elementCamera.ScreenToWorldPoint(new Vector3(Screen.width, 0f, 0f)).x - elementCamera.ScreenToWorldPoint(new Vector3(0f, 0f, 0f)).x;
+		float visibleWidth = elementCamera.ScreenToWorldPoint(new Vector3((float)Screen.width, 0f, 0f)).x - elementCamera.ScreenToWorldPoint(new Vector3(0f, 0f, 0f)).x;
 		// Wrapping needs two spare elements beyond what fits on screen. Example: 10 world units
 		// visible at spacing 2 needs at least 7 entries.
-		wrappingEnabled = allowWrapping && visibleWidth / distanceBetweenElements + 2f <= entryList.Count;
+		wrappingEnabled = allowWrapping && visibleWidth / distanceBetweenElements + 2f <= (float)entryList.Count;
 		RefreshFirstAndLastCacheElements();
 		// Runs before the scales are captured below, so selectedEntity may fire while both scales
 		// are still zero.
@@ -273,10 +273,10 @@ public class ScrollView<T>
 	private bool ContinueMoving()
 	{
 		bool result = true;
-		float targetX = getGameObject(targetCenter).transform.position.x + extraScrollAmount * distanceBetweenElements;
+		float targetX = getGameObject(targetCenter).transform.position.x + (float)extraScrollAmount * distanceBetweenElements;
 		// Desired speed grows with the square root of the distance left. Example: 4 units away
 		// gives 2 × 150 = 300.
-		float desiredSpeed = ((targetX - centerX > 0f) ? 1 : (-1)) * Mathf.Sqrt(Mathf.Abs(targetX - centerX)) * 150f;
+		float desiredSpeed = (float)((targetX - centerX > 0f) ? 1 : (-1)) * Mathf.Sqrt(Mathf.Abs(targetX - centerX)) * 150f;
 		// Low-pass blend that depends on frame time. At 60 fps the blend is about 0.082, so speed
 		// eases toward the desired value instead of jumping.
 		float blend = Mathf.Min(1f, 5f * Time.deltaTime / (1f + Time.deltaTime));
