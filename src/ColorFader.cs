@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Fades a renderer's colour between firstColor and secondColor; with pulsate it bounces forever,
-/// otherwise it fades in and holds until visibleObj is cleared, then fades out and destroys itself.
+/// otherwise it fades in, then out, then destroys itself.
 /// </summary>
 public class ColorFader : MonoBehaviour {
 	
