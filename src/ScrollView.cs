@@ -100,7 +100,7 @@ public class ScrollView<T>
 			{
 				// Moving more than MIN_MOVEMENT_PIXELS (9) horizontally turns a press into a drag.
 				// Releasing below that counts as a click.
-				if (Mathf.Abs(startClickPosition.x - Input.mousePosition.x) > MIN_MOVEMENT_PIXELS)
+				if (Mathf.Abs(startClickPosition.x - Input.mousePosition.x) > 9f)
 				{
 					ChangeScrollState(ScrollState.BEING_DRAGGED);
 				}
@@ -242,7 +242,7 @@ public class ScrollView<T>
 		if (scrollAmount == 0)
 		{
 			Vector3 totalDelta = startClickPosition - endingMouseWorldPosition;
-			if (Mathf.Abs(totalDelta.x) > MIN_MOVEMENT_PIXELS)
+			if (Mathf.Abs(totalDelta.x) > 9f)
 			{
 				// A slow drag past 9 pixels still advances exactly one element in the drag
 				// direction.
