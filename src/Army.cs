@@ -63,14 +63,14 @@ public class Army : MonoBehaviour
 		this.monsters = monsters;
 		this.AddRandomUnit(extraUnits);
 		
-		float labelScale = 0.65f;
+		float num = 0.65f;
 		// Counts of two or more digits get a smaller font so they fit.
 		if (monsters.Count > 9)
 		{
-			labelScale = 0.55f;
+			num = 0.55f;
 		}
 		
-		this.label = Master.FONT1b.addTextInstance(monsters.Count.ToString(), 0f, 0f, labelScale, 15, Color.black, UITextAlignMode.Center, UITextVerticalAlignMode.Top);
+		this.label = Master.FONT1b.addTextInstance(monsters.Count.ToString(), 0f, 0f, num, 15, Color.black, UITextAlignMode.Center, UITextVerticalAlignMode.Top);
 		this.MakeVisible(currentTile.explored);
 		this.UpdateLabel();
 	}
@@ -117,9 +117,9 @@ public class Army : MonoBehaviour
 			// The label is placed beside child 0 in screen space; its y is inverted to a negative
 			// offset from the top, e.g. screen.y 100 on a 768 high screen gives -668 plus half the
 			// label height.
-			Vector3 screenPosition = Camera.main.WorldToScreenPoint(this.transform.GetChild(0).position);
-			this.label.position = new Vector3(screenPosition.x + this.label.width / 5f, 
-				-(Screen.height - screenPosition.y) + this.label.height / 2f, this.label.position.z);
+			Vector3 vector = Camera.main.WorldToScreenPoint(this.transform.GetChild(0).position);
+			this.label.position = new Vector3(vector.x + this.label.width / 5f, 
+				-((float)Screen.height - vector.y) + this.label.height / 2f, this.label.position.z);
 			// Shown only when the army is visible and the card mode is not NONE, EMPEROR_SELECTION
 			// or SELECT_SPOILS.
 			this.label.hidden = (!this.visible || (CardManager.Instance().mode == CardManager.Mode.NONE 

@@ -32,24 +32,24 @@ public class CityBar : CityBarBase
 	{
 		if (this.foodBar != null && this.city != null)
 		{
-			float fill;
+			float num;
 			if (this.city.ReadyToLevelUp())
 			{
-				fill = 1f;
+				num = 1f;
 			}
 			else if (this.city.WillLevelUp())
 			{
 				// Once a level-up is pending, the stored food has already wrapped below 100.
 				// Adding 100 back lets the bar keep filling toward full while food is still being
 				// revealed.
-				fill = (this.city.food - this.city.foodNotYetVisible + 100) / 100f;
+				num = (float)(this.city.food - this.city.foodNotYetVisible + 100) / 100f;
 			}
 			else
 			{
-				fill = (this.city.food - this.city.foodNotYetVisible) / 100f;
+				num = (float)(this.city.food - this.city.foodNotYetVisible) / 100f;
 			}
-			fill = Mathf.Clamp01(fill);
-			this.foodBar.setSize(this.foodBar.width, Mathf.Lerp(0f, this.mainBtn.height * 0.525f, fill));
+			num = Mathf.Clamp01(num);
+			this.foodBar.setSize(this.foodBar.width, Mathf.Lerp(0f, this.mainBtn.height * 0.525f, num));
 			this.foodBar.positionFromBottom(0.265f, -0.36f);
 		}
 	}

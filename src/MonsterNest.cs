@@ -134,16 +134,16 @@ public class MonsterNest : City
 		
 		if(variableCounter < split.Length)
 		{
-			int parsed;
-			if(int.TryParse(split[variableCounter++], out parsed))
-				nestUpgrades = parsed;
+			int num;
+			if(int.TryParse(split[variableCounter++], out num))
+				nestUpgrades = num;
 		}
 		
 		if(variableCounter < split.Length)
 		{
-			int parsed;
-			if(int.TryParse(split[variableCounter++], out parsed))
-				TurnsActive = parsed;
+			int num;
+			if(int.TryParse(split[variableCounter++], out num))
+				TurnsActive = num;
 		}
 		
 		if(variableCounter < split.Length)

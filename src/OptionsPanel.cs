@@ -78,12 +78,12 @@ public class OptionsPanel
 		LevelState.windowVisible = true;
 		// True while the credits page is shown; captured by the Back and Credits handlers, so Back
 		// either closes the panel or returns to the options page.
-		bool showingCredits = false;
+		bool flag = false;
 		
 		// Initial values are overwritten below from Profile before any label is created.
-		string soundText = "Sound ON";
+		string text = "Sound ON";
 		
-		string musicText = "Music ON";
+		string text2 = "Music ON";
 		this.windowBG = ((UISpriteManager)Master.UI_ATLAS2).addSprite("panel2.png", 0, 0, 8);
 		this.windowBG.setSize(this.windowBG.width * Master.uiScale2 * 1.1f, this.windowBG.height * Master.uiScale2 * 1.1f);
 		float positionFromTop = 0.2f;
@@ -129,22 +129,22 @@ public class OptionsPanel
 		};
 		if (Profile.SoundOn)
 		{
-			soundText = "Sound ON";
+			text = "Sound ON";
 		}
 		else
 		{
-			soundText = "Sound OFF";
+			text = "Sound OFF";
 		}
 		if (Profile.MusicOn)
 		{
-			musicText = "Music ON";
+			text2 = "Music ON";
 		}
 		else
 		{
-			musicText = "Music OFF";
+			text2 = "Music OFF";
 		}
 		// Label text comes from the saved setting, not from the earlier defaults.
-		this.soundLbl = Master.FONT1.addTextInstance(soundText, 0f, 0f, 0.8f * Master.uiScale2, 2, Color.black, UITextAlignMode.Left, UITextVerticalAlignMode.Middle);
+		this.soundLbl = Master.FONT1.addTextInstance(text, 0f, 0f, 0.8f * Master.uiScale2, 2, Color.black, UITextAlignMode.Left, UITextVerticalAlignMode.Middle);
 		this.soundLbl.parentUIObject = this.soundButton;
 		this.soundLbl.positionFromLeft(0f, 1.3f);
 		this.soundOff = ((UISpriteManager)Master.UI_ATLAS3).addSprite("SoundOff.png", 0, 0, 5);
@@ -177,7 +177,7 @@ public class OptionsPanel
 				this.musicOff.hidden = true;
 			}
 		};
-		this.musicLbl = Master.FONT1.addTextInstance(musicText, 0f, 0f, 0.8f * Master.uiScale2, 2, Color.black, UITextAlignMode.Left, UITextVerticalAlignMode.Middle);
+		this.musicLbl = Master.FONT1.addTextInstance(text2, 0f, 0f, 0.8f * Master.uiScale2, 2, Color.black, UITextAlignMode.Left, UITextVerticalAlignMode.Middle);
 		this.musicLbl.parentUIObject = this.musicButton;
 		this.musicLbl.positionFromLeft(0f, 1.3f);
 		// The music button reuses the SoundOff sprite as its off marker.
@@ -271,7 +271,7 @@ public class OptionsPanel
 		{
 			Profile.SaveBasics();
 			Profile.Flush();
-			if (!showingCredits)
+			if (!flag)
 			{
 				this.CleanOptionsMenu();
 			}
@@ -288,7 +288,7 @@ public class OptionsPanel
 				this.soundLbl.hidden = false;
 				this.musicButton.hidden = false;
 				this.musicLbl.hidden = false;
-				showingCredits = false;
+				flag = false;
 				this.creditsBtn.hidden = false;
 				this.creditsBtn.text.hidden = false;
 				
@@ -344,7 +344,7 @@ public class OptionsPanel
 			this.soundLbl.hidden = true;
 			this.musicButton.hidden = true;
 			this.musicLbl.hidden = true;
-			showingCredits = true;
+			flag = true;
 			this.creditsBtn.hidden = true;
 			this.creditsBtn.text.hidden = true;
 			this.qualityBtn.hidden = true;
