@@ -8,19 +8,19 @@ public static class SelectionHelp
 	public static T SelectRandomElement<T>(IEnumerable<T> candidates, Predicate<T> filter, Func<T, float> weight = null)
 	{
 		T result = default(T);
-		float totalWeight = 0f;
+		float num = 0f;
 		foreach (T candidate in candidates)
 		{
 			if (filter == null || filter(candidate))
 			{
-				float candidateWeight = ((weight == null) ? 1f : weight(candidate));
-				if (candidateWeight > 0f)
+				float num2 = ((weight == null) ? 1f : weight(candidate));
+				if (num2 > 0f)
 				{
-					totalWeight += candidateWeight;
+					num += num2;
 					// Weighted reservoir sampling: each accepted item replaces the current pick
 					// with probability weight/total so far. Returns default when nothing has
 					// positive weight.
-					if (UnityEngine.Random.Range(0f, totalWeight) <= candidateWeight)
+					if (UnityEngine.Random.Range(0f, num) <= num2)
 					{
 						result = candidate;
 					}
@@ -58,9 +58,9 @@ public static class SelectionHelp
 	public static T SelectRandomElementWithHighestWeight<T>(IEnumerable<T> candidates, Predicate<T> filter, Func<T, float> weight)
 	{
 		T result = default(T);
-		int tiedCount = 0;
-		float highestWeight = 0f;
-		bool first = true;
+		int num = 0;
+		float num2 = 0f;
+		bool flag = true;
 		foreach (T candidate in candidates)
 		{
 			if (filter != null && !filter(candidate))
@@ -69,19 +69,19 @@ public static class SelectionHelp
 			}
 			// Here weight must not be null. Ties at the top weight are broken uniformly by
 			// reservoir counting.
-			float candidateWeight = weight(candidate);
-			if (first || candidateWeight > highestWeight)
+			float num3 = weight(candidate);
+			if (flag || num3 > num2)
 			{
-				first = false;
+				flag = false;
 				result = candidate;
-				highestWeight = candidateWeight;
-				tiedCount = 1;
+				num2 = num3;
+				num = 1;
 			}
-			else if (candidateWeight == highestWeight)
+			else if (num3 == num2)
 			{
-				tiedCount++;
-				// The int Range excludes its maximum, so this is true with probability 1/tiedCount.
-				if (UnityEngine.Random.Range(0, tiedCount) == 0)
+				num++;
+				// The int Range excludes its maximum, so this is true with probability 1/num.
+				if (UnityEngine.Random.Range(0, num) == 0)
 				{
 					result = candidate;
 				}
