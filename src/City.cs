@@ -227,20 +227,20 @@ public class City : MonoBehaviour
 
 	public static int GetEffectiveFoodIncome(int foodIncome, int playerCityCount)
 	{
-		float cutPercent = 0f;
+		float num = 0f;
 		if (playerCityCount == 1)
 		{
-			cutPercent = 0f;
+			num = 0f;
 		}
 		else if (playerCityCount == 2)
 		{
-			cutPercent = 20f;
+			num = 20f;
 		}
 		else if (playerCityCount == 3)
 		{
-			cutPercent = 40f;
+			num = 40f;
 		}
-		return Mathf.CeilToInt(foodIncome * (100f - cutPercent) / 100f);
+		return Mathf.CeilToInt((float)foodIncome * (100f - num) / 100f);
 	}
 
 	public bool WillLevelUp()
@@ -266,23 +266,24 @@ public class City : MonoBehaviour
 		base.gameObject.transform.Find("Tier_1").renderer.enabled = false;
 		base.gameObject.transform.Find("Tier_2").renderer.enabled = false;
 		base.gameObject.transform.Find("Tier_3").renderer.enabled = false;
-		Transform highestTier = null;
+		Transform transform = null;
 		for (int i = 0; i < this.upgrades.Count; i++)
 		{
 			if (i < 3)
 			{
-				highestTier = base.gameObject.transform.Find("Tier_" + (i + 1));
+				transform = base.gameObject.transform.Find("Tier_" + (i + 1));
 				base.gameObject.transform.Find("Tier_" + (i + 1)).renderer.enabled = true;
-				int materialIndex = (int)this.upgrades[i];
-				base.gameObject.transform.Find("Tier_" + (i + 1)).renderer.material = (Resources.Load("materials/Cities/" + (TuningParameters.Upgrade_Materials)materialIndex) as Material);
+				int num = (int)this.upgrades[i];
+				base.gameObject.transform.Find("Tier_" + (i + 1)).renderer.material = (Resources.Load("materials/Cities/" + (TuningParameters.Upgrade_Materials)num) as Material);
 			}
 		}
-		base.transform.localScale = new Vector3(this.pixelRatio * 185f, 1f, this.pixelRatio * 185f);
+		float num2 = 1f;
+		base.transform.localScale = new Vector3(this.pixelRatio * 185f * num2, 1f, this.pixelRatio * 185f * num2);
 		if (!instant)
 		{
 			// The grow animation runs on the highest visible tier. It needs at least one upgrade,
 			// since with none the transform passed in is null.
-			base.StartCoroutine(this.GrowEffect(highestTier));
+			base.StartCoroutine(this.GrowEffect(transform));
 		}
 	}
 
@@ -294,104 +295,104 @@ public class City : MonoBehaviour
 	/// </summary>
 	public void SetVariablesFromString(string input)
 	{
-		string[] fields = input.Split(new char[]
+		string[] array = input.Split(new char[]
 		{
 			'+'
 		});
 		this.upgrades = new System.Collections.Generic.List<TuningParameters.City_Upgrade>();
 		this.upgrades.Clear();
-		int index = 0;
-		if (fields.Length > index)
+		int num = 0;
+		if (array.Length > num)
 		{
-			this.cityName = fields[index++];
+			this.cityName = array[num++];
 		}
-		int parsed;
-		if (fields.Length > index)
+		int totalFoodGainedOverLifeTime;
+		if (array.Length > num)
 		{
-			if (int.TryParse(fields[index++], out parsed))
+			if (int.TryParse(array[num++], out totalFoodGainedOverLifeTime))
 			{
-				this.totalFoodGainedOverLifeTime = parsed;
+				this.totalFoodGainedOverLifeTime = totalFoodGainedOverLifeTime;
 			}
 		}
-		if (fields.Length > index)
+		if (array.Length > num)
 		{
-			if (int.TryParse(fields[index++], out parsed))
+			if (int.TryParse(array[num++], out totalFoodGainedOverLifeTime))
 			{
-				this.food = parsed;
+				this.food = totalFoodGainedOverLifeTime;
 			}
 		}
-		if (fields.Length > index)
+		if (array.Length > num)
 		{
-			if (int.TryParse(fields[index++], out parsed))
+			if (int.TryParse(array[num++], out totalFoodGainedOverLifeTime))
 			{
-				this.foodIncome = parsed;
+				this.foodIncome = totalFoodGainedOverLifeTime;
 			}
 		}
-		if (fields.Length > index)
+		if (array.Length > num)
 		{
-			if (int.TryParse(fields[index++], out parsed))
+			if (int.TryParse(array[num++], out totalFoodGainedOverLifeTime))
 			{
-				this.foodUpkeep = parsed;
+				this.foodUpkeep = totalFoodGainedOverLifeTime;
 			}
 		}
-		if (fields.Length > index)
+		if (array.Length > num)
 		{
-			if (int.TryParse(fields[index++], out parsed))
+			if (int.TryParse(array[num++], out totalFoodGainedOverLifeTime))
 			{
-				this.materialIncome = parsed;
+				this.materialIncome = totalFoodGainedOverLifeTime;
 			}
 		}
-		if (fields.Length > index)
+		if (array.Length > num)
 		{
-			this.cityArrayCoordinates = SaveAndLoad.ConvertStringToVector3(fields[index++]);
+			this.cityArrayCoordinates = SaveAndLoad.ConvertStringToVector3(array[num++]);
 		}
-		if (fields.Length > index)
+		if (array.Length > num)
 		{
-			string upgradesField = fields[index++];
-			if (upgradesField.Length > 0)
+			string input2 = array[num++];
+			if (input2.Length > 0)
 			{
-				string[] upgradeNames = upgradesField.Split(new char[]
+				string[] array2 = input2.Split(new char[]
 				{
 					'/'
 				});
-				for (int i = 0; i < upgradeNames.Length; i++)
+				for (int i = 0; i < array2.Length; i++)
 				{
 					TuningParameters.City_Upgrade item;
-					if (SaveAndLoad.TryParse<TuningParameters.City_Upgrade>(upgradeNames[i], out item))
+					if (SaveAndLoad.TryParse<TuningParameters.City_Upgrade>(array2[i], out item))
 					{
 						this.upgrades.Add(item);
 					}
 				}
 			}
 		}
-		if (fields.Length > index)
+		if (array.Length > num)
 		{
 			City.PlayerType playerType;
-			if (SaveAndLoad.TryParse<City.PlayerType>(fields[index++], out playerType))
+			if (SaveAndLoad.TryParse<City.PlayerType>(array[num++], out playerType))
 			{
 				this.playerType = playerType;
 			}
 		}
-		if (fields.Length > index)
+		if (array.Length > num)
 		{
 			TuningParameters.Shape shape;
-			if (SaveAndLoad.TryParse<TuningParameters.Shape>(fields[index++], out shape))
+			if (SaveAndLoad.TryParse<TuningParameters.Shape>(array[num++], out shape))
 			{
 				this.workingShape = shape;
 			}
 		}
-		if (fields.Length > index)
+		if (array.Length > num)
 		{
-			this.cityLevelUp = SaveAndLoad.ConvertStringToBoolean(fields[index++]);
+			this.cityLevelUp = SaveAndLoad.ConvertStringToBoolean(array[num++]);
 		}
 		// Called before feasts are read, so the tier visuals follow the upgrades just loaded. The
 		// feasts field being absent does not affect this.
 		this.SetUpgrade(true);
-		if (fields.Length > index)
+		if (array.Length > num)
 		{
-			if (int.TryParse(fields[index++], out parsed))
+			if (int.TryParse(array[num++], out totalFoodGainedOverLifeTime))
 			{
-				this.feastsDone = parsed;
+				this.feastsDone = totalFoodGainedOverLifeTime;
 			}
 		}
 	}
@@ -439,38 +440,38 @@ public class City : MonoBehaviour
 				this.towerMaterials[i] = TuningParameters.GetRandomEnum<TuningParameters.MATERIALS_FOR_TOWERS>();
 			}
 		}
-		int cityX = Mathf.RoundToInt(this.cityArrayCoordinates.x);
-		int cityY = Mathf.RoundToInt(this.cityArrayCoordinates.y);
+		int num = Mathf.RoundToInt(this.cityArrayCoordinates.x);
+		int num2 = Mathf.RoundToInt(this.cityArrayCoordinates.y);
 		Tile[,] mapTiles = LevelState.mapTiles;
-		bool hasFarm = this.upgrades.Contains(TuningParameters.City_Upgrade.Farm);
-		int towerCount = hasFarm ? 12 : 8;
-		this.towerObjects = new GameObject[towerCount];
-		for (int j = 0; j < towerCount; j++)
+		bool flag = this.upgrades.Contains(TuningParameters.City_Upgrade.Farm);
+		int num3 = flag ? 12 : 8;
+		this.towerObjects = new GameObject[num3];
+		for (int j = 0; j < num3; j++)
 		{
-			int offsetX;
-			int offsetY;
-			if (hasFarm)
+			int i;
+			int num4;
+			if (flag)
 			{
-				offsetX = City.clockwiseFarmRows[j];
-				offsetY = City.clockwiseFarmRows[(j + 3) % towerCount];
+				i = City.clockwiseFarmRows[j];
+				num4 = City.clockwiseFarmRows[(j + 3) % num3];
 			}
 			else
 			{
-				offsetX = City.clockwiseRows[j];
-				offsetY = City.clockwiseRows[(j + 2) % towerCount];
+				i = City.clockwiseRows[j];
+				num4 = City.clockwiseRows[(j + 2) % num3];
 			}
-			int tileX = cityX + offsetX;
-			int tileY = cityY + offsetY;
-			bool onMap = tileX >= 0 && tileX < mapTiles.GetLength(0) && tileY >= 0 && tileY < mapTiles.GetLength(1);
-			bool towerFits = onMap && this.CanHaveTower(mapTiles[tileX, tileY]);
-			if (towerFits)
+			int num5 = num + i;
+			int num6 = num2 + num4;
+			bool flag2 = num5 >= 0 && num5 < mapTiles.GetLength(0) && num6 >= 0 && num6 < mapTiles.GetLength(1);
+			bool flag3 = flag2 && this.CanHaveTower(mapTiles[num5, num6]);
+			if (flag3)
 			{
-				GameObject tower = UnityEngine.Object.Instantiate(Resources.Load("prefabs/City_Tower"), new Vector3(0f, 0f, 0f), Quaternion.Euler(90f, 180f, 0f)) as GameObject;
-				tower.name = "City_Tower" + (j + 1).ToString();
-				tower.transform.localScale = new Vector3(TuningParameters.TOWER_SIZE.x * 0.8f, 1f, TuningParameters.TOWER_SIZE.y * 0.8f);
-				tower.transform.renderer.material = (Resources.Load("materials/Towers/" + this.towerMaterials[j]) as Material);
-				tower.transform.parent = base.transform;
-				this.towerObjects[j] = tower;
+				GameObject gameObject = UnityEngine.Object.Instantiate(Resources.Load("prefabs/City_Tower"), new Vector3(0f, 0f, 0f), Quaternion.Euler(90f, 180f, 0f)) as GameObject;
+				gameObject.name = "City_Tower" + (j + 1).ToString();
+				gameObject.transform.localScale = new Vector3(TuningParameters.TOWER_SIZE.x * 0.8f, 1f, TuningParameters.TOWER_SIZE.y * 0.8f);
+				gameObject.transform.renderer.material = (Resources.Load("materials/Towers/" + this.towerMaterials[j]) as Material);
+				gameObject.transform.parent = base.transform;
+				this.towerObjects[j] = gameObject;
 			}
 			else
 			{
@@ -488,10 +489,10 @@ public class City : MonoBehaviour
 	/// </summary>
 	private void UpdateTowerPositions()
 	{
-		Vector3 cityPosition = base.transform.position;
+		Vector3 vector = base.transform.position;
 		if (this.workingShape == TuningParameters.Shape.farmsCross)
 		{
-			float[] ringOffsets = new float[]
+			float[] array = new float[]
 			{
 				0f,
 				125f,
@@ -500,13 +501,13 @@ public class City : MonoBehaviour
 			};
 			for (int i = 0; i < this.towerObjects.Length; i++)
 			{
-				int offsetX = City.clockwiseFarmRows[i];
-				int offsetY = City.clockwiseFarmRows[(i + 3) % 12];
-				GameObject tower = this.towerObjects[i];
-				if (tower != null)
+				int num = City.clockwiseFarmRows[i];
+				int num2 = City.clockwiseFarmRows[(i + 3) % 12];
+				GameObject gameObject = this.towerObjects[i];
+				if (gameObject != null)
 				{
-					Vector3 offset = new Vector3(Mathf.Sign(offsetX) * ringOffsets[Mathf.Abs(offsetX)], Mathf.Sign(offsetY) * ringOffsets[Mathf.Abs(offsetY)]);
-					tower.transform.position = cityPosition + offset;
+					Vector3 b = new Vector3(Mathf.Sign((float)num) * array[Mathf.Abs(num)], Mathf.Sign((float)num2) * array[Mathf.Abs(num2)]);
+					gameObject.transform.position = vector + b;
 				}
 			}
 		}
@@ -514,40 +515,40 @@ public class City : MonoBehaviour
 		{
 			for (int j = 0; j < this.towerObjects.Length; j++)
 			{
-				GameObject tower = this.towerObjects[j];
-				if (tower != null)
+				GameObject gameObject2 = this.towerObjects[j];
+				if (gameObject2 != null)
 				{
-					float radius = 0f;
+					float num3 = 0f;
 					if (j % 2 == 0)
 					{
 						if (this.workingShape == TuningParameters.Shape.largeCross)
 						{
-							radius = TuningParameters.TOWER_ROTATIONS[0];
+							num3 = TuningParameters.TOWER_ROTATIONS[0];
 						}
 						else if (this.workingShape == TuningParameters.Shape.field)
 						{
-							radius = TuningParameters.TOWER_ROTATIONS[1];
+							num3 = TuningParameters.TOWER_ROTATIONS[1];
 						}
 						else if (this.workingShape == TuningParameters.Shape.farmsCross)
 						{
-							radius = TuningParameters.TOWER_ROTATIONS[4];
+							num3 = TuningParameters.TOWER_ROTATIONS[4];
 						}
 					}
 					else if (this.workingShape == TuningParameters.Shape.largeCross)
 					{
-						radius = TuningParameters.TOWER_ROTATIONS[2];
+						num3 = TuningParameters.TOWER_ROTATIONS[2];
 					}
 					else if (this.workingShape == TuningParameters.Shape.field)
 					{
-						radius = TuningParameters.TOWER_ROTATIONS[3];
+						num3 = TuningParameters.TOWER_ROTATIONS[3];
 					}
 					else if (this.workingShape == TuningParameters.Shape.farmsCross)
 					{
-						radius = TuningParameters.TOWER_ROTATIONS[5];
+						num3 = TuningParameters.TOWER_ROTATIONS[5];
 					}
-					float angle = j * 45f;
-					Vector3 direction = new Vector3(Mathf.Sin(Mathf.Deg2Rad * angle), Mathf.Cos(Mathf.Deg2Rad * angle), 0f);
-					tower.transform.position = cityPosition + direction * radius;
+					float num4 = (float)j * 45f;
+					Vector3 b2 = new Vector3(Mathf.Sin(0.017453292f * num4), Mathf.Cos(0.017453292f * num4), 0f);
+					gameObject2.transform.position = vector + b2 * num3;
 				}
 			}
 		}
@@ -557,9 +558,11 @@ public class City : MonoBehaviour
 	{
 		if (this.towerObjects != null)
 		{
-			for (int i = 0; i < this.towerObjects.Length; i++)
+			GameObject[] array = this.towerObjects;
+			for (int i = 0; i < array.Length; i++)
 			{
-				UnityEngine.Object.Destroy(this.towerObjects[i]);
+				GameObject obj = array[i];
+				UnityEngine.Object.Destroy(obj);
 			}
 		}
 		this.CreateTowersArround();
@@ -575,18 +578,18 @@ public class City : MonoBehaviour
 		{
 			for (int j = 0; j < this.workedTiles.GetLength(0); j++)
 			{
-				int tileX = (int)this.cityArrayCoordinates.x + j - this.workedTiles.GetLength(0) / 2;
-				int tileY = (int)this.cityArrayCoordinates.y + i - this.workedTiles.GetLength(1) / 2;
-				if (LevelState.mapTiles[tileX, tileY].inCityWorkRange == this)
+				int num = (int)this.cityArrayCoordinates.x + j - this.workedTiles.GetLength(0) / 2;
+				int num2 = (int)this.cityArrayCoordinates.y + i - this.workedTiles.GetLength(1) / 2;
+				if (LevelState.mapTiles[num, num2].inCityWorkRange == this)
 				{
-					LevelState.mapTiles[tileX, tileY].inCityWorkRange = null;
+					LevelState.mapTiles[num, num2].inCityWorkRange = null;
 				}
 			}
 		}
 		this.SetWorkedTile(TuningParameters.Shape.none);
-		int cityX = (int)this.cityArrayCoordinates.x;
-		int cityY = (int)this.cityArrayCoordinates.y;
-		LevelState.mapTiles[cityX, cityY].cityOnThisTile = null;
+		int num3 = (int)this.cityArrayCoordinates.x;
+		int num4 = (int)this.cityArrayCoordinates.y;
+		LevelState.mapTiles[num3, num4].cityOnThisTile = null;
 		UnityEngine.Object.Destroy(base.gameObject);
 		if (this.nameBanner != null)
 		{
@@ -631,38 +634,38 @@ public class City : MonoBehaviour
 	/// </summary>
 	public int TotalExtraCommandPoints()
 	{
-		int total = 0;
+		int num = 0;
 		for (int i = 0; i < this.workedTiles.GetLength(1); i++)
 		{
 			for (int j = 0; j < this.workedTiles.GetLength(0); j++)
 			{
-				int tileX = (int)this.cityArrayCoordinates.x + j - this.workedTiles.GetLength(0) / 2;
-				int tileY = (int)this.cityArrayCoordinates.y + i - this.workedTiles.GetLength(1) / 2;
-				if (LevelState.mapTiles[tileX, tileY].inCityWorkRange == this && LevelState.mapTiles[tileX, tileY].structure != null)
+				int num2 = (int)this.cityArrayCoordinates.x + j - this.workedTiles.GetLength(0) / 2;
+				int num3 = (int)this.cityArrayCoordinates.y + i - this.workedTiles.GetLength(1) / 2;
+				if (LevelState.mapTiles[num2, num3].inCityWorkRange == this && LevelState.mapTiles[num2, num3].structure != null)
 				{
-					total += LevelState.mapTiles[tileX, tileY].structure.ExtraCommands;
+					num += LevelState.mapTiles[num2, num3].structure.ExtraCommands;
 				}
 			}
 		}
-		return total;
+		return num;
 	}
 
 	public int TotalExtraRedrawPoints()
 	{
-		int total = 0;
+		int num = 0;
 		for (int i = 0; i < this.workedTiles.GetLength(1); i++)
 		{
 			for (int j = 0; j < this.workedTiles.GetLength(0); j++)
 			{
-				int tileX = (int)this.cityArrayCoordinates.x + j - this.workedTiles.GetLength(0) / 2;
-				int tileY = (int)this.cityArrayCoordinates.y + i - this.workedTiles.GetLength(1) / 2;
-				if (LevelState.mapTiles[tileX, tileY].inCityWorkRange == this && LevelState.mapTiles[tileX, tileY].structure != null)
+				int num2 = (int)this.cityArrayCoordinates.x + j - this.workedTiles.GetLength(0) / 2;
+				int num3 = (int)this.cityArrayCoordinates.y + i - this.workedTiles.GetLength(1) / 2;
+				if (LevelState.mapTiles[num2, num3].inCityWorkRange == this && LevelState.mapTiles[num2, num3].structure != null)
 				{
-					total += LevelState.mapTiles[tileX, tileY].structure.ExtraRedraws;
+					num += LevelState.mapTiles[num2, num3].structure.ExtraRedraws;
 				}
 			}
 		}
-		return total;
+		return num;
 	}
 
 	public enum PlayerType
