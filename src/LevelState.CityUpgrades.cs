@@ -226,11 +226,25 @@ public partial class LevelState : GameState
 			}
 		};
 		
-		// This runs after both branches, so it overrides the second button's label and description
-		// whichever branch built them. The click handlers are left as they were.
+		// This runs after both branches, so it overrides the second button's label, description and
+		// click handler whichever branch built them.
 		if (Profile.playerUnits.Count > 7) {
 			buttonLabel2.text = "Police Purge";
 			buttonDescription2.text = "Use your army to police the empire,\nreducing corruption. Gain 1 purge to use later.";	
+			exploreUpgradeBtn.onTouchUpInside = (a) => {
+				CloseCityUpgradeWindow();
+				Profile.trashes++;
+				trashesNotYetVisible++;
+				
+				City cityToGain = playerCities[cityThatNeedsAnUpgrade];
+				Tile tileInFrontOfPurge = mapTiles[(int)cityToGain.cityArrayCoordinates.x,(int)cityToGain.cityArrayCoordinates.y];
+				QueueGatheredResources(tileInFrontOfPurge,GatheredResource.ResourceType.TRASHES,1,1,GatheredResourceQueueElement.MoveType.SHOW_AND_MOVE);
+				AfterUpgradeActions(cityThatNeedsAnUpgrade);
+				
+				if (Tutorial.state == Tutorial.State.NONE) {
+					Profile.SaveBasics();	
+				}
+			};
 		}
 		
 		// The count appears in the label only when the player already holds at least one settler.

@@ -540,11 +540,11 @@ public partial class LevelState : GameState {
 			DiscoverTerrain(mapTiles[(int)selectedTile.tileArrayCoordinates.x+2, (int)selectedTile.tileArrayCoordinates.y], 0, true, true);
 			DiscoverTerrain(mapTiles[(int)selectedTile.tileArrayCoordinates.x, (int)selectedTile.tileArrayCoordinates.y-2], 0, true, true);
 			DiscoverTerrain(mapTiles[(int)selectedTile.tileArrayCoordinates.x, (int)selectedTile.tileArrayCoordinates.y+2], 0, true, true);
-			// The current newCityName is passed to the coroutine at this point. A later change
-			// from CloseKeyboard does not reach the city being created.
+			// The current newCityName is passed to the coroutine at this point, so the keyboard is
+			// closed first to read any typed name into it.
+			CloseKeyboard();
 			master.StartCoroutine(CreateCityWithDropDownEffectAndEndTurn(selectedTile, newCityName, false));
 			CloseCityCreationWindow(null);
-			CloseKeyboard();
 		};
 	}
 

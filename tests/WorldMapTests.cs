@@ -250,6 +250,11 @@ public class WorldMapTests
 		save = Quit(g2);
 		Assert.Equal(("1", "22,17,0"), (save["settlers"], save["Cities"].Split('+')[6]));
 		Assert.StartsWith("17,17,0", save["Ruins"]);
+		using var g3 = Continue(s => { SetCity(s, 99, ""); s["PlayerUnits"] = string.Concat(Enumerable.Repeat(s["PlayerUnits"], 4)); });
+		g3.Press("Next Week", 90);
+		g3.Press("Police Purge", 60);
+		save = Quit(g3);
+		Assert.Equal("1", save["trashes"]);
 	}
 
 	[Fact]
